@@ -1,0 +1,21 @@
+using ChimaeraPlatform.Models;
+
+namespace ChimaeraPlatform.Interfaces
+{
+    public interface ICommandHandler
+    {
+        /// <summary>
+        /// Called before Validate and the Execute methods, so handlers can read the player, raw
+        /// object and index.
+        /// </summary>
+        void Init(ChimaeraPlayer player, string obj, int index);
+
+        bool Validate();
+
+        void ExecutePending();
+
+        void ExecuteUpdate();
+
+        void ExecuteUndo();
+    }
+}

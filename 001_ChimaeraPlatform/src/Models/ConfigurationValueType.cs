@@ -1,0 +1,15 @@
+using System;
+namespace ChimaeraPlatform.Models
+{
+    /// <summary>
+    /// Tells readers how to parse a stored configuration value; new members should be appended to
+    /// keep existing numbers stable.
+    /// </summary>
+    public enum ConfigurationValueType
+    {
+        Int,
+        Float,
+        String,
+        Guid,
+    }
+}

@@ -1,0 +1,10 @@
+namespace ChimaeraPlatform.Models
+{
+    public interface INamed
+    {
+        /// <summary>
+        /// A user friendly name.
+        /// </summary>
+        string Name { get; }
+    }
+}

@@ -1,0 +1,4 @@
+/*
+ * A function in a Deferred's callback or errback chain.
+ */
+public delegate object CallbackFunction(object result, object[] args);

@@ -1,0 +1,88 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+
+using EldeVia.CAT.Values;
+
+namespace EldeVia.CAT
+{
+    using Serializable = System.SerializableAttribute;
+
+    [Serializable]
+    [CATDescription(
+        "Enables or disables particle triggers in the targeted particle system.",
+        "target: the particle system to enable or disable triggers on.",
+        "enable: whether to enable or disable triggers."
+    )]
+    [CATegory("Action/Particle System")]
+    public class EnableParticleTriggersAction : CATRevertOnStopAction
+    {
+        [Tooltip("The particle system to enable or disable triggers on.")]
+        public CATarget target;
+
+        [Tooltip("Whether to enable or disable triggers.")]
+        public BoolValue enable;
+
+
+        // ACTION STATE
+        private List<ParticleSystem> systems;
+        private List<bool> originalValues;
+
+
+        protected override void DoAction(CATContext context)
+        {
+            // Both lists grow together, so index i in originalValues always belongs to systems[i].
+            systems = new List<ParticleSystem>();
+            originalValues = new List<bool>();
+
+            bool en = enable.GetValue(context);
+
+            target.WithTargets(context, delegate (GameObject obj) {
+                ParticleSystem system = obj.GetComponent<ParticleSystem>();
+
+                if (system != null)
+                {
+                    systems.Add(system);
+
+                    // The module is a struct view of the system, so setting enabled on the copy
+                    // still changes the system.
+                    var trigger = system.trigger;
+                    originalValues.Add(trigger.enabled);
+
+                    trigger.enabled = en;
+                }
+            });
+        }
+
+        protected override void Revert()
+        {
+            // Revert restores each system's own prior trigger setting.
+            for (int i = 0; i < systems.Count; i++)
+            {
+                var trigger = systems[i].trigger;
+                trigger.enabled = originalValues[i];
+            }
+        }
+
+        protected override void Cleanup()
+        {
+            systems = null;
+            originalValues = null;
+        }
+
+        public override List<ValidationResult> Validate()
+        {
+            List<ValidationResult> results = base.Validate();
+
+            // The enable field is not checked here.
+            results.AddRange(ValidateField("target"));
+
+            if (target.type == CATargetType.None)
+            {
+                results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
+            }
+
+            return results;
+        }
+    }
+}

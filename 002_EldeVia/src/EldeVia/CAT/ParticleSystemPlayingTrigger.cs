@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace EldeVia.CAT
+{
+	/// <summary>
+	/// Per frame, a target counts while isPlaying is true, so a paused or stopped system does not
+	/// match.
+	/// </summary>
+	[CATegory("Trigger/Particle System")]
+	[CATDescription("Checks if the particle system is playing.", new string[] { "target: the particle system to check.", "evaluationRequirement: How many targets must match." })]
+	public class ParticleSystemPlayingTrigger : CATrigger
+	{
+		[Tooltip("The particle system to check.")]
+		public CATarget target;
+
+		[Tooltip("How many targets must match.")]
+		public EvaluationRequirement evaluationRequirement;
+
+		private CATContext cachedContext;
+
+		public override Deferred StartListening(CATContext context, TriggerCallback callback)
+		{
+			if (IsListening)
+			{
+				return base.StartListening(context, callback);
+			}
+
+			Deferred deferred = base.StartListening(context, callback);
+
+			// This list is inherited and cleared each frame before it is refilled; StopListening
+			// nulls it.
+			newTargets = new List<GameObject>();
+			cachedContext = context;
+
+			return deferred;
+		}
+
+		private void Update()
+		{
+			// If we're not listening, exit early.
+			if (!IsListening)
+			{
+				return;
+			}
+
+			int targetCount = 0;
+
+			newTargets.Clear();
+
+			target.WithTargets(cachedContext, obj => {
+				ParticleSystem ps = obj.GetComponent<ParticleSystem>();
+				if (ps != null)
+				{
+					targetCount++;
+
+					if (ps.isPlaying)
+					{
+						newTargets.Add(obj);
+					}
+				}
+			});
+
+			// The total counts only targets that have a ParticleSystem, so other objects are left
+			// out of the requirement.
+			if (EvaluationUtilities.Evaluate(evaluationRequirement, newTargets.Count, targetCount))
+			{
+				if (!triggered)
+				{
+					// True and false are each fired once per state change, not every frame.
+					Fire(true, newTargets);
+				}
+			}
+			else if (triggered)
+			{
+				Fire(false, newTargets);
+			}
+		}
+
+		public override void StopListening()
+		{
+			newTargets = null;
+			cachedContext = null;
+
+			base.StopListening();
+		}
+
+		public override List<ValidationResult> Validate()
+		{
+			List<ValidationResult> results = base.Validate();
+			results.AddRange(ValidateField("target"));
+
+			// Look if we were provided with a GameObject target at all.
+			if (target.type == TargetType.Self)
+			{
+				results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
+			}
+
+			return results;
+		}
+	}
+}

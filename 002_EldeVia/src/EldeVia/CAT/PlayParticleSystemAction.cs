@@ -1,0 +1,81 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+
+namespace EldeVia.CAT
+{
+    using Serializable = System.SerializableAttribute;
+
+    [Serializable]
+    [CATDescription(
+        "Plays the targeted particle system.",
+        "target: the particle system to play."
+    )]
+    [CATegory("Action/Particle System")]
+    public class PlayParticleSystemAction : CATRevertOnStopAction
+    {
+        [Tooltip("The particle system to play.")]
+        public CATarget target;
+
+
+        // ACTION STATE
+        private List<ParticleSystem> systems;
+        private List<bool> originalValues;
+
+
+        protected override void DoAction(CATContext context)
+        {
+            systems = new List<ParticleSystem>();
+            originalValues = new List<bool>();
+
+            target.WithTargets(context, (GameObject obj) => {
+                ParticleSystem system = obj.GetComponent<ParticleSystem>();
+
+                if (system != null)
+                {
+                    systems.Add(system);
+                    // Recording isPlaying lets Revert stop only the systems this action started.
+                    originalValues.Add(system.isPlaying);
+
+                    // A system already playing is left alone so its run is not restarted.
+                    if (!system.isPlaying)
+                    {
+                        system.Play();
+                    }
+                }
+            });
+        }
+
+        protected override void Revert()
+        {
+            for (int i = 0; i < systems.Count; i++)
+            {
+                // Systems that were already playing keep playing after Revert.
+                if (!originalValues[i])
+                {
+                    systems[i].Stop();
+                }
+            }
+        }
+
+        protected override void Cleanup()
+        {
+            systems = null;
+            originalValues = null;
+        }
+
+        public override List<ValidationResult> Validate()
+        {
+            List<ValidationResult> results = base.Validate();
+
+            results.AddRange(ValidateField("target"));
+
+            if (target.type == CATargetType.None)
+            {
+                results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
+            }
+
+            return results;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EldeVia.CAT {
+	public enum StringComparisonType
+	{
+	    /// <summary>
+	    /// Same is zero and is the default comparison.
+	    /// </summary>
+	    Same,
+	    Different,
+	    Contains
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace EldeVia.CAT.Values
+{
+	public class AudioClipListValueComponent : CATGenericListValueComponent<AudioClip>
+	{
+	}
+}

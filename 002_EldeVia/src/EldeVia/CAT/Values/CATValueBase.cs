@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+namespace EldeVia.CAT.Values {
+	[Serializable]
+    public class CATValueBase {
+
+    }
+}

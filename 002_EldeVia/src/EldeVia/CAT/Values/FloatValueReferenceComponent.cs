@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace EldeVia.CAT.Values
+{
+    [CATegory("Custom")]
+    public class FloatValueReferenceComponent : ValueReferenceComponent<float>
+    {
+    }
+}

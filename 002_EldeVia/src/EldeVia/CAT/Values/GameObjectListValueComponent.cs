@@ -1,0 +1,6 @@
+namespace EldeVia.CAT.Values
+{
+	public  class GameObjectListValueComponent : CATGenericListValueComponent<UnityEngine.GameObject>
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+namespace EldeVia.CAT.Values
+{
+	public class LayerMaskListValueComponent : CATGenericListValueComponent<LayerMask>
+	{
+
+	}
+}

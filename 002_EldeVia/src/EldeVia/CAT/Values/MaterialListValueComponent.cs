@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace EldeVia.CAT.Values
+{
+	public class  MaterialListValueComponent : CATGenericListValueComponent<Material>
+	{
+
+	}
+}

@@ -1,0 +1,6 @@
+namespace EldeVia.CAT.Values
+{
+	public class MaterialValueComponent : CATGenericValueComponent<UnityEngine.Material>
+	{
+	}
+}

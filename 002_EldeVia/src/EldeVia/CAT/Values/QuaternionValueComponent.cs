@@ -1,0 +1,8 @@
+using UnityEngine;
+namespace EldeVia.CAT.Values {
+    /// <summary>
+    /// Single quaternion holder; all behaviour comes from the generic base.
+    /// </summary>
+    public class QuaternionValueComponent : CATGenericValueComponent<Quaternion> {
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// The kinds of UI window.
+/// </summary>
+public enum UIWindowType
+{
+	HUD,
+	Dialog,
+	Panel,
+	Popup
+}

@@ -1,0 +1,12 @@
+namespace TreatFighterCalculator.Models
+{
+    /// <summary>
+    /// Kind of goody; None is the default value, zero.
+    /// </summary>
+    public enum GoodyType
+    {
+        None,
+        PressureCooker,
+        Espresso,
+    }
+}

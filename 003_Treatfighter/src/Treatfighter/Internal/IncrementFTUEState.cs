@@ -1,0 +1,71 @@
+namespace Treatfighter.Internal
+{
+    using TreatFighterCalculator.Commands;
+    using ChimaeraPlatform;
+    using TreatFighterCalculator;
+    using ChimaeraPlatform.Models;
+    using Treatfighter.Commands;
+    using Treatfighter.Models;
+    using ChimaeraPlatform.Storage;
+
+    /// <summary>
+    /// Moves a player's onboarding state forward by the message amount.
+    /// </summary>
+    [CommandHandler(TreatfighterCommand.IncrementFTUEState)]
+    internal class IncrementFTUEState : BaseCommandHandler<int>
+    {
+        private TreatfighterPlayerInventory inventory;
+
+        public override bool Validate()
+        {
+            string name = "Increment FTUE State";
+            string message = "Could not validate command.";
+
+            inventory = TargetPlayer.GetInventory();
+            // Negative steps are refused and the result may not pass TotalStates; landing exactly
+            // on it is allowed.
+            if (Message < 0 || inventory.FTUEState + Message > FTUEState.TotalStates)
+            {
+                message = $"Invalid state {inventory.FTUEState} {Message}";
+                SendCommandError(name, message);
+                Logger.LogWarning($"[{name}] {message}");
+                return false;
+            }
+
+            return true;
+        }
+
+        public override void ExecutePending()
+        {
+            // Pending applies the change immediately, same as Update.
+            ExecuteUpdate();
+        }
+
+        public override void ExecuteUpdate()
+        {
+            inventory.FTUEState += Message;
+            inventory.Save();
+            Logger.Log($"[UpdateFTUEState] Updated state to {inventory.FTUEState} for {TargetPlayer.Id}");
+        }
+
+        public override void ExecuteUndo()
+        {
+            string name = "Undo Increment FTUE State";
+            string message = "Could not validate command.";
+
+            inventory = TargetPlayer.GetInventory();
+            // Undo refuses to go below PlayerInitialized and leaves the state unchanged.
+            if (inventory.FTUEState - Message < FTUEState.PlayerInitialized)
+            {
+                message = $"Invalid state {inventory.FTUEState} {Message}";
+                SendCommandError(name, message);
+                Logger.LogWarning($"[{name}] {message}");
+                return;
+            }
+
+            inventory.FTUEState -= Message;
+            inventory.Save();
+            Logger.Log($"[UpdateFTUEState] Undid state to {inventory.FTUEState} for {TargetPlayer.Id}");
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Treatfighter.Models
+{
+    /// <summary>
+    /// Ordered from worst result to best.
+    /// </summary>
+    public enum MatchResultType
+    {
+        Lose,
+        Draw,
+        Win,
+    }
+}

@@ -1,0 +1,14 @@
+namespace Treatfighter.Models
+{
+    /// <summary>
+    /// Move category.
+    /// </summary>
+    public enum MoveType
+    {
+        Heavy,
+        Speedy,
+        Tricky,
+        Distance,
+        Blocking,
+    }
+}
