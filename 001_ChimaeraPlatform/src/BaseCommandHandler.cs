@@ -12,6 +12,7 @@ namespace ChimaeraPlatform
         protected T Message { get; private set; }
         protected ChimaeraPlayer TargetPlayer { get; private set; }
         protected int Index { get; private set; }
+        public bool Error { get; private set; }
 
         public void Init(ChimaeraPlayer player, string message, int index)
         {
@@ -33,6 +34,7 @@ namespace ChimaeraPlatform
         /// </summary>
         protected void SendCommandError(string command, string message)
         {
+            Error = true;
             if (TargetPlayer == null) return;
 
             var names = Chimaera.GetLocalNames();

@@ -1,6 +1,5 @@
 using System;
 using BitcoinWrapper.Data;
-using BitcoinWrapper.Wrapper;
 using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Interfaces;
 

@@ -1,5 +1,4 @@
 using BitcoinWrapper.Data;
-using BitcoinWrapper.Wrapper;
 using ChimaeraWrapper.Data;
 using ChimaeraPlatform.Internal;
 using ChimaeraPlatform.Interfaces;
@@ -94,7 +93,7 @@ namespace ChimaeraPlatform
         public static void Initialize(IChimaeraClientConfig clientConfig, IStorageServiceSettings storageServiceSettings,
             IWalletSettings walletSettings, ILogger logger = null)
         {
-            MainContext = SynchronizationContext.Current;
+            MainContext = clientConfig.MainContext ?? SynchronizationContext.Current;
             Logger.logger = logger;
             Logger.Log("[Chimaera] Initializing Chimaera Platform.");
 

@@ -1,5 +1,3 @@
-using Chimaera.Bitcoin;
-using Chimaera.Data;
 using ChimaeraPlatform.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

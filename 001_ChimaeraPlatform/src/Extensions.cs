@@ -9,6 +9,22 @@ namespace ChimaeraPlatform
 {
     public static class IEnumerableExtensions
     {
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source) action(item);
+        }
+
+        /// <summary>
+        /// Runs the action on each element at once and returns the elements as a list, so the
+        /// action never runs again when the result is enumerated.
+        /// </summary>
+        public static IEnumerable<T> Do<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            var list = source.ToList();
+            list.ForEach(action);
+            return list;
+        }
+
         /// <summary>
         /// Enumerates the source twice (Count then ElementAt), so it should be stable. An empty
         /// source makes Next(0, 0) return 0 and ElementAt throw.

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using BitcoinWrapper.Data;
-using BitcoinWrapper.Wrapper;
 using ChimaeraPlatform.Models;
 using static ChimaeraPlatform.TransportState;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using NetMQ;
 using NetMQ.Sockets;
 
@@ -31,6 +32,14 @@ namespace ChimaeraPlatform
             // in the process.
             NetMQConfig.Cleanup(true);
             NetMQConfig.ContextTerminate(true);
+        }
+
+        internal void Start(string address)
+        {
+            subscriber = new SubscriberSocket();
+            subscriber.Connect(address);
+            UpdateSubscriptions(subscriber.Subscribe);
+            ThreadPool.QueueUserWorkItem(Listen);
         }
 
         void UpdateSubscriptions(Action<string> action)

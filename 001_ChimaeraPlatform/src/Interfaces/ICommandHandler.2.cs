@@ -12,6 +12,11 @@ namespace ChimaeraPlatform.Interfaces
 
         bool Validate();
 
+        /// <summary>
+        /// Set when the handler reported a command error.
+        /// </summary>
+        bool Error { get; }
+
         void ExecutePending();
 
         void ExecuteUpdate();

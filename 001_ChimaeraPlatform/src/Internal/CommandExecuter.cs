@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using BitcoinWrapper.Types;
-using ChimaeraPlatform.Enums;
-using ChimaeraPlatform.Extensions;
 using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;
 using ChimaeraWrapper.Data.Interfaces;
-using ChimaeraWrapper.Serialization;
 using ChimaeraWrapper.Wrapper;
 using Newtonsoft.Json;
 
@@ -174,7 +170,7 @@ namespace ChimaeraPlatform.Internal
             ExecuteCommandInternal(player, command, (c) => c.ExecuteUpdate, index);
         }
 
-        internal static void ExecutePending(ChimaeraPlayer player, Command command, int index)
+        internal static void ExecutePending(ChimaeraPlayer player, Command command, int index = 0)
         {
             ExecuteCommandInternal(player, command, (c) => c.ExecutePending, index);
         }
@@ -188,7 +184,7 @@ namespace ChimaeraPlatform.Internal
         /// Runs every command in one name update through the processor and records the transaction
         /// as processed, so it is not applied twice.
         /// </summary>
-        internal static void ProcessNameUpdate(IChimaeraName update, CommandExecutionDelegate processor, decimal chi)
+        internal static void ProcessNameUpdate(IChimaeraName update, CommandExecutionDelegate processor, decimal chi = 0)
         {
             // The transaction id is the deduplication key, so updates without one are dropped.
             if (String.IsNullOrEmpty(update.Txid))

@@ -1,4 +1,3 @@
-using Chimaera.Data;
 using ChimaeraPlatform.Models;
 using System;
 using System.Collections.Generic;

@@ -7,8 +7,6 @@ using SQLite;
 using ChimaeraPlatform.Models;
 using SQLiteNetExtensions.Extensions;
 using System.Threading;
-using Chimaera.Bitcoin;
-using Chimaera.Storage;
 
 namespace ChimaeraPlatform.Storage
 {
@@ -52,7 +50,8 @@ namespace ChimaeraPlatform.Storage
 
 			SQLiteNetExtensions.Extensions.ReadOperations.EnableRuntimeAssertions = Settings.EnableRuntimeAssertions;
 
-			SQLite3.Config(SQLite3.ConfigOption.MultiThread);
+			SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlite3());
+			SQLitePCL.raw.sqlite3_config(SQLitePCL.raw.SQLITE_CONFIG_MULTITHREAD);
 
 			// Initialize must run once, after Settings is set; IsInitialized depends only on this
 			// connection.

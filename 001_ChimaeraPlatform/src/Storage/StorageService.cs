@@ -160,7 +160,8 @@ namespace ChimaeraPlatform.Storage
 
 			// Sets SQLite's threading mode before any connection is opened, which SQLite requires
 			// for the setting to take effect.
-			SQLite3.Config(SQLite3.ConfigOption.MultiThread);
+			SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlite3());
+			SQLitePCL.raw.sqlite3_config(SQLitePCL.raw.SQLITE_CONFIG_MULTITHREAD);
 
 			connection = new SQLiteConnection(settings.Path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
 			connection.Trace = settings.Trace;
