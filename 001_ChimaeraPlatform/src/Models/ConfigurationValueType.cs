@@ -11,5 +11,11 @@ namespace ChimaeraPlatform.Models
         Float,
         String,
         Guid,
+
+        // The game's names for the value types.
+        Integer = Int,
+        Number = Float,
+        ImmutableText = String,
+        Address = String,
     }
 }

@@ -30,5 +30,12 @@ namespace ChimaeraPlatform.Models
         /// Default player role. Gives no capabilities.
         /// </summary>
         Player = 0,
+
+        // The game's names for the roles.
+        PrizeAuthor = ContentAdmin,
+        TreatfighterAdmin = ContentAdmin,
+        Admin = ContentAdmin,
+        Master = Administrator,
+        GameAdministrator = Administrator,
     }
 }

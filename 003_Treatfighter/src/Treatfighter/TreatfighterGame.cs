@@ -12,7 +12,6 @@ using ChimaeraPlatform.Internal;
 using ChimaeraPlatform.Models;
 using Treatfighter.Commands;
 using Treatfighter.Utilities;
-using ChimaeraPlatformGUI.Library;
 using TreatFighterCalculator.Models;
 using SQLite;
 
@@ -270,14 +269,14 @@ namespace Treatfighter
                 // ProcessActivities. Here it is recomputed before anything is reversed, so the
                 // database should be in the same state as when that row was stored. A mismatch is
                 // only logged; the reversal still goes ahead.
-                var storedHash = StorageService.Single<DatabaseHash>(block.Height, reversed: true);
+                var storedHash = StorageService.Single<DatabaseHash>(block.Height, includeDeleted: true);
                 if (storedHash.Hash != hash)
                 {
                     Logger.LogError($"DATABASE HASH DOESN'T MATCH {block.Height} {storedHash.Hash} != {hash}");
                 }
                 // The stored hash row for this height is removed, so reprocessing the same height
                 // can insert a fresh row with the same Id.
-                StorageService.Single<DatabaseHash>(block.Height, reversed: true).Destroy();
+                StorageService.Single<DatabaseHash>(block.Height, includeDeleted: true).Destroy();
                 Logger.Log($"[Chimaera] Destroyed database hash {block.Height} Current: {hash}");
             }
 
@@ -307,7 +306,7 @@ namespace Treatfighter
             // This picks out listings removed while processing this block: they were deleted at
             // exactly this height and had not expired as of the previous block's time. The query
             // runs as a reversed load because the rows are no longer live.
-            var unDelistedListings = ChimaeraPlatform.Storage.StorageService.Load<FighterForSale>(ffs => ffs.Expiration >= now && ffs.DeletedHeight == block.Height, reversed: true);
+            var unDelistedListings = ChimaeraPlatform.Storage.StorageService.Load<FighterForSale>(ffs => ffs.Expiration >= now && ffs.DeletedHeight == block.Height, includeDeleted: true);
             // Relisting comes after the activity reversals, so a listing touched by both ends up
             // as it was before the block.
             unDelistedListings.ForEach(l => l.Relist());

@@ -7,7 +7,6 @@ using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;
 using Treatfighter.Commands;
 using Treatfighter.Models;
-using Treatfighter.Resources;
 using Treatfighter.Utilities;
 using Newtonsoft.Json;
 

@@ -7,7 +7,6 @@ using ChimaeraPlatform;
 using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;
 using Treatfighter.Models;
-using Treatfighter.Resources;
 using Treatfighter.Utilities;
 
 namespace TreatFighterCalculator.Models

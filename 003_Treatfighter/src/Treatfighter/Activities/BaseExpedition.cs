@@ -116,7 +116,7 @@ namespace Treatfighter.Activities
         {
             switch (this.State)
             {
-                case ActivityState.Started:
+                case ActivityState.Running:
                     {
                         // do the math
                         int currentBlocks = ChimaeraPlatform.Chimaera.CurrentBlockHeight - this.StartBlock;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ChimaeraPlatform;
-using ChimaeraPlatform.Composition;
 using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;
@@ -146,14 +145,14 @@ public class ExpeditionInstance : BaseExpedition, IResolvable {
 		{
 			Logger.LogError ("[Expedition] Resolving but have no blueprint! " + Id + " " + BlueprintId);
 			State	= ActivityState.Resolved;
-			Save ();
+			this.Save ();
 			return;
 		}
 		if (BaseRewardsTable == null) 
 		{
 			Logger.LogError ("[Expedition] Missing Base Rewards Table on resolve! " + Id + " " + Blueprint.Id + " " + Blueprint.BaseRewardsTableId);
 			State	= ActivityState.Resolved;
-			Save ();
+			this.Save ();
 			return;
 		}
 
@@ -169,14 +168,14 @@ public class ExpeditionInstance : BaseExpedition, IResolvable {
 				Id + " BP: " + Blueprint.Id
 				); 
 			State	= ActivityState.Resolved;
-			Save ();
+			this.Save ();
 			return;
 		}
 			
 
 		// State is saved before the fighter and rewards are written.
 		State	= ActivityState.Resolved;
-		Save ();
+		this.Save ();
 
 		Logger.Log ("[Expedition] Attempting to resolve expedition " + Id + " for " + Fighter.Name + " " +
 			Fighter.Id + " " + BaseRewardsTable.Name + " " + BaseRewardsTable.AuthoredId
@@ -217,7 +216,7 @@ public class ExpeditionInstance : BaseExpedition, IResolvable {
 		rewards.DestroyAll ();
 
 		fighter.Save ();
-		Save ();
+		this.Save ();
 
 		Logger.Log ("[Expedition] Reversing expedition " + Id +
 			". Destroyed " + rewards.Count () + " rewards. " +

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ChimaeraPlatform;
-using ChimaeraPlatform.Commands;
 using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Models;
 using Treatfighter.Commands;

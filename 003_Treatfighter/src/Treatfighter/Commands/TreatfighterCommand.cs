@@ -1,4 +1,3 @@
-using ChimaeraPlatform.Models.Events;
 
 namespace Treatfighter.Commands
 {

@@ -29,7 +29,6 @@ namespace Treatfighter.Interfaces
 
                     break;
                 // use the defined (and stored) OwnedGoody if applied
-                case ActivityState.Finished:
                 case ActivityState.Completed:
                     // Once finished, only the stored AppliedGoody counts, keeping the duration
                     // stable after the fact.

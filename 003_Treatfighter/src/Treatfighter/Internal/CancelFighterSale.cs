@@ -23,7 +23,7 @@ namespace Treatfighter.Internal
             var commandName = "Cancel Fighter Sale";
             var errorMessage = "Could not validate command.";
 
-            this.listing = StorageService.Single<FighterForSale>(this.Message, pending: false, isDeleted: false);
+            this.listing = StorageService.Single<FighterForSale>(this.Message, forcePersistent: true);
 
             if (this.listing is null)
             {
@@ -41,7 +41,7 @@ namespace Treatfighter.Internal
                 Logger.LogWarning($"[{commandName}] {errorMessage}");
                 return false;
             }
-            this.fighter = StorageService.Single<Fighter>(this.listing.FighterId, pending: false, isDeleted: false);
+            this.fighter = StorageService.Single<Fighter>(this.listing.FighterId, forcePersistent: true);
             if (this.fighter is null)
             {
                 errorMessage = $"Fighter ({this.listing.FighterId}) doesn't exist.";
@@ -91,7 +91,7 @@ namespace Treatfighter.Internal
         /// </summary>
         public override void ExecuteUndo()
         {
-            this.listing = StorageService.Single<FighterForSale>(this.Message, isDeleted: true);
+            this.listing = StorageService.Single<FighterForSale>(this.Message, includeDeleted: true);
             if (this.listing == null)
             {
                 Logger.LogWarning($"[CancelFighterSale] Undo failed. No listing was found {this.Message}");

@@ -34,7 +34,7 @@ namespace Treatfighter.Internal
         /// </summary>
         public override bool Validate()
         {
-            this.expedition = StorageService.Single<ExpeditionInstance>(this.Message.ExpeditionId, pending: true);
+            this.expedition = StorageService.Single<ExpeditionInstance>(this.Message.ExpeditionId);
             var commandName = "Claim Expedition Rewards";
             var errorMessage = "Could not validate command.";
             if (this.expedition == null)
@@ -106,7 +106,7 @@ namespace Treatfighter.Internal
         /// </summary>
         public override void ExecuteUndo()
         {
-            this.expedition = StorageService.Single<ExpeditionInstance>(this.Message.ExpeditionId, isDeleted: true);
+            this.expedition = StorageService.Single<ExpeditionInstance>(this.Message.ExpeditionId, includeDeleted: true);
             if (this.expedition == null)
             {
                 Logger.LogWarning($"[ClaimExpeditionRewards] Undo failed. Expedition note found {this.Message.ExpeditionId}");
@@ -144,7 +144,7 @@ namespace Treatfighter.Internal
                 return;
             }
             var fighters = new List<Fighter>() { this.fighter };
-            var rewards = StorageService.Load<ActivityRewardInstance>( r => r.ExpeditionId == this.Message.ExpeditionId && r.PlayerId == this.expedition.PlayerId, isDeleted: true );
+            var rewards = StorageService.Load<ActivityRewardInstance>( r => r.ExpeditionId == this.Message.ExpeditionId && r.PlayerId == this.expedition.PlayerId, includeDeleted: true );
             // Rewards are undone in reverse order of granting, then restored so that they can be
             // claimed again.
             rewards.Reverse().ForEach(r => r.Undo( fighters, RewardSource.Expedition, this.expedition.Id ) );

@@ -4,11 +4,9 @@ using ChimaeraPlatform;
 using ChimaeraPlatform.Storage;
 using ChimaeraPlatform.Models;
 using Newtonsoft.Json;
-using ChimaeraPlatform.Blockchain.Commands;
 using Treatfighter.Models;
 using Treatfighter.Activities;
 using Treatfighter.Commands;
-using ChimaeraPlatform.Blockchain;
 using Treatfighter.Interfaces;
 using TreatFighterCalculator.Models;
 
@@ -117,7 +115,7 @@ namespace Treatfighter.Internal
 
 			// A fighter is needed only when RequiredFighterQuality is above None; otherwise fid is
 			// ignored.
-			if (recipe.RequiredFighterQuality > FighterQuality.None)
+			if (recipe.RequiredFighterQuality > Quality.None)
             {
                 if(Message.FighterId == 0)
                 {
@@ -191,7 +189,7 @@ namespace Treatfighter.Internal
 			// deletion otherwise.
 			fighter?.Delete();
 
-            if (recipe.RequiredFighterQuality > FighterQuality.None)
+            if (recipe.RequiredFighterQuality > Quality.None)
             {
                 // Prestige is recalculated after the fighter is deleted so it no longer counts.
                 TargetPlayer.UpdatePrestige();
@@ -268,7 +266,7 @@ namespace Treatfighter.Internal
 
 			if (recipeInstance.AppliedGoodyId != 0)
 			{
-				var goody = StorageService.Single<TreatFighterCalculator.Models.OwnedGoody>(recipeInstance.AppliedGoodyId, true);//get something deleted
+				var goody = StorageService.Single<global::TreatFighterCalculator.Models.OwnedGoody>(recipeInstance.AppliedGoodyId, true);//get something deleted
 				if (goody.IsDeleted)
                     goody.Restore();
 				goody.UseCount--;
@@ -277,7 +275,7 @@ namespace Treatfighter.Internal
 				recipeInstance.AppliedGoodyId = 0;
 			}
 
-            if (recipe.RequiredFighterQuality > FighterQuality.None)
+            if (recipe.RequiredFighterQuality > Quality.None)
             {
                 // Loaded including deleted rows because ExecuteUpdate deleted this fighter.
                 fighter = StorageService.Single<Fighter>(Message.FighterId, true);

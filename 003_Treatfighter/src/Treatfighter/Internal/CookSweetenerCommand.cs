@@ -209,7 +209,7 @@ namespace Treatfighter.Internal
             TargetPlayer.AwardCrystals(sweetener.CookCost);
             if (sweetener.AppliedGoodyId != 0)
             {
-                OwnedGoody goody = StorageService.Single<OwnedGoody>(sweetener.AppliedGoodyId, undelete: true);
+                OwnedGoody goody = StorageService.Single<OwnedGoody>(sweetener.AppliedGoodyId, includeDeleted: true);
                 if (goody.IsDeleted) goody.Restore();
                 goody.UseCount--;
                 goody.Save();

@@ -19,7 +19,7 @@ namespace Treatfighter.Internal
 
         public override bool Validate()
         {
-            this.fighter = StorageService.Single<Fighter>(this.Message, lazy: false, active: false);
+            this.fighter = StorageService.Single<Fighter>(this.Message, includeDeleted: true);
             string name = "Deconstruct Fighter";
             string message = "Could not validate command.";
             if (this.fighter == null)
@@ -85,7 +85,7 @@ namespace Treatfighter.Internal
         {
             // Undo finds the record by fighter id alone, so it depends on one deconstruction per
             // fighter.
-            var deconstruction = StorageService.Single<Deconstruction>(d => d.FighterId == this.Message, lazy: false, active: false);
+            var deconstruction = StorageService.Single<Deconstruction>(d => d.FighterId == this.Message, includeDeleted: true);
             if (deconstruction == null)
             {
                 Logger.LogWarning($"[DeconstructFighter] Undo failed. Deconstruction for {this.Message} not found");

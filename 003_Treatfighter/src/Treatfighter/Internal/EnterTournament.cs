@@ -4,7 +4,6 @@ using System.Linq;
 using ChimaeraPlatform;
 using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Models;
-using ChimaeraPlatform.Modules;
 using ChimaeraPlatform.Storage;
 using Newtonsoft.Json;
 using Treatfighter.Commands;
@@ -48,7 +47,7 @@ namespace Treatfighter.Internal
             tournament = StorageService.Single<TournamentInstance>(Message.InstanceId);
             // The requested instance is discarded when it is missing, not persistent or of another
             // blueprint; a fallback search runs only when a nonzero instance id was sent.
-            if (tournament == null || !tournament.IsPersistent() || tournament.TournamentBlueprintId != Message.BlueprintId)
+            if (tournament == null || !StorageService.IsPersistent(tournament) || tournament.TournamentBlueprintId != Message.BlueprintId)
             {
                 if (Message.InstanceId != 0)
                 {
@@ -73,7 +72,7 @@ namespace Treatfighter.Internal
                 // A full or already started instance is swapped for another one of this blueprint
                 // that is not yet running; tournament may end up null, in which case execution
                 // creates one.
-                if (tournament.OpenSlots == 0 || tournament.State > ActivityState.Active)
+                if (tournament.OpenSlots == 0 || tournament.State > ActivityState.OpenForJoining)
                 {
                     tournament = StorageService.Single<TournamentInstance>(
                         t => t.TournamentBlueprintId == Message.BlueprintId && t.State < ActivityState.Running);
@@ -141,7 +140,7 @@ namespace Treatfighter.Internal
             // This blueprint may only be joined while the player's tutorial state has not passed
             // JoinedTournament.
             if (blueprint.AuthoredId == new Guid("cbd2e78a-37ce-b864-793d-8dd27788a774") &&
-                TargetPlayer.GetInventory().FTUEState > FTUEState.JoinedTournament)
+                TargetPlayer.GetInventory().FTUEState > FTUEState.JoinFirstTournament)
             {
                 msg = "Can't join FTUE tournament again!";
                 SendCommandError(source, msg);
@@ -194,7 +193,7 @@ namespace Treatfighter.Internal
         public override void ExecutePending()
         {
             
-            if (!(tournament != null && tournament.OpenSlots != 0) || tournament.State > ActivityState.Active)
+            if (!(tournament != null && tournament.OpenSlots != 0) || tournament.State > ActivityState.OpenForJoining)
             {
                 var ts = StorageService.Load<TournamentInstance>(
                     t => t.TournamentBlueprintId == Message.BlueprintId &&
@@ -207,7 +206,7 @@ namespace Treatfighter.Internal
                     tournament = new TournamentInstance
                     {
                         TournamentBlueprintId = blueprint.Id,
-                        State = ActivityState.Active
+                        State = ActivityState.OpenForJoining
                     };
                     tournament.Insert();
                     Logger.Log($"[EnterTournament] Created new Tournament Instance: {tournament.Name}({tournament.Id})");
@@ -232,7 +231,7 @@ namespace Treatfighter.Internal
         /// </summary>
         public override void ExecuteUpdate()
         {
-            if (!(tournament != null && tournament.OpenSlots != 0) || tournament.State > ActivityState.Active)
+            if (!(tournament != null && tournament.OpenSlots != 0) || tournament.State > ActivityState.OpenForJoining)
             {
                 var ts = StorageService.Load<TournamentInstance>(
                     t => t.TournamentBlueprintId == Message.BlueprintId &&
@@ -243,7 +242,7 @@ namespace Treatfighter.Internal
                     tournament = new TournamentInstance
                     {
                         TournamentBlueprintId = blueprint.Id,
-                        State = ActivityState.Active
+                        State = ActivityState.OpenForJoining
                     };
                     tournament.Insert();
                     Logger.Log($"[EnterTournament] Created new Tournament Instance: {tournament.Name}({tournament.Id})");
@@ -364,7 +363,7 @@ namespace Treatfighter.Internal
                 f.TournamentInstanceId = 0;
                 f.Status = FighterStatus.Available;
             }).SaveAll();
-            // An instance left with no fighters is destroyed; a running one goes back to Active
+            // An instance left with no fighters is destroyed; a running one goes back to open
             // with StartBlock 0 so that it can fill again.
             if (tournament.Fighters.Count() == 0)
             {
@@ -372,7 +371,7 @@ namespace Treatfighter.Internal
             }
             else if (tournament.State == ActivityState.Running)
             {
-                tournament.State = ActivityState.Active;
+                tournament.State = ActivityState.OpenForJoining;
                 tournament.StartBlock = 0;
                 tournament.Save();
             }

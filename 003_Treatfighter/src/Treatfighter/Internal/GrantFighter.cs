@@ -51,7 +51,7 @@ namespace Treatfighter.Internal
 
                 case true:
                     // Looks the recipe up by AuthoredId, not by its storage Id.
-                    this.recipe = StorageService.Single<Recipe>(r => r.AuthoredId == this.Message.RecipeId, lazy: false, active: false);
+                    this.recipe = StorageService.Single<Recipe>(r => r.AuthoredId == this.Message.RecipeId, includeDeleted: true);
                     if (this.recipe == null)
                     {
                         message = $"Recipe {this.Message.RecipeId} doesn't exist.";
@@ -60,7 +60,7 @@ namespace Treatfighter.Internal
                         return false;
                     }
 
-                    this.targetInventory = StorageService.Single<TreatfighterPlayerInventory>(inventoryId, lazy: false, active: false);
+                    this.targetInventory = StorageService.Single<TreatfighterPlayerInventory>(inventoryId, includeDeleted: true);
                     if (this.targetInventory == null)
                     {
                         message = $"Player {inventoryId} doesn't exist.";
@@ -107,9 +107,7 @@ namespace Treatfighter.Internal
 
             // The new fighter changes the roster, so the target's prestige is recomputed.
             StorageService.Single<ChimaeraPlayer>(
-                inventoryId, 
-                lazy: false, 
-                active: false)
+                inventoryId, includeDeleted: true)
                 .UpdatePrestige();
 
             Logger.Log($"[GrantFighter] Granted fighter {fighter.Id} to {this.TargetPlayer.Id}");
@@ -124,7 +122,7 @@ namespace Treatfighter.Internal
                 inventoryId = $"p/{this.Message.AccountId}";
 
             // Undo can run without Validate, so the recipe is loaded again here.
-            this.recipe = StorageService.Single<Recipe>(r => r.AuthoredId == this.Message.RecipeId, lazy: false, active: false);
+            this.recipe = StorageService.Single<Recipe>(r => r.AuthoredId == this.Message.RecipeId, includeDeleted: true);
             if (this.recipe == null)
             {
                 message = $"Recipe {this.Message.RecipeId} doesn't exist.";
@@ -139,7 +137,7 @@ namespace Treatfighter.Internal
                 c => c.RecipeId == this.recipe.Id &&
                 c.InventoryId == inventoryId &&
                 c.DeletedHeight == Chimaera.CurrentBlockHeight &&
-                c.Index == this.Index, lazy: true, active: false);
+                c.Index == this.Index, includeDeleted: true);
             if (breadcrumb == null)
             {
                 message = $"Breadcrumb for {this.Message.RecipeId} doesn't exist.";
@@ -153,9 +151,7 @@ namespace Treatfighter.Internal
             breadcrumb.Destroy();
 
             StorageService.Single<ChimaeraPlayer>(
-                inventoryId, 
-                lazy: false, 
-                active: false)
+                inventoryId, includeDeleted: true)
                 .UpdatePrestige();
 
             Logger.Log($"[GrantFighter] Undo grant {recipe} {this.Message.RecipeId}");

@@ -24,7 +24,7 @@ namespace Treatfighter.Internal
             inventory = TargetPlayer.GetInventory();
             // Negative steps are refused and the result may not pass TotalStates; landing exactly
             // on it is allowed.
-            if (Message < 0 || inventory.FTUEState + Message > FTUEState.TotalStates)
+            if (Message < 0 || inventory.FTUEState + Message > FTUEState.Completed)
             {
                 message = $"Invalid state {inventory.FTUEState} {Message}";
                 SendCommandError(name, message);
@@ -55,7 +55,7 @@ namespace Treatfighter.Internal
 
             inventory = TargetPlayer.GetInventory();
             // Undo refuses to go below PlayerInitialized and leaves the state unchanged.
-            if (inventory.FTUEState - Message < FTUEState.PlayerInitialized)
+            if (inventory.FTUEState - Message < FTUEState.Intro)
             {
                 message = $"Invalid state {inventory.FTUEState} {Message}";
                 SendCommandError(name, message);

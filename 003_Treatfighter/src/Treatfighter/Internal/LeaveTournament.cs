@@ -26,7 +26,7 @@ namespace Treatfighter.Internal
         {
             // Only a tournament that is already persisted and not deleted qualifies, so one
             // created in the same unconfirmed batch is not found here.
-            this.tournament = StorageService.Single<TournamentInstance>(this.Message, pending: false, isDeleted: false);
+            this.tournament = StorageService.Single<TournamentInstance>(this.Message, forcePersistent: true);
             if (this.tournament is null)
             {
                 // Try to get missing tournament
@@ -34,13 +34,13 @@ namespace Treatfighter.Internal
                                                     .Select(f => f.TournamentInstanceId).Distinct();
                 // Keeps only tournaments that still exist and have open slots. The query is
                 // deferred, so each later enumeration repeats these lookups.
-                suggestedIds = suggestedIds.Where(tid => StorageService.Single<TournamentInstance>(tid, pending: false, isDeleted: false)?.OpenSlots > 0);
+                suggestedIds = suggestedIds.Where(tid => StorageService.Single<TournamentInstance>(tid, forcePersistent: true)?.OpenSlots > 0);
                 // A fallback tournament is picked only when exactly one candidate matches. With
                 // zero or several candidates it stays null.
                 if (suggestedIds.Count() == 1)
                 {
 
-                    this.tournament = StorageService.Single<TournamentInstance>(suggestedIds.ToList()[0], pending: false, isDeleted: false);
+                    this.tournament = StorageService.Single<TournamentInstance>(suggestedIds.ToList()[0], forcePersistent: true);
                 }
             }
 
@@ -51,7 +51,7 @@ namespace Treatfighter.Internal
 
             // This lookup by the message id replaces whatever the fallback above found, so the
             // tournament that is checked is always the one named in the message.
-            this.tournament = StorageService.Single<TournamentInstance>(this.Message, pending: false, isDeleted: false);
+            this.tournament = StorageService.Single<TournamentInstance>(this.Message, forcePersistent: true);
             if (this.tournament is null)
             {
                 errorMessage = $"Tournament id {this.Message} does not exist.";
@@ -151,7 +151,7 @@ namespace Treatfighter.Internal
             var crumbs = StorageService.Load<LeftTournamentBreadcrumb>(c => c.SuggestedTournamentId == this.Message &&
                                                                             c.PlayerId == this.TargetPlayer.Id &&
                                                                             c.DeletedHeight == Chimaera.CurrentBlockHeight &&
-                                                                            c.Index == this.Index, isDeleted: true).ToList();
+                                                                            c.Index == this.Index, includeDeleted: true).ToList();
             if (crumbs.Count() == 0)
             {
                 Logger.LogWarning($"[LeaveTournament] Undo failed. Tournament {this.Message} not found.");
@@ -166,7 +166,7 @@ namespace Treatfighter.Internal
                 return;
             }
 
-            this.tournament = StorageService.Single<TournamentInstance>(tid, isDeleted: true);
+            this.tournament = StorageService.Single<TournamentInstance>(tid, includeDeleted: true);
             if (this.tournament.IsDeleted) this.tournament.Restore();
 
             // Get Fighter

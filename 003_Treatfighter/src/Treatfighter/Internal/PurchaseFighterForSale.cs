@@ -137,7 +137,7 @@ namespace Treatfighter.Internal
                 Logger.LogWarning($"[PurchaseFighterForSale] Undo failed. Fighter {listing.FighterId} not owned by {TargetPlayer}");
                 return;
             }
-            var sold = StorageService.Single<SoldFighter>(s => s.FighterForSaleId == listing.Id, undelete: true);
+            var sold = StorageService.Single<SoldFighter>(s => s.FighterForSaleId == listing.Id, includeDeleted: true);
             if (sold == null)
             {
                 Logger.LogWarning($"[PurchaseFighterForSale] Undo failed. No SoldFighter found!");

@@ -1,7 +1,6 @@
 using System;
 using ChimaeraPlatform.Models;
 using ChimaeraPlatform;
-using ChimaeraPlatform.Blockchain;
 using ChimaeraPlatform.Storage;
 using Treatfighter.Models;
 using Treatfighter.Activities;

@@ -171,7 +171,7 @@ namespace Treatfighter.Internal
 			// up, so it is loaded including deleted rows, restored, and given back one use.
 			if (expedition.AppliedGoodyId != 0)
 			{
-				var goody = StorageService.Single<TreatFighterCalculator.Models.OwnedGoody>(expedition.AppliedGoodyId, true);//get something deleted
+				var goody = StorageService.Single<global::TreatFighterCalculator.Models.OwnedGoody>(expedition.AppliedGoodyId, true);//get something deleted
 				if (goody.IsDeleted)
 					goody.Restore();
 				goody.UseCount--;

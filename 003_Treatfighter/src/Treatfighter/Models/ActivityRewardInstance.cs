@@ -29,7 +29,7 @@ namespace Treatfighter.Models
 		
 		public ExpeditionInstance Expedition => StorageService.Single<ExpeditionInstance>(ExpeditionId);
 		public ChimaeraPlayer Player => StorageService.Single<ChimaeraPlayer>(PlayerId);
-		public ActivityReward Reward => StorageService.Single<ActivityReward>(RewardId, load: true);
+		public ActivityReward Reward => StorageService.Single<ActivityReward>(RewardId);
 		public TournamentInstance Tournament => StorageService.Single<TournamentInstance>(TournamentId);
 
 		// Recipe instance created for recipe rewards
@@ -86,7 +86,7 @@ namespace Treatfighter.Models
 				case RewardType.Move:
 					// Unlike the Animation and Armor cases, a null fighters throws here. Each row
 					// records source and source id so Undo can find exactly these rows later.
-					StorageService.InsertAll(fighters.Select(f => new MoveInstance
+					IStorableExtensions.InsertAll(fighters.Select(f => new MoveInstance
 					{
 						FighterId = f.Id,
 						MoveId = this.MoveId,
@@ -98,7 +98,7 @@ namespace Treatfighter.Models
 					break;
 				case RewardType.Animation:
 					if (fighters == null) return;
-					StorageService.InsertAll(fighters.Select(f => new FighterAnimation
+					IStorableExtensions.InsertAll(fighters.Select(f => new FighterAnimation
 					{
 						FighterId = f.Id,
 						AnimationId = this.AnimationId,
@@ -182,7 +182,7 @@ namespace Treatfighter.Models
 					}
 					IEnumerable<MoveInstance> removedMoves = StorageService.Load<MoveInstance>(m =>
 						fighterIds.Contains(m.FighterId) && m.MoveId == MoveId && m.RewardSource == source && m.RewardSourceId == rewardSourceId);
-					StorageService.DestroyAll(removedMoves, permanent: false);
+					IStorableExtensions.DestroyAll(removedMoves, forcePersistent: false);
 					break;
 				case RewardType.Animation:
 					var fighIds = fighters?.Select(f => f.Id).ToList();
@@ -192,7 +192,7 @@ namespace Treatfighter.Models
 					}
 					IEnumerable<FighterAnimation> removedAnims = StorageService.Load<FighterAnimation>(a =>
 						fighIds.Contains(a.FighterId) && a.AnimationId == AnimationId && a.RewardSource == source && a.RewardSourceId == rewardSourceId);
-					StorageService.DestroyAll(removedAnims, permanent: false);
+					IStorableExtensions.DestroyAll(removedAnims, forcePersistent: false);
 					
 					break;
 				case RewardType.Armor:
@@ -201,13 +201,13 @@ namespace Treatfighter.Models
 					{
 						// Remove the armor granted by this source
 						var armor = StorageService.Single<ArmorPiece>(a => a.ArmorType == this.ArmorType && a.FighterId == fighter.Id
-							&& a.RewardSource == source && a.RewardSourceId == rewardSourceId, load: false);
+							&& a.RewardSource == source && a.RewardSourceId == rewardSourceId);
 						if (armor != null)
 						{
-							armor.Destroy(permanent: false);
+							armor.Destroy(forcePersistent: false);
 						}
 						// Restore the most recently deleted armor in that slot
-						IEnumerable<ArmorPiece> del = StorageService.Load<ArmorPiece>(a => a.ArmorType == this.ArmorType && a.FighterId == fighter.Id, filter: false);
+						IEnumerable<ArmorPiece> del = StorageService.Load<ArmorPiece>(a => a.ArmorType == this.ArmorType && a.FighterId == fighter.Id, includeDeleted: true);
 						// With several pieces deleted at the same height, the first one returned
 						// wins.
 						armor = del.Where(aa => aa.DeletedHeight == del.Max(a => a.DeletedHeight)).FirstOrDefault();
@@ -234,15 +234,15 @@ namespace Treatfighter.Models
 				// The recipe is read before the instance is destroyed so its moves and the recipe
 				// can still be reached.
 				var recipe = instance.Recipe;
-				instance.Destroy(permanent: false);
-				recipe.Moves.DestroyAll(permanent: false);
-				recipe.Destroy(permanent: false);
+				instance.Destroy(forcePersistent: false);
+				recipe.Moves.DestroyAll(forcePersistent: false);
+				recipe.Destroy(forcePersistent: false);
 			}
 			else if (Type == RewardType.CraftedRecipe)
 			{
 				var instance = StorageService.Single<RecipeInstance>(GeneratedRecipeId);
 				// Only the instance goes; a crafted recipe's definition is shared and kept.
-				instance.Destroy(permanent: false);
+				instance.Destroy(forcePersistent: false);
 			}
 		}
 	}

@@ -1,17 +1,13 @@
 using System;
 using ChimaeraPlatform;
-using ChimaeraPlatform.Commands;
 using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Models;
-using ChimaeraPlatform.Records;
 using ChimaeraPlatform.Storage;
 using Newtonsoft.Json;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 using Treatfighter.Commands;
 using Treatfighter.Interfaces;
-using Treatfighter.Models.Managers;
-using Treatfighter.Resources;
 using Treatfighter.Utilities;
 
 namespace Treatfighter.Models

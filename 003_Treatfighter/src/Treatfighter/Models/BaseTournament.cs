@@ -4,7 +4,6 @@ namespace Treatfighter.Models
     using System.Collections.Generic;
     using System.Linq;
     using Newtonsoft.Json;
-    using Chimaera.Bitcoin;
     using TreatFighterCalculator;
     using TreatFighterCalculator.Models;
     using SQLite;
@@ -90,8 +89,7 @@ namespace Treatfighter.Models
                 // for repeated loads.
                 return StorageService.Load<ActivityRewardInstance>((ar) =>
                         ar.TournamentId == this.Id &&
-                        ar.PlayerId == ChimaeraPlayer.Current.Id,
-                        lazy: false);
+                        ar.PlayerId == ChimaeraPlayer.Current.Id);
             }
         }
 
@@ -107,8 +105,7 @@ namespace Treatfighter.Models
                 var results =
                     StorageService.Load<MatchResult>(
                         r => r.TournamentInstanceId == this.Id &&
-                        r.PlayerId == currentPlayerId,
-                        lazy: false);
+                        r.PlayerId == currentPlayerId);
 
                 // Keyed by fighter id so several matches of the same fighter add into one entry.
                 var updatedResults = new Dictionary<int, TournamentFighterResult>();

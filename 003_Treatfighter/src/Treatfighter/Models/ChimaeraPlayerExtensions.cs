@@ -20,7 +20,7 @@ namespace Treatfighter.Models
             this ChimaeraPlayer player) => TreatfighterGame.GuaranteeInventoryExists(player);
 
         public static IEnumerable<MatchResult> GetMatchResults(
-            this ChimaeraPlayer player) => StorageService.Load<MatchResult>(r => r.PlayerId == player.Id, lazy: false);
+            this ChimaeraPlayer player) => StorageService.Load<MatchResult>(r => r.PlayerId == player.Id);
 
         public static int GetTournamentWinCount(this ChimaeraPlayer player) =>
             player.GetInventory().TournamentsWon;

@@ -1,7 +1,6 @@
 using System;
 using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;
-using ChimaeraPlatform.Utility;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 using Treatfighter.Models;

@@ -1,5 +1,4 @@
 using ChimaeraPlatform;
-using ChimaeraPlatform.Commands;
 using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;

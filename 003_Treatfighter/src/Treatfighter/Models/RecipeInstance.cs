@@ -1,6 +1,5 @@
 using ChimaeraPlatform;
 using ChimaeraPlatform.Activities;
-using ChimaeraPlatform.Commands;
 using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;

@@ -17,7 +17,7 @@ namespace Treatfighter.Models
 		[ForeignKey(typeof(FighterForSale))] public int FighterForSaleId { get; set; }
 		[ForeignKey(typeof(TreatfighterPlayerInventory))] public string InventoryId { get; set; }
 		public bool Viewed { get; set; }
-		[Ignore] public FighterForSale FighterForSale => StorageService.Single<FighterForSale>(FighterForSaleId, load: true);
+		[Ignore] public FighterForSale FighterForSale => StorageService.Single<FighterForSale>(FighterForSaleId);
 		/// <summary>
 		/// Persists immediately, so calling it again only rewrites the same row.
 		/// </summary>

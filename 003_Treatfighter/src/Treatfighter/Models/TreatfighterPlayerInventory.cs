@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ChimaeraPlatform;
+using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;
 using SQLite;
@@ -50,7 +51,7 @@ namespace Treatfighter.Models
 		/// </summary>
 		public IEnumerable<Fighter> Fighters { get => StorageService.Load<Fighter>(f => f.InventoryId == Id); }
 		public IEnumerable<RecipeInstance> Recipes { get => StorageService.Load<RecipeInstance>(c => c.InventoryId == Id); }
-		public IEnumerable<RecipeInstance> CookedRecipes { get => StorageService.Load<RecipeInstance>(c => c.InventoryId == Id && c.State == RecipeInstanceState.Cooked); }
+		public IEnumerable<RecipeInstance> CookedRecipes { get => StorageService.Load<RecipeInstance>(c => c.InventoryId == Id && c.State == ActivityState.Cooked); }
 		public IEnumerable<CandyInstance> Candy { get => StorageService.Load<CandyInstance>(c => c.InventoryId == Id); }
 		public IEnumerable<OwnedGoody> Goodies { get => StorageService.Load<OwnedGoody>(g => g.InventoryId == Id); }
 
@@ -75,7 +76,7 @@ namespace Treatfighter.Models
 				slots -= this.Fighters.Count(); //remove current count
 				// Recipe instances in any state after Saved count against roster slots, since each
 				// becomes a fighter; the result can go negative if slots shrink.
-				slots -= StorageService.Load<RecipeInstance>(r => r.InventoryId == Id && r.State > RecipeInstanceState.Saved).Count(); //subtract recipes that are in progress
+				slots -= StorageService.Load<RecipeInstance>(r => r.InventoryId == Id && r.State > ActivityState.None).Count(); //subtract recipes that are in progress
                 return slots;
 			}
 		}
@@ -217,7 +218,7 @@ namespace Treatfighter.Models
 		/// </summary>
 		public bool IsRecipeLimit => this.Recipes.Count() >= RecipeSlots;
 		public IEnumerable<SweetenerInstance> Sweeteners => StorageService.Load<SweetenerInstance>(s => s.InventoryId == Id);
-		public IEnumerable<SweetenerInstance> CookedSweeteners => StorageService.Load<SweetenerInstance>(s => s.InventoryId == Id && s.State == SweetenerState.Cooked);
+		public IEnumerable<SweetenerInstance> CookedSweeteners => StorageService.Load<SweetenerInstance>(s => s.InventoryId == Id && s.State == ActivityState.Cooked);
 
 		internal void Initialize()
         {   

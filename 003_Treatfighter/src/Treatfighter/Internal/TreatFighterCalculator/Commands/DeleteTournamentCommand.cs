@@ -3,6 +3,7 @@ using System.Linq;
 
 using ChimaeraPlatform;
 using ChimaeraPlatform.Activities;
+using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Storage;
 using Treatfighter.Commands;
 using Treatfighter.Models;

@@ -1,7 +1,6 @@
 using System;
 using ChimaeraPlatform;
 using ChimaeraPlatform.Models;
-using ChimaeraPlatform.Models.Requests;
 using ChimaeraPlatform.Storage;
 using Treatfighter.Commands;
 using TreatFighterCalculator.Models;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ChimaeraPlatform;
 using ChimaeraPlatform.Models;
-using ChimaeraPlatform.Models.Requests;
 using ChimaeraPlatform.Storage;
 using Treatfighter.Commands;
 using TreatFighterCalculator.Models;
