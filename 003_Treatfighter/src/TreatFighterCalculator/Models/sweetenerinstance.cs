@@ -201,9 +201,7 @@ namespace TreatFighterCalculator.Models
                 return;
             }
 
-            // Checks crystals against the configured "SweetenerCookCost", not this blueprint's
-            // CookCost.
-            if (playersInventory.Crystals < TreatfighterGame.StateInternal.GetConfigurationValue<int>("SweetenerCookCost"))
+            if (playersInventory.Crystals < this.CookCost)
             {
                 Logger.LogWarning("[CookSweetener] Player didn't have enough Crystals.");
                 return;

@@ -42,6 +42,7 @@ namespace Treatfighter.Activities
         /// <summary>
         /// The base rewards of the  Expedition
         /// </summary>
+        [SQLite.Ignore]
         public override ActivityRewardsTable BaseRewardsTable { get; set; }
 
         /// <summary>

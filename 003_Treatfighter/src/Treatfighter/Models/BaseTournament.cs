@@ -36,8 +36,10 @@ namespace Treatfighter.Models
 
         public virtual int WinnerRollCount { get; set; }
 
+        [SQLite.Ignore]
         public override ActivityRewardsTable BaseRewardsTable { get; set; }
 
+        [SQLite.Ignore]
         public virtual ActivityRewardsTable WinnerRewardsTable { get; set; }
 
         public virtual int JoinCost { get; set; }

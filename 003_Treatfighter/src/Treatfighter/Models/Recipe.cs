@@ -107,7 +107,7 @@ namespace Treatfighter.Models
                 case Quality.Epic:
                     return TreatfighterGame.StateInternal.GetConfigurationValue<int>("EpicRecipeCookCost");
                 default:
-                    return TreatfighterGame.StateInternal.GetConfigurationValue<int>("CommonCookCost");
+                    return TreatfighterGame.StateInternal.GetConfigurationValue<int>("CommonRecipeCookCost");
                 }
             }
         }

@@ -263,7 +263,7 @@ namespace Treatfighter.Models
                 ReverseCooking(player, playerInv);
                 return;
             }
-            Fighter fighter = Fighter.CreateFromRecipeInstance(this);
+            Fighter fighter = Fighter.CreateFromRecipeInstance(this, false);
             this.CreatedFighterId = fighter.Id;
             Logger.Log($"[ResolveCookRecipe] Created fighter: {fighter}");
             player.UpdatePrestige();

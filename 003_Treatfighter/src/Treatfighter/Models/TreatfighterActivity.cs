@@ -12,6 +12,7 @@ namespace Treatfighter.Models
     /// </summary>
     public abstract class  TreatfighterActivity : Activity, ITreatfighterActivity
     {
+        [Ignore]
         public abstract ActivityRewardsTable BaseRewardsTable { get; set; }
         
         public virtual int BaseRollCount { get; set; }

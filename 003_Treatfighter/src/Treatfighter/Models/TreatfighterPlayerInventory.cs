@@ -294,11 +294,10 @@ namespace Treatfighter.Models
 			foreach (var goodyId in goodyIds)
 			{
 				var goody = StorageService.Single<Goody>(g => g.AuthoredId == goodyId);
-				// GoodyId is fixed at 1 and does not depend on the goody looked up above.
 				var ownedGoody = new OwnedGoody()
 				{
 					InventoryId = Id,
-					GoodyId = 1
+					GoodyId = goody.Id
 					
 				};
 				ownedGoody.Insert();
