@@ -18,10 +18,9 @@ namespace Treatfighter.Interfaces
             Func<Goody, int> getReducedDuration = (g) => (int)(baseDuration * g.ReductionPercent);
             switch (resolvableActivity.State)
             {
-                // apply goodies on all states before completeness
+                // apply goodies before the activity runs
                 case ActivityState.Pending:
-                case ActivityState.Active:
-                    // Before completion the goody is looked up live, so a newly applicable one
+                    // Before it runs the goody is looked up live, so a newly applicable one
                     // still changes the result.
                     OwnedGoody appliedGoody = resolvableActivity.GetApplicableGoody();
                     if (appliedGoody != null)
@@ -29,9 +28,10 @@ namespace Treatfighter.Interfaces
 
                     break;
                 // use the defined (and stored) OwnedGoody if applied
+                case ActivityState.Active:
                 case ActivityState.Completed:
-                    // Once finished, only the stored AppliedGoody counts, keeping the duration
-                    // stable after the fact.
+                    // Once running, only the stored AppliedGoody counts, keeping the duration
+                    // the same on every client and stable after the fact.
                     appliedGoody = resolvableActivity.AppliedGoody;
                     if(appliedGoody != null)
                         return getReducedDuration(appliedGoody.Goody);

@@ -228,7 +228,7 @@ namespace Treatfighter.Models
                 Logger.LogWarning("[CookRecipe] Player didn't have enough Crystals.");
                 return;
             }
-            if (fighter == null && Recipe.RequiredFighterQuality != Quality.Common) {
+            if (fighter == null && Recipe.RequiredFighterQuality > Quality.None) {
                 Logger.LogWarning("[CookRecipe] A fighter is required!");
                 return;
             }
