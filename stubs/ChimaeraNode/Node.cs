@@ -89,21 +89,30 @@ namespace ChimaeraNode
         /// <summary>Writes the cookie, binds the ZMQ publisher, listens for RPC and starts the mining timer if asked.</summary>
         public void Start()
         {
-            Directory.CreateDirectory(dataDir);
-            cookie = "__cookie__:" + RandomHex(32);
-            File.WriteAllText(CookiePath, cookie);
+            try
+            {
+                listener = new HttpListener();
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var serving = listener;
+                new Thread(() => Serve(serving)) { IsBackground = true, Name = "ChimaeraNode RPC" }.Start();
 
-            var socket = new PublisherSocket();
-            socket.Bind(zmqAddress);
-            outbox = new BlockingCollection<byte[][]>();
-            publisherThread = new Thread(() => RunPublisher(socket, outbox)) { IsBackground = true, Name = "ChimaeraNode ZMQ" };
-            publisherThread.Start();
+                var socket = new PublisherSocket();
+                try { socket.Bind(zmqAddress); }
+                catch { socket.Dispose(); throw; }
+                outbox = new BlockingCollection<byte[][]>();
+                publisherThread = new Thread(() => RunPublisher(socket, outbox)) { IsBackground = true, Name = "ChimaeraNode ZMQ" };
+                publisherThread.Start();
 
-            listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            var serving = listener;
-            new Thread(() => Serve(serving)) { IsBackground = true, Name = "ChimaeraNode RPC" }.Start();
+                Directory.CreateDirectory(dataDir);
+                cookie = "__cookie__:" + RandomHex(32);
+                File.WriteAllText(CookiePath, cookie);
+            }
+            catch
+            {
+                Stop();
+                throw;
+            }
 
             if (mineInterval > 0)
                 timer = new Timer(_ => Mine(1), null, TimeSpan.FromSeconds(mineInterval), TimeSpan.FromSeconds(mineInterval));
@@ -520,6 +529,9 @@ namespace ChimaeraNode
                 }
 
                 var bytes = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
+                // A fresh connection per call: on a reused one, Mono's client (Expect: 100-continue) and the
+                // listener wait ~40 ms on each other (Nagle and delayed ACK).
+                context.Response.KeepAlive = false;
                 context.Response.ContentType = "application/json";
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
