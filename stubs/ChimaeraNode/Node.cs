@@ -91,6 +91,10 @@ namespace ChimaeraNode
         {
             try
             {
+                Directory.CreateDirectory(dataDir);
+                cookie = "__cookie__:" + RandomHex(32);
+                File.WriteAllText(CookiePath, cookie);
+
                 listener = new HttpListener();
                 listener.Prefixes.Add($"http://127.0.0.1:{port}/");
                 listener.Start();
@@ -103,10 +107,6 @@ namespace ChimaeraNode
                 outbox = new BlockingCollection<byte[][]>();
                 publisherThread = new Thread(() => RunPublisher(socket, outbox)) { IsBackground = true, Name = "ChimaeraNode ZMQ" };
                 publisherThread.Start();
-
-                Directory.CreateDirectory(dataDir);
-                cookie = "__cookie__:" + RandomHex(32);
-                File.WriteAllText(CookiePath, cookie);
             }
             catch
             {

@@ -19,7 +19,7 @@ usage: mono ChimaeraNode.exe --datadir DIR [--port 18443] [--zmq tcp://127.0.0.1
   --user/--password RPC credentials accepted beside the cookie
   --mine-interval   mine one block every SECONDS (reward to the default wallet); 0 = only on 'generate'
   --initial-blocks  blocks mined at start (reward to the default wallet) on top of the genesis block (height 0)
-Stops on Ctrl-C.";
+Stops on Ctrl-C (SIGINT from a terminal); 'kill' ends it at once, leaving a .cookie that the next start replaces.";
 
         public static int Main(string[] args)
         {
