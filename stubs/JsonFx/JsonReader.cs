@@ -1,6 +1,4 @@
-// Stand-in for JsonFx: JsonReader.Deserialize(string) on Newtonsoft.Json, giving what JsonFx gave: objects as
-// Dictionary<string, object>, arrays as arrays (typed when all items share a type, else object[]), whole
-// numbers as int (long, decimal when larger), other numbers as double, strings never read as dates.
+// Stand-in for JsonFx: JsonReader.Deserialize on Newtonsoft.Json, read back as JsonFx did (Dictionary<string, object>, typed arrays, int).
 using System;
 using System.Collections.Generic;
 using System.IO;

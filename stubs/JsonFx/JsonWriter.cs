@@ -1,5 +1,4 @@
-// Stand-in for JsonFx: JsonWriter.Serialize(object) on Newtonsoft.Json, writing as JsonFx did: compact, enums as
-// their names, floating-point numbers in round-trip form without a forced ".0", NaN and infinities as null.
+// Stand-in for JsonFx: JsonWriter.Serialize on Newtonsoft.Json, written as JsonFx did (compact, enum names, round-trip floats).
 using System;
 using System.Globalization;
 using Newtonsoft.Json;

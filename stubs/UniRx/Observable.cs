@@ -1,5 +1,4 @@
-// Stand-in for UniRx: the operators the client calls, handed on to System.Reactive.
-// Subscribe(Action<T>) comes from System.Reactive itself (System.ObservableExtensions).
+// Stand-in for UniRx: the operators the client calls, handed on to System.Reactive (Subscribe(Action) is System.Reactive's own).
 using System;
 
 namespace UniRx

@@ -1,5 +1,4 @@
-// Stand-in for UniRx: ReactiveProperty<T> on System.Reactive. Subscribers get the current value at once and
-// every later value that differs from the one before.
+// Stand-in for UniRx: ReactiveProperty<T> on System.Reactive; subscribers get the current value, then each later distinct one.
 using System;
 using System.Collections.Generic;
 using System.Reactive.Subjects;

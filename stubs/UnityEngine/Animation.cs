@@ -1,5 +1,4 @@
-// Stand-in for Unity's engine: animation types. Nothing animates: Animator keeps the parameter values set on it;
-// AnimationCurve and Gradient evaluate for real.
+// Stand-in for Unity's engine: animation types; Animator only keeps its parameter values, AnimationCurve and Gradient evaluate.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Component, Behaviour and MonoBehaviour (messages and coroutines run by EngineLoop).
+// Stand-in for Unity's engine: Component, Behaviour and MonoBehaviour (messages and coroutines are run by EngineLoop).
 using System;
 using System.Collections;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: coroutines and yield instructions (run by EngineLoop each frame).
+// Stand-in for Unity's engine: coroutines and yield instructions (resumed by EngineLoop in their frame phase).
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
-// Stand-in for Unity's engine: EngineLoop is the stand-in's host entry. The host calls Step() once per frame
-// (FixedUpdate, Update, coroutines, LateUpdate, end-of-frame coroutines, pending destroys) and Quit() at the end.
+// Stand-in for Unity's engine: EngineLoop is the stand-in's host entry; the host calls Step() once per frame and Quit() at the end.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -19,7 +18,7 @@ namespace UnityEngine
         private static readonly List<Object> destroyQueue = new List<Object>();
         private static readonly ConcurrentDictionary<string, MethodInfo> messageCache = new ConcurrentDictionary<string, MethodInfo>();
         private static readonly Stopwatch clock = Stopwatch.StartNew();
-        private static Thread mainThread = Thread.CurrentThread;
+        private static Thread mainThread;
         private static double lastFrameStart = -1;
         private static bool quitRequested;
         private static bool hasQuit;
@@ -78,7 +77,7 @@ namespace UnityEngine
 
         internal static void RequestQuit() => quitRequested = true;
 
-        internal static bool IsMainThread => Thread.CurrentThread == mainThread;
+        internal static bool IsMainThread => mainThread == null || Thread.CurrentThread == mainThread;
 
         private static void Throttle()
         {
@@ -92,7 +91,11 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> AllGameObjects() => gameObjects.ToArray();
 
-        internal static void Register(GameObject go) => gameObjects.Add(go);
+        internal static void Register(GameObject go)
+        {
+            if (mainThread == null) mainThread = Thread.CurrentThread;
+            gameObjects.Add(go);
+        }
 
         private static void Broadcast(string message)
         {

@@ -10,7 +10,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
         [NonSerialized] private Transform transformComponent;
         [NonSerialized] private bool selfActive = true;
-        [NonSerialized] internal bool dontDestroyOnLoad;
         [NonSerialized] internal bool underConstruction;
 
         public GameObject() : this("New Game Object") { }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: UnityEngine.Object with Unity's fake null, Instantiate, Destroy and ScriptableObject.
+// Stand-in for Unity's engine: UnityEngine.Object with Unity's fake null, Instantiate, Destroy, and ScriptableObject.
 using System;
 using System.Collections.Generic;
 
@@ -53,11 +53,8 @@ namespace UnityEngine
             EngineLoop.QueueDestroy(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
-        }
+        // No scene is ever unloaded here, so every object already survives.
+        public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original, null, false);
 
@@ -102,12 +99,9 @@ namespace UnityEngine
         {
             var result = new List<T>();
             foreach (var go in EngineLoop.AllGameObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                if (typeof(T) == typeof(GameObject)) { result.Add(go as T); continue; }
-                foreach (var c in go.components)
-                    if (c is T tc && c.Alive) result.Add(tc);
-            }
+                if (go.activeInHierarchy)
+                    foreach (var c in go.components)
+                        if (c is T tc && c.Alive) result.Add(tc);
             return result.ToArray();
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: ParticleSystem. No particles are simulated: play state, time and module settings are kept.
+// Stand-in for Unity's engine: ParticleSystem; nothing is simulated, play state, time and module settings are kept.
 using System;
 using System.Collections.Generic;
 

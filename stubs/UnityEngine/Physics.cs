@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: physics types. There is no physics world: values set are kept, casts hit nothing.
+// Stand-in for Unity's engine: physics types; there is no physics world, values set are kept and casts hit nothing.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: rendering, camera, light, audio and screen types. Nothing is drawn or played: values set are kept.
+// Stand-in for Unity's engine: rendering, camera, light, audio, screen and input types; nothing is drawn or played, values are kept.
 using System;
 
 namespace UnityEngine

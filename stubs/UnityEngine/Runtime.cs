@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Time, Debug (to the console), Application and PlayerPrefs (kept in a file under persistentDataPath).
+// Stand-in for Unity's engine: Time, Debug (to the console), Application, and PlayerPrefs kept in a file under persistentDataPath.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -52,7 +52,7 @@ namespace UnityEngine
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 
         private static void Write(LogType type, object message)
-            => Emit(type, message?.ToString() ?? "Null", new System.Diagnostics.StackTrace(2, true).ToString());
+            => Emit(type, message?.ToString() ?? "Null", Application.HasLogListeners ? new System.Diagnostics.StackTrace(2, true).ToString() : "");
 
         private static void Emit(LogType type, string condition, string stackTrace)
         {
@@ -100,6 +100,8 @@ namespace UnityEngine
         public static void OpenURL(string url) { }
 
         public static void Quit() => EngineLoop.RequestQuit();
+
+        internal static bool HasLogListeners => logMessageReceived != null;
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

@@ -1,5 +1,4 @@
-// Stand-in for Unity's engine: the serializer's effects, i.e. filling null serialized fields when a component or
-// ScriptableObject is created, and the deep copy done by Instantiate (references inside the copied tree remapped).
+// Stand-in for Unity's engine: the serializer's effects (null serialized fields filled on creation, deep copy for Instantiate).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -35,7 +34,8 @@ namespace UnityEngine
         private static bool IsCustom(Type t)
         {
             if (IsPlain(t) || t.IsAbstract || t.IsInterface || IsUnityObject(t)) return false;
-            if (typeof(Delegate).IsAssignableFrom(t) || t.Assembly == typeof(object).Assembly) return false;
+            string asm = t.Assembly.GetName().Name;
+            if (typeof(Delegate).IsAssignableFrom(t) || asm == "mscorlib" || asm == "System" || asm.StartsWith("System.") || asm.StartsWith("Microsoft.")) return false;
             return t.IsDefined(typeof(SerializableAttribute), false);
         }
 

@@ -1,5 +1,4 @@
-// Stand-in for Unity's engine: navigation, analytics, scenes and audio mixer types. No navmesh, no reporting,
-// no scene loading: values set are kept and nothing more happens.
+// Stand-in for Unity's engine: navigation, analytics, scene and audio mixer types; values set are kept and nothing more happens.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI

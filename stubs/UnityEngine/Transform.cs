@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Transform hierarchy (parent, children, Find, siblings) and RectTransform.
+// Stand-in for Unity's engine: Transform hierarchy (parent, children, Find, siblings, world and local pose) and RectTransform.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,16 +18,6 @@ namespace UnityEngine
         {
             get => parentTransform;
             set => SetParent(value, true);
-        }
-
-        internal Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.parentTransform != null) t = t.parentTransform;
-                return t;
-            }
         }
 
         public int childCount => children.Count;

@@ -1,5 +1,4 @@
-// Stand-in for Unity's engine: UnityEngine.UI widgets. Nothing is drawn or laid out; values are kept and the
-// widgets' change events fire as in Unity when their value changes.
+// Stand-in for Unity's engine: UnityEngine.UI, .Events and .EventSystems; nothing is drawn, values are kept, change events fire.
 using System;
 using System.Collections.Generic;
 using System.Linq;
