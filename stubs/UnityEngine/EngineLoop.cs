@@ -79,6 +79,12 @@ namespace UnityEngine
 
         internal static bool IsMainThread => mainThread == null || Thread.CurrentThread == mainThread;
 
+        // As in Unity, the scene may only be changed from the main thread.
+        internal static void AssertMainThread(string what)
+        {
+            if (!IsMainThread) throw new InvalidOperationException(what + " can only be called from the main thread.");
+        }
+
         private static void Throttle()
         {
             int fps = Application.targetFrameRate;
@@ -93,6 +99,7 @@ namespace UnityEngine
 
         internal static void Register(GameObject go)
         {
+            AssertMainThread("Creating a GameObject");
             if (mainThread == null) mainThread = Thread.CurrentThread;
             gameObjects.Add(go);
         }
@@ -122,6 +129,7 @@ namespace UnityEngine
 
         internal static void Added(Component c)
         {
+            AssertMainThread("AddComponent");
             if (c is MonoBehaviour mb && mb.gameObject.activeInHierarchy) Wake(mb);
         }
 
@@ -172,6 +180,7 @@ namespace UnityEngine
 
         internal static void Activate(GameObject root)
         {
+            AssertMainThread("Activating a GameObject");
             foreach (var go in ActiveSubtree(root))
                 foreach (var c in go.components.ToArray())
                     if (c is MonoBehaviour mb) Wake(mb);
@@ -188,7 +197,11 @@ namespace UnityEngine
                     }
         }
 
-        internal static void QueueDestroy(Object obj) => destroyQueue.Add(obj);
+        internal static void QueueDestroy(Object obj)
+        {
+            AssertMainThread("Destroy");
+            destroyQueue.Add(obj);
+        }
 
         private static void ProcessDestroys()
         {
