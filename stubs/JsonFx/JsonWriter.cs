@@ -1,8 +1,12 @@
 // Stand-in for JsonFx: JsonWriter.Serialize on Newtonsoft.Json, written as JsonFx did (compact, enum names, round-trip floats).
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
 
 namespace JsonFx.Json
 {
@@ -13,11 +17,24 @@ namespace JsonFx.Json
             Formatting = Formatting.None,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             Converters = { new StringEnumConverter(), new NumberConverter() },
+            ContractResolver = new EngineTypesAsFields(),
         };
 
         private JsonWriter() { }
 
         public static string Serialize(object data) => JsonConvert.SerializeObject(data, Settings);
+
+        // Engine types (Vector3 and the like) are written by their public fields only; their computed properties
+        // (normalized, ...) would nest without end.
+        private sealed class EngineTypesAsFields : DefaultContractResolver
+        {
+            protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+            {
+                if (type.Assembly.GetName().Name != "UnityEngine") return base.CreateProperties(type, memberSerialization);
+                return base.CreateProperties(type, MemberSerialization.Fields)
+                    .Where(p => type.GetField(p.UnderlyingName, BindingFlags.Instance | BindingFlags.Public) != null).ToList();
+            }
+        }
 
         private sealed class NumberConverter : JsonConverter
         {
