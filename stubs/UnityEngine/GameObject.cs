@@ -101,11 +101,35 @@ namespace UnityEngine
         {
             if (typeof(Transform).IsAssignableFrom(componentType)) return GetComponent(componentType);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                if (req.m_Type0 != null && !req.m_Type0.IsAbstract && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
+            {
+                Type t = req.m_Type0;
+                if (t == null || t.IsAbstract || GetComponent(t) != null) continue;
+                if (typeof(Transform).IsAssignableFrom(t)) ReplaceTransform(t);
+                else AddComponent(t);
+            }
             var c = AttachRaw(componentType);
             Serializer.FillNulls(c);
             EngineLoop.Added(c);
             return c;
+        }
+
+        // As in Unity, a component that needs a RectTransform turns the Transform into one.
+        private void ReplaceTransform(Type type)
+        {
+            Transform old = transformComponent;
+            var t = (Transform)Activator.CreateInstance(type, true);
+            t.go = this;
+            t.CopyFrom(old);
+            t.parentTransform = old.parentTransform;
+            if (old.parentTransform != null) old.parentTransform.children[old.parentTransform.children.IndexOf(old)] = t;
+            foreach (var child in old.children)
+            {
+                child.parentTransform = t;
+                t.children.Add(child);
+            }
+            components[components.IndexOf(old)] = t;
+            old.destroyed = true;
+            transformComponent = t;
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));

@@ -72,6 +72,7 @@ namespace UnityEngine
 
     public enum RenderMode { ScreenSpaceOverlay = 0 }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         [SerializeField] private RenderMode m_RenderMode;

@@ -21,6 +21,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : MonoBehaviour
     {
         [SerializeField] private Color m_Color = Color.white;
@@ -208,6 +209,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : MonoBehaviour
     {
         [Serializable]
@@ -230,6 +232,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : MonoBehaviour
     {
         public virtual float preferredWidth => 0f;
@@ -237,6 +240,7 @@ namespace UnityEngine.UI
         public abstract void SetLayoutVertical();
     }
 
+    [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : MonoBehaviour { }
 
     public static class LayoutRebuilder
