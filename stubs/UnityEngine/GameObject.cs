@@ -26,10 +26,11 @@ namespace UnityEngine
                 if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
 
-        internal GameObject(string name, Type transformType, bool construct)
+        // A copy made by Instantiate: it gets no messages until FinishConstruction.
+        internal GameObject(string name, Type transformType, bool underConstruction)
         {
             this.name = name;
-            underConstruction = construct;
+            this.underConstruction = underConstruction;
             transformComponent = (Transform)AttachRaw(transformType);
             EngineLoop.Register(this);
         }
@@ -59,16 +60,6 @@ namespace UnityEngine
             get
             {
                 if (destroyed || underConstruction) return false;
-                for (Transform t = transform; t != null; t = t.parent)
-                    if (!t.gameObject.selfActive) return false;
-                return true;
-            }
-        }
-
-        internal bool ActiveByFlags
-        {
-            get
-            {
                 for (Transform t = transform; t != null; t = t.parent)
                     if (!t.gameObject.selfActive) return false;
                 return true;
