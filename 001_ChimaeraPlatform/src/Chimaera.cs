@@ -648,7 +648,7 @@ namespace ChimaeraPlatform
                                 if (walletVout != null)
                                     valueForWallet = walletVout.Value;
 
-                                update.Txid = message;
+                                update.Txid = transaction.TxId;
                                 CommandExecuter.ProcessNameUpdate(update, CommandExecuter.ExecutePending, valueForWallet);
                                 OnModelUpdated?.Invoke();
                             }

@@ -51,6 +51,8 @@ namespace ChimaeraPlatform
         void Listen(object x)
         {
             Logger.Log("[WalletNotificationListener] Listening to wallet notifications via ØMQ.");
+            try
+            {
             while (subscriber != null)
             {
                 // Frames are topic, body and sequence. The body bytes become lowercase hex, a
@@ -71,6 +73,11 @@ namespace ChimaeraPlatform
                         default: return;
                     }
                 }, null);
+            }
+            }
+            catch (Exception e) when (e is TerminatingException || e is ObjectDisposedException || subscriber == null)
+            {
+                // Stop closed the socket while this thread waited for a message.
             }
         }
     }

@@ -38,6 +38,7 @@ namespace ChimaeraWrapper.Wrapper
             http.ContentType = "application/json";
             http.Headers[HttpRequestHeader.Authorization] = authorization;
             http.Timeout = 30000;
+            http.ServicePoint.Expect100Continue = false;
             var bytes = Encoding.UTF8.GetBytes(request.ToString(Formatting.None));
             using (var stream = http.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
 
