@@ -53,27 +53,27 @@ namespace ChimaeraPlatform
             Logger.Log("[WalletNotificationListener] Listening to wallet notifications via ØMQ.");
             try
             {
-            while (subscriber != null)
-            {
-                // Frames are topic, body and sequence. The body bytes become lowercase hex, a
-                // block hash or a raw transaction.
-                var message = subscriber.ReceiveMultipartMessage(3);
-                string topic = message[0].ConvertToString();
-                var bytes = message[1].ToByteArray(false);
-                string txid = BitConverter.ToString(bytes).Replace("-", "").Trim().ToLower();
-
-                // Values are captured per message before posting, so the handlers run on the main
-                // thread.
-                Chimaera.MainContext.Post((object _) =>
+                while (subscriber != null)
                 {
-                    switch (topic)
+                    // Frames are topic, body and sequence. The body bytes become lowercase hex, a
+                    // block hash or a raw transaction.
+                    var message = subscriber.ReceiveMultipartMessage(3);
+                    string topic = message[0].ConvertToString();
+                    var bytes = message[1].ToByteArray(false);
+                    string txid = BitConverter.ToString(bytes).Replace("-", "").Trim().ToLower();
+
+                    // Values are captured per message before posting, so the handlers run on the main
+                    // thread.
+                    Chimaera.MainContext.Post((object _) =>
                     {
-                        case "hashblock": OnWalletNotification?.Invoke(WalletNotificationAction.Block, txid); break;
-                        case "rawtx": OnWalletNotification?.Invoke(WalletNotificationAction.Wallet, txid); break;
-                        default: return;
-                    }
-                }, null);
-            }
+                        switch (topic)
+                        {
+                            case "hashblock": OnWalletNotification?.Invoke(WalletNotificationAction.Block, txid); break;
+                            case "rawtx": OnWalletNotification?.Invoke(WalletNotificationAction.Wallet, txid); break;
+                            default: return;
+                        }
+                    }, null);
+                }
             }
             catch (Exception e) when (e is TerminatingException || e is ObjectDisposedException || subscriber == null)
             {
