@@ -22,6 +22,8 @@ namespace ChimaeraPlatform
         {
             currentOperation?.Cleanup();
             currentOperation = null;
+            // A new starting point is not a step, so the one-block rule does not apply.
+            currentBlock = null;
             CurrentBlock = Chimaera.GetBlock(startingHash);
         }
 

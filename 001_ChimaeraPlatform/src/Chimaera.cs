@@ -430,7 +430,8 @@ namespace ChimaeraPlatform
             }
             else
             {
-                FastForward(intent.tipHash, callback);
+                // The current block is processed first when it has not been yet: the starting block.
+                FastForward(intent.tipHash, callback, History.LastProcessedBlockHeight < CurrentBlockHeight);
             }
         }
 

@@ -110,9 +110,9 @@ namespace ChimaeraPlatform
 
         internal void Start()
         {
-            // A zero span completes at once. The Started transition after it is then ignored, and
-            // the worker sees IsFinished and does nothing.
-            if (Span == 0)
+            // A zero span completes at once unless the first block is to be processed. The Started
+            // transition after it is then ignored, and the worker sees IsFinished and does nothing.
+            if (Span == 0 && !processFirstBlock)
             {
                 // We're already where we need to be
                 SetState(Completed);
@@ -147,7 +147,11 @@ namespace ChimaeraPlatform
 
                     while (CheckWhilePredicate(true))
                     {
-                        dotSynchronousness(blockchainEnumerator.Current.Height + 1);
+                        // A forward walk waits for the block it processes next: the current one
+                        // when the first block is processed, else the one after it. A rearward
+                        // walk processes blocks the node already had.
+                        if (blockchainEnumerator.direction == BlockchainTransportDirection.Forward)
+                            dotSynchronousness(blockchainEnumerator.Current.Height + (processFirstBlock ? 0 : 1));
                         // Without processFirstBlock, a forward walk steps off the start block
                         // first, so the start block is never processed again.
                         if (!processFirstBlock && blockchainEnumerator.direction == BlockchainTransportDirection.Forward && !blockchainEnumerator.MoveNext())
