@@ -919,6 +919,7 @@ namespace ChimaeraPlatform
 
         private static void RebuildDatabase()
         {
+            var selectedName = GetSelectedName();
             StorageService.DeleteDatabase();
 
             // We cannot guarantee that the reorganized fork is a superset of the previous chain.
@@ -929,6 +930,7 @@ namespace ChimaeraPlatform
             // After the database is deleted, storage has to be recreated before
             // PrepareStorageServices can rebuild the state and the transporter's starting point.
             PrepareStorageServices(Game);
+            SetSelectedName(selectedName);
         }
 
         private static void Rewind(string commonHash, Action callback)

@@ -27,11 +27,12 @@ namespace ChimaeraPlatform
                 subscriber.Dispose();
                 subscriber = null;
                 Logger.Log("[WalletNotificationListener] No longer listening to wallet notifications.");
+                // Cleanup and ContextTerminate are global, so they also affect any other NetMQ
+                // sockets in the process: only a listener that was listening runs them, not the
+                // finalizer of a stopped one while a newer listener listens.
+                NetMQConfig.Cleanup(true);
+                NetMQConfig.ContextTerminate(true);
             }
-            // Cleanup and ContextTerminate are global, so they also affect any other NetMQ sockets
-            // in the process.
-            NetMQConfig.Cleanup(true);
-            NetMQConfig.ContextTerminate(true);
         }
 
         internal void Start(string address)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,6 +10,7 @@ using System.Reflection;
 using System.Threading;
 using ChimaeraPlatform;
 using ChimaeraPlatform.Interfaces;
+using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;
 using Newtonsoft.Json;
 using Treatfighter.Models;
@@ -98,7 +100,22 @@ namespace Treatfighter.Tests
         public TreatfighterGameState State => Game.State;
 
         /// <summary>Initializes the platform, starts the game and syncs to the node's tip.</summary>
-        public Platform Start(string player = "alice")
+        public Platform Start(string player = "alice", bool register = false)
+        {
+            try
+            {
+                Starting(player);
+                if (register) Register(player);
+                return this;
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        void Starting(string player)
         {
             var initialized = false;
             Client.ChimaeraPlatformInitialized = () => initialized = true;
@@ -107,16 +124,18 @@ namespace Treatfighter.Tests
             RunUntil(() => initialized);
             Game = Chimaera.StartGame<TreatfighterGame>(new GameConfiguration());
             Sync();
-            return this;
+            // A ZMQ publisher drops what it sends before a new subscription reaches it, so blocks
+            // are mined until one is heard.
+            for (var i = 0; ; i++)
+            {
+                Node.Mine(1);
+                try { RunUntil(() => Chimaera.CurrentBlockHeight == Node.GetBlockCount(), 2); break; }
+                catch (TimeoutException) when (i < 10) { }
+            }
         }
 
         /// <summary>Starts the game and registers the player, whose registration initializes it.</summary>
-        public Platform StartWithPlayer(string player = "alice")
-        {
-            Start(player);
-            Register(player);
-            return this;
-        }
+        public Platform StartWithPlayer(string player = "alice") => Start(player, true);
 
         /// <summary>
         /// Registers a name as the client does and mines it. Ten more blocks let the platform's
@@ -144,11 +163,16 @@ namespace Treatfighter.Tests
         /// <summary>Waits until the platform has processed the node's tip.</summary>
         public void Sync() => RunUntil(() => !Chimaera.IsTransporting && Chimaera.CurrentBlockHeight == Node.GetBlockCount());
 
-        /// <summary>Sends the queued commands in name updates, as the name update timer does, and mines them.</summary>
+        /// <summary>
+        /// Sends the queued commands in name updates, as the name update timer does, and mines
+        /// them. Commands of negative priority only go along with others.
+        /// </summary>
         public void Confirm()
         {
+            var names = CommandBuilder.QueuedCommands.Where(c => c.Priority >= 0).Select(c => c.Name).Distinct().ToList();
+            var sent = typeof(CommandBuilder).GetField("ProcessedQueuedCommands", BindingFlags.NonPublic | BindingFlags.Static);
             Chimaera.IssueNameUpdate();
-            RunUntil(() => CommandBuilder.CommandCount == 0);
+            RunUntil(() => names.All(n => Node.NamePending().Any(u => (string)u["name"] == n)) && ((List<QueuedCommand>)sent.GetValue(null)).Count == 0);
             Mine();
         }
 
@@ -159,7 +183,7 @@ namespace Treatfighter.Tests
             while (true)
             {
                 if (!Context.Pump() && condition()) return;
-                if (DateTime.UtcNow > end) throw new TimeoutException("Timed out; last log lines:\n" + string.Join("\n", Log.Lines.Skip(Math.Max(0, Log.Lines.Count - 30))));
+                if (DateTime.UtcNow > end) throw new TimeoutException($"Timed out at {Chimaera.CurrentBlockHeight} of {Node.GetBlockCount()}, transporting {Chimaera.IsTransporting}, threads {Process.GetCurrentProcess().Threads.Count}; last log lines:\n" + string.Join("\n", Log.Lines.Where(l => !l.Contains("Waiting for blocks")).Reverse().Take(40).Reverse()));
                 Thread.Sleep(5);
             }
         }
@@ -172,6 +196,7 @@ namespace Treatfighter.Tests
         {
             Chimaera.StopGame();
             Node.Stop();
+            NetMQ.NetMQConfig.Cleanup(false);
             // The platform is static and keeps the wallet's name list for ten blocks; the next
             // test talks to a new node.
             typeof(Chimaera).GetField("lastCachedNamesBlock", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -11);

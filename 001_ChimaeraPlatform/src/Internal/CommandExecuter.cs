@@ -207,7 +207,9 @@ namespace ChimaeraPlatform.Internal
 
                 Logger.Log($"[Chimaera] Processing {(update.Op?.Replace('_', ' ') ?? "unknown update")}. {update.Name} ({update.Txid}): {update.Value}");
 
-                ChimaeraPlayer player = Chimaera.GetOrCreatePlayer(update.Name);
+                // A player first seen in a name update is not a local player being loaded, so the
+                // game is not told: it would write pending rows in the middle of the block.
+                ChimaeraPlayer player = Chimaera.GetOrCreatePlayer(update.Name, false);
 
                 int index = 0;
 

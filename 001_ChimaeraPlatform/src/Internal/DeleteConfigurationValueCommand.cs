@@ -49,8 +49,8 @@ namespace ChimaeraPlatform.Internal
         public override void ExecuteUndo()
         {
             // The second argument includes deleted records, so the rows removed by the update can
-            // be found and restored.
-            value = StorageService.Load<ChimaeraGameConfiguration>(b => b.Key == this.Message, true);
+            // be found and restored; rows deleted at other heights stay deleted.
+            value = StorageService.Load<ChimaeraGameConfiguration>(b => b.Key == this.Message && b.DeletedHeight == Chimaera.CurrentBlockHeight, true);
             value.RestoreAll();
         }
     }
