@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using EldeVia;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using Bitcoin;
 using BitcoinWrapper;
 using Treatfighter.Models;
 using UnityEngine;

@@ -1,8 +1,6 @@
 using System;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.Input;
-using EldeVia.Consistency.Commands;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,6 +5,8 @@ using EldeVia.UI;
 
 /// <summary>
 /// This interface describes the common functionality of the TreatFighter UI service.
+/// Screens are identified by their instance name, which is also used for the global Open and Close
+/// events.
 /// </summary>
 public interface IUIService : EldeVia.IService
 {

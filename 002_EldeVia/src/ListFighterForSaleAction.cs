@@ -2,16 +2,13 @@ using EldeVia;
 using EldeVia.CAT;
 using Treatfighter.Models;
 using ChimaeraPlatform.Models;
-using CIs.BlueprintEditorData;
 using Newtonsoft.Json;
 using System;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using Treatfighter.Messaging;
 using EldeVia.CAT.Values;
 using UnityEngine;
 using UnityEngine.UI;
-using CATRPC = EldeVia.CAT.RemoteProcedureCall;
 
 /// <summary>
 /// Lists a fighter on the market at a price, for a duration picked by index.

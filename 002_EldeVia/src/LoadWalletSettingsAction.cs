@@ -5,7 +5,6 @@ using ChimaeraPlatform.Models;
 using Newtonsoft.Json;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using Treatfighter.Messaging;
 using EldeVia.CAT.Values;
 using UnityEngine;
 using UnityEngine.UI;

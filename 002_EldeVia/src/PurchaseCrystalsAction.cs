@@ -7,8 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using CATRPC = EldeVia.CAT.RemoteProcedureCall;
-using Treatfighter.Messaging;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,9 +6,7 @@ using Newtonsoft.Json;
 using System;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using Treatfighter.Messaging;
 using EldeVia.CAT.Values;
-using CATRPC = EldeVia.CAT.RemoteProcedureCall;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using System;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using Treatfighter.Messaging;
-using CATRPC = EldeVia.CAT.RemoteProcedureCall;
 using UnityEngine;
 using UnityEngine.UI;
 using EldeVia.CAT.Values;

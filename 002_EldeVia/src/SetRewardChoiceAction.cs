@@ -2,18 +2,15 @@ using EldeVia;
 using EldeVia.CAT;
 using Treatfighter.Models;
 using ChimaeraPlatform.Models;
-using CIs.BlueprintEditorData;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using Treatfighter.Messaging;
 using EldeVia.CAT.Values;
 using UnityEngine;
 using UnityEngine.UI;
 
-using CATRPC = EldeVia.CAT.RemoteProcedureCall;
 
 /// <summary>
 /// Records which reward a sweetener instance will give.

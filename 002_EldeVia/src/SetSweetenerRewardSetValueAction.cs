@@ -5,8 +5,6 @@ using ChimaeraPlatform.Models;
 using Newtonsoft.Json;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using Treatfighter.Messaging;
-using CATRPC = EldeVia.CAT.RemoteProcedureCall;
 using UnityEngine;
 using UnityEngine.UI;
 using EldeVia.CAT.Values;

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using TreatFighter.Authoring;
 using EldeVia;
 using EldeVia.CAT;
-using EldeVia.CAT.Components;
 using EldeVia.CAT.Extensions;
 using Treatfighter;
 using Treatfighter.Activities;
@@ -21,8 +20,6 @@ using TreatFighterCalculator.Models;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Analytics;
-using UnityEngine.PerformanceReporting;
-using StackTraceUtility = UnityEngine.StackTraceUtility;
 
 public class TreatfighterGameService
     : ChimaeraGameService<TreatfighterGame, TreatfighterGameState>, ITreatfighterGameService

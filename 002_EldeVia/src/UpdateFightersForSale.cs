@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using System;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using CATRPC = EldeVia.CAT.RemoteProcedureCall;
-using Treatfighter.Messaging;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.CAT;
-using EldeVia.CAT.FileManagement;
 using EldeVia.Realms;
 using EldeVia.Storage;
 using EldeVia.Name;

@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using EldeVia.Storage;
 using EldeVia.CAT;
-using EldeVia.CAT.FileManagement;
 using EldeVia.CAT.Values;
 using EldeVia.Name;
-using EldeVia.Game;
 using UnityEngine;
 
 namespace EldeVia.Areas {	

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using EldeVia.Storage;
 using EldeVia.CAT;
-using EldeVia.CAT.FileManagement;
 using EldeVia.CAT.Values;
 using EldeVia.Name;
-using EldeVia.Game;
 using UnityEngine;
 
 namespace EldeVia.Areas {

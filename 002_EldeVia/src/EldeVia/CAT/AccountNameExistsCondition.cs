@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using Treatfighter.Messaging;
 using EldeVia.CAT.Values;
 using UnityEngine;
 using UnityEngine.UI;

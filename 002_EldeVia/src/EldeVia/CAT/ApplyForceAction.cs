@@ -7,7 +7,6 @@ using EldeVia.CAT.Values;
 
 namespace EldeVia.CAT
 {
-    using Serializable = System.SerializableAttribute;
 
     [Serializable]
     [CATDescription(

@@ -6,7 +6,6 @@ using EldeVia.CAT.Values;
 
 namespace EldeVia.CAT
 {
-    using Serializable = System.SerializableAttribute;
 
     [Serializable]
     [CATDescription(

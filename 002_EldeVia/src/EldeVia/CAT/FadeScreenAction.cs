@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Eldevia;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
-using EldeVia.CAT.Variables;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Eldevia;
 using EldeVia.CAT.Values;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using AOT;
-using Eldevia;
 using EldeVia.CAT;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace EldeVia.CAT
 {
-    using Serializable = System.SerializableAttribute;
 
     [Serializable]
     [CATDescription(

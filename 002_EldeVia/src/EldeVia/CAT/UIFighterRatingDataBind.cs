@@ -2,7 +2,6 @@ using Treatfighter.Activities;
 using Treatfighter.Models;
 using System.Collections.Generic;
 using EldeVia.CAT.Values;
-using LevelHelper.Models;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

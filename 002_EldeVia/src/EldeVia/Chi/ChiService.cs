@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Treatfighter.Models;
 using EldeVia.CAT;
 using EldeVia.CAT.Extensions;
-using EldeVia.Consistency;
-using EldeVia.Consistency.Commands;
 using UnityEngine;
 
 namespace EldeVia.Chi {

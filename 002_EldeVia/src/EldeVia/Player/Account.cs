@@ -4,7 +4,6 @@ namespace EldeVia.Player
     using System.Collections.Generic;
     using EldeVia.Storage;
     using UnityEngine;
-    using UnityEngine.Networking;
 
     /// <summary>
     /// Serializable Account type.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using EldeVia.Models;
 
 namespace EldeVia.Storage
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EldeVia.CAT;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace EldeVia.CAT.ObjectPooling
 {
