@@ -35,7 +35,7 @@ public class ChimaeraGameConfiguration : ScriptableObject, IChimaeraGameConfigur
 
 // ReSharper disable once CheckNamespace
 public abstract class ChimaeraGameService<G, S> : ServiceBehaviour, IChimaeraGameService<G, S> 
-        where G : ChimaeraGame<S>
+        where G : ChimaeraGame<S>, new()
         where S : ChimaeraGameState
 {
     public ChimaeraClientConfiguration clientConfiguration;
@@ -89,12 +89,14 @@ public abstract class ChimaeraGameService<G, S> : ServiceBehaviour, IChimaeraGam
         storageServiceSettings.folder = string.IsNullOrEmpty(storageServiceSettings.folder) 
                 ? Application.persistentDataPath : storageServiceSettings.folder;
         
-        // Seeds the state once the platform is ready, then mirrors every model update into it.
-        clientConfiguration.ChimaeraPlatformInitialized = data =>
+        // Starts the game once the platform is ready, then mirrors every model update into the state.
+        // The state object never changes, so each update is pushed with a forced notification.
+        clientConfiguration.ChimaeraPlatformInitialized = () =>
         {
-            state.Value = Chimaera.Game<G>().State;
+            var game = Chimaera.StartGame<G>(gameConfiguration);
+            state.SetValueAndForceNotify(game.State);
 
-            Chimaera.Game<G>().OnModelUpdated += () => { state.Value = Chimaera.Game<G>().State; };
+            Chimaera.OnModelUpdated += () => { state.SetValueAndForceNotify(game.State); };
         };
 
         clientConfiguration.WalletNotRunningDelegate = tryAgain =>

@@ -12,7 +12,7 @@ public interface IChimaeraGameService<G, S> : EldeVia.IService where G : Chimaer
 	/// Gets the state of the game as an observable, you can subscribe to make update/change
 	/// calls when the state changes.
 	/// </summary>
-	UniRx.IObservable<S> StateAsObservable();
+	System.IObservable<S> StateAsObservable();
 
 	/// <summary>
 	/// Returns the current state of the game, this is NOT an observable and thus

@@ -1,4 +1,4 @@
-// Stand-in for UniRx: ReactiveProperty<T> on System.Reactive; subscribers get the current value, then each later distinct one.
+// Stand-in for UniRx: ReactiveProperty<T> on System.Reactive; subscribers get the current value, then each later distinct one (or forced one).
 using System;
 using System.Collections.Generic;
 using System.Reactive.Subjects;
@@ -21,6 +21,11 @@ namespace UniRx
                     subject.OnNext(value);
                 }
             }
+        }
+
+        public void SetValueAndForceNotify(T value)
+        {
+            lock (gate) subject.OnNext(value);
         }
 
         public IDisposable Subscribe(IObserver<T> observer) => subject.Subscribe(observer);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using EldeVia.Storage;
+using EldeVia.CAT.Values;
 
 namespace EldeVia.CAT
 {

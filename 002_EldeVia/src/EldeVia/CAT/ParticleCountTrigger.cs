@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using EldeVia.CAT.Values;
 
 namespace EldeVia.CAT
 {
