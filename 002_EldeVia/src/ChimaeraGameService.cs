@@ -66,7 +66,7 @@ public abstract class ChimaeraGameService<G, S> : ServiceBehaviour, IChimaeraGam
     public Deferred Stop()
     {
         Chimaera.StopGame();
-        return Deferred.Succeed();
+        return Deferred.Succeed(true);
     }
     
     public S State

@@ -22,9 +22,9 @@ public class HasApplicableSweetenerCondition : CATCondition {
 		var applicableSweeteners = targetInventory.Sweeteners;
 
 		foreach (var sweetener in applicableSweeteners) {
-			// Any state ordered before PENDING counts as unused, so sweeteners already pending or
+			// Any state ordered before Pending counts as unused, so sweeteners already pending or
 			// beyond are skipped.
-			if(sweetener.State < ChimaeraPlatform.Activities.Activity.States.PENDING && sweetener.RequiredSweetness == nextSweetness)
+			if(sweetener.State < ChimaeraPlatform.Interfaces.ActivityState.Pending && sweetener.RequiredSweetness == nextSweetness)
 			{
 				return Deferred.Succeed(true);
 			}

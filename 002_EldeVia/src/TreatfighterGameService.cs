@@ -102,7 +102,7 @@ public class TreatfighterGameService
                 var holder = treatGO.GetComponent<ObjectHolderComponent>();
                 var fighter = holder.Object as Fighter;
 
-                if (fighter.Status != FighterStatus.Idle) continue;
+                if (fighter.Status != FighterStatus.Available) continue;
 
                 if (!availableTreatsGO.Contains(treatGO)) availableTreatsGO.Add(treatGO);
             }
@@ -124,7 +124,7 @@ public class TreatfighterGameService
                 var holder = treatGO.GetComponent<ObjectHolderComponent>();
                 var fighter = holder.Object as Fighter;
 
-                if (fighter.Status != FighterStatus.Idle || fighter.IsAccountBound) continue;
+                if (fighter.Status != FighterStatus.Available || fighter.IsAccountBound) continue;
 
                 if (!availableSalesTreatsGO.Contains(treatGO)) availableSalesTreatsGO.Add(treatGO);
             }
@@ -143,7 +143,7 @@ public class TreatfighterGameService
         get
         {
             if (ChiPlayer == null)
-                return FTUEState.New;
+                return FTUEState.Intro;
             return State.CurrentPlayerInventory.FTUEState;
         }
         set
@@ -452,7 +452,7 @@ public class TreatfighterGameService
         yield return new WaitForEndOfFrame();
         Debug.Log("Sending Game Ready!");
 
-        CATEventManager.FireGlobalEvent(gameObject, "GameReady");
+        CATEventManager.FireGlobalEvent(gameObject, "GameReady", this);
         CATEventManager.FireGlobalEvent(null, "OnBlock", State.CurrentBlock);
     }
 

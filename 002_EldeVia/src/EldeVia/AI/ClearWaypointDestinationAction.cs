@@ -39,7 +39,7 @@ namespace EldeVia.AI
             List<ValidationResult> problems = base.Validate();
             problems.AddRange(ValidateField("target"));
 
-            if (target != null && target.type == CATarget.Type.Root)
+            if (target != null && target.type == CATargetType.None)
             {
                 problems.Add(ValidationResult.Warning(this, "target", "Setting target to None will make this action do nothing."));
             }

@@ -44,7 +44,7 @@ namespace EldeVia.AI
             problems.AddRange(ValidateField("target"));
             problems.AddRange(ValidateField("speed"));
 
-            if (target != null && target.type == CATarget.Type.Root)
+            if (target != null && target.type == CATargetType.None)
             {
                 problems.Add(ValidationResult.Warning(this, "target", "Setting target to None will make this action do nothing."));
             }

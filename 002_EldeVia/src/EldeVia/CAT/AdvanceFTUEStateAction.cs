@@ -13,12 +13,12 @@ namespace EldeVia.CAT
     {
         /// <summary>
         /// Moves FTUEState to the next value in Enum.GetValues order, which is by underlying value;
-        /// TournamentComplete is written back unchanged.
+        /// Completed is written back unchanged.
         /// </summary>
         protected override void DoAction(CATContext context)
         {
             var state = TreatfighterGameService.Instance.FTUEState;
-            if (state == FTUEState.TournamentComplete)
+            if (state == FTUEState.Completed)
             {
                 TreatfighterGameService.Instance.FTUEState = state;
             }

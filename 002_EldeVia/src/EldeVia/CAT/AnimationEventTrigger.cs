@@ -49,9 +49,9 @@ namespace EldeVia.CAT
 			// not seen until the listener restarts.
 			cachedEventName = eventName.GetValue(context);
 
-			if (target.type == CATarget.TargetType.Global)
+			if (target.type == CATargetType.Global)
 			{
-				subscriptions.Add(SubscribeGlobal("OnAnimationEvent", OnCATEvent));
+				subscriptions.Add(CATEventManager.SubscribeGlobal("OnAnimationEvent", OnCATEvent));
 			}
 			else
 			{

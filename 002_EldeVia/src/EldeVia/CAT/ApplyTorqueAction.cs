@@ -166,7 +166,7 @@ namespace EldeVia.CAT
 			results.AddRange( ValidateField( "torqueAmount", torqueAmount ) );
 
 			// Validate proper state.
-			if( target.type == CATarget.CATTargetType.World )
+			if( target.type == CATargetType.None )
 			{ results.Add( ValidationResult.Warning( this, "target", "No target is specified, so nothing will happen." ) ); }
 
 			// A referenced value is only known at run time, so a zero check is only possible on a

@@ -91,7 +91,7 @@ namespace EldeVia.CAT
 
             decimal v2 = (decimal)this.comparison.GetValue(context);
 
-            return ComparisonUtilities.Compare<decimal>(this.comparisonType, v1, v2, (decimal)this.range.GetValue(context));
+            return ComparisonUtilities.Compare(this.comparisonType, v1, v2, (decimal)this.range.GetValue(context));
         }
 
         public override void StopListening()

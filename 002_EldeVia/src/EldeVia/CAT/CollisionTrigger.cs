@@ -118,7 +118,7 @@ namespace EldeVia.CAT
             }
             // With collideTarget set to None, any object counts. Otherwise collideTarget is
             // resolved again at each event, and only those objects are tracked.
-            if (collideTarget.type == CATarget.TargetType.None)
+            if (collideTarget.type == CATargetType.None)
             {
                 if (!colliding.Contains(go))
                 {
@@ -164,7 +164,7 @@ namespace EldeVia.CAT
                     return;
                 }
             }
-            if (collideTarget.type == CATarget.TargetType.None)
+            if (collideTarget.type == CATargetType.None)
             {
                 if (colliding.Contains(go))
                 {
@@ -209,7 +209,7 @@ namespace EldeVia.CAT
                     return;
                 }
             }
-            if (collideTarget.type == CATarget.TargetType.None)
+            if (collideTarget.type == CATargetType.None)
             {
                 if (!colliding.Contains(go))
                 {
@@ -253,7 +253,7 @@ namespace EldeVia.CAT
                     return;
                 }
             }
-            if (collideTarget.type == CATarget.TargetType.None)
+            if (collideTarget.type == CATargetType.None)
             {
                 if (colliding.Contains(go))
                 {
@@ -298,7 +298,7 @@ namespace EldeVia.CAT
             result.AddRange(ValidateField("target", target));
             result.AddRange(ValidateField("collideTarget", collideTarget));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
             {
                 result.Add(ValidationResult.Warning(this, "target", "Target is set to None, which will cause this trigger to have no effect."));
             }

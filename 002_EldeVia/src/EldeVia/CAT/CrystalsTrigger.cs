@@ -80,7 +80,7 @@ namespace EldeVia.CAT
 
             float v2 = this.comparison.GetValue(context);
 
-            return ComparisonUtilities.Compare<float>(this.comparisonType, v1, v2, this.range.GetValue(context));
+            return ComparisonUtilities.Compare(this.comparisonType, v1, v2, this.range.GetValue(context));
         }
 
         public override void StopListening()

@@ -67,7 +67,7 @@ namespace EldeVia.CAT
 			results.AddRange(ValidateField("target"));
 			results.AddRange(ValidateField("stateName"));
 
-			if (target.type == CATargetType.CurrentTarget)
+			if (target.type == CATargetType.None)
 			{
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			}

@@ -361,7 +361,7 @@ namespace EldeVia.CAT
             }
 
             if (this.running == false &&
-                this.frequency != BindingCheckFrequency.Manual &&
+                this.frequency != BindingCheckFrequency.Update &&
                 this.frequency != BindingCheckFrequency.FixedUpdate &&
                 this.frequency != BindingCheckFrequency.Never)
             {
@@ -390,7 +390,7 @@ namespace EldeVia.CAT
             // The loop reads the frequency each turn, so a later faster request takes effect after
             // the current wait.
             while (this.running == true &&
-                   this.frequency != BindingCheckFrequency.Manual &&
+                   this.frequency != BindingCheckFrequency.Update &&
                    this.frequency != BindingCheckFrequency.FixedUpdate &&
                    this.frequency != BindingCheckFrequency.Never)
             {
@@ -499,7 +499,7 @@ namespace EldeVia.CAT
 
         private void Update()
         {
-            if (this.frequency == BindingCheckFrequency.Manual)
+            if (this.frequency == BindingCheckFrequency.Update)
             {
                 this.Check();
             }

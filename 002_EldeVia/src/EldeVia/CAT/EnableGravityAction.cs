@@ -148,7 +148,7 @@ namespace EldeVia.CAT
 			results.AddRange( ValidateField( "useGravity" ) );
 
 			// Validate proper state.
-			if( target.type == CATarget.CATTargetType.World )
+			if( target.type == CATargetType.None )
 			{ results.Add( ValidationResult.Warning( this, "target", "No target is specified, nothing will happen." ) ); }
 
 			return results;

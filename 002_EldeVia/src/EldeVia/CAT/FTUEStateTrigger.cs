@@ -84,7 +84,7 @@ namespace EldeVia.CAT
 
             // Stages are compared as integers. For example, with range 1, stage 3 compared to
             // stage 2 uses values 3 and 2.
-            return ComparisonUtilities.Compare<int>(this.comparisonType, (int)currentState, (int)v2, this.range.GetValue(context));
+            return ComparisonUtilities.Compare(this.comparisonType, (int)currentState, (int)v2, this.range.GetValue(context));
         }
 
 

@@ -219,7 +219,7 @@ namespace EldeVia.CAT
             toReturn.AddRange(ValidateField("pause"));
             toReturn.AddRange(ValidateField("revert"));
 
-            if (target.type == CATarget.CATarget_type.None)
+            if (target.type == CATargetType.None)
                 toReturn.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
 
             if (movementType == MovementType.Speed && !durationOrSpeed.IsReference && durationOrSpeed.value == 0f)

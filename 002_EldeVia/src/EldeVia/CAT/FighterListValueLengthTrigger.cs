@@ -77,7 +77,7 @@ namespace EldeVia.CAT
 
             // Fires only on a change of state: on when the comparison first passes, off when it
             // first fails.
-            if (ComparisonUtilities.Compare<int>(this.comparison, v1, v2, r) == true)
+            if (ComparisonUtilities.Compare(this.comparison, v1, v2, r) == true)
             {
                 if (this.triggered == false)
                 {

@@ -16,16 +16,16 @@ namespace EldeVia.CAT {
 			var minimum = minSweetness.GetValue(context); 
 			var maximum = maxSweetness.GetValue(context);
 
-			// Sweetness.None on either bound disables that bound, so None/None always passes and a
+			// Sweetness.Any on either bound disables that bound, so Any/Any always passes and a
 			// single set bound gives an open range.
-			if(minimum != Treatfighter.Models.Sweetness.None && targetFighter.Sweetness < minimum)
+			if(minimum != Treatfighter.Models.Sweetness.Any && targetFighter.Sweetness < minimum)
 			{
 				return Deferred.Succeed(false);
 			}
 
 			// Both bounds are inclusive: a fighter whose sweetness equals the maximum still
 			// passes.
-			if(maximum != Treatfighter.Models.Sweetness.None && targetFighter.Sweetness > maximum)
+			if(maximum != Treatfighter.Models.Sweetness.Any && targetFighter.Sweetness > maximum)
 			{
 				return Deferred.Succeed(false);
 			}

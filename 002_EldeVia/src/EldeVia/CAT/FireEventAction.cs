@@ -20,7 +20,7 @@ namespace EldeVia.CAT {
 		protected override void DoAction(CATContext context) {
 			// The Self target type means fire the event globally, using the context owner as the
 			// source.
-			if (this.target.type == CATarget.TargetType.Self) {
+			if (this.target.type == CATargetType.Owner) {
 				// fire the event globally
                 CATEventManager.FireGlobalEvent(context.owner, eventName.GetValue(context), context);
 			} else {

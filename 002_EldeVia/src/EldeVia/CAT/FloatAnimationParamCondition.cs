@@ -126,7 +126,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("comparison"));
             results.AddRange(ValidateField("range"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happpen."));
             if (!parameterName.IsReference && string.IsNullOrEmpty(parameterName.value))
                 results.Add(ValidationResult.Warning(this, "parameterName", "Parameter name is blank, this is probably not what you want."));

@@ -63,7 +63,7 @@ namespace EldeVia.CAT
 			{ results.Add( ValidationResult.Error( this, "prefName", "No name is set, so this will not work." ) ); }
 
 			// A storeIn with no target cannot supply a destination for the value.
-			if( storeIn.target.type == CATarget.CATTargetType.World )
+			if( storeIn.target.type == CATargetType.None )
 			{ results.Add( ValidationResult.Error( this, "storeIn", "No store in value set, so this will not work." ) ); }
 
 			return results;

@@ -73,7 +73,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("target"));
 
             // Ensure target is not none.
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 
             return results;

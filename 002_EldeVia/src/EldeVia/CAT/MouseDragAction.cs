@@ -114,7 +114,7 @@ namespace EldeVia.CAT
 
             toReturn.AddRange(ValidateField("target"));
 
-            if (target.type == CATarget.CATarget_type.None)
+            if (target.type == CATargetType.None)
                 toReturn.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 
             // A referenced offset cannot be checked before runtime, so only literal values are

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using UnityEngine;
@@ -70,7 +71,7 @@ namespace EldeVia.CAT
 
                         // Forces the vertical layout to rebuild so the new text size is applied in
                         // this frame.
-                        dialog.GetComponentsInChildren<LayoutGroup>().ForEach(layoutGroup =>
+                        dialog.GetComponentsInChildren<LayoutGroup>().ToList().ForEach(layoutGroup =>
                             layoutGroup.SetLayoutVertical());
                     }
                 }
@@ -217,7 +218,7 @@ namespace EldeVia.CAT
                         }
                     }
 
-                    dialog.GetComponentsInChildren<LayoutGroup>().ForEach(layoutGroup => 
+                    dialog.GetComponentsInChildren<LayoutGroup>().ToList().ForEach(layoutGroup => 
                         layoutGroup.SetLayoutVertical());
                 }
             }

@@ -30,7 +30,7 @@ namespace EldeVia.CAT {
 					if (action.name.ToLower().Contains("stop")) {
 						return false;
 					}
-					if (action.actionTypes != CATActionType.Normal) {
+					if (action.actionTypes != CATActionType.None) {
 						return false;
 					}
 					return true;

@@ -88,7 +88,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("count"));
             results.AddRange(ValidateField("range"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
 
             return results;

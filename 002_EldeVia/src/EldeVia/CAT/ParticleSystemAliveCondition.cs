@@ -46,7 +46,7 @@ namespace EldeVia.CAT
 
             results.AddRange(ValidateField("target"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
 
             return results;

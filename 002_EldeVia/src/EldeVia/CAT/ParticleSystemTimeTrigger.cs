@@ -137,7 +137,7 @@ namespace EldeVia.CAT
             result.AddRange(ValidateField("time"));
             result.AddRange(ValidateField("range"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
             {
                 result.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
             }

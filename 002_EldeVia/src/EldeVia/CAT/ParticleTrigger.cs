@@ -62,7 +62,7 @@ namespace EldeVia.CAT
                     // Only the pair of events that matches triggerType is set to Callback. The
                     // other pair is set to Ignore, so OnParticleTrigger is not raised for events
                     // this trigger never reads.
-                    if (triggerType == ParticleTriggerType.EnterExit)
+                    if (triggerType == ParticleTriggerType.enterExit)
                     {
                         trigger.enter = ParticleSystemOverlapAction.Callback;
                         trigger.exit = ParticleSystemOverlapAction.Callback;
@@ -97,7 +97,7 @@ namespace EldeVia.CAT
             for (var i = 0; i < systems.Count; i++)
             {
                 var sys = systems[i];
-                if (triggerType == ParticleTriggerType.EnterExit)
+                if (triggerType == ParticleTriggerType.enterExit)
                 {
                     // Enter is checked before Exit, so when both happen in one callback the true
                     // fire comes before the false fire.
@@ -160,7 +160,7 @@ namespace EldeVia.CAT
             result.AddRange(ValidateField("target"));
             result.AddRange(ValidateField("storeIn"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
             {
                 result.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
             }

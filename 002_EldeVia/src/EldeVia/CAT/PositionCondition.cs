@@ -238,7 +238,7 @@ namespace EldeVia.CAT
 			results.AddRange(ValidateField("z"));
 			results.AddRange(ValidateField("range"));
 
-			if (target.type == CATargetType.CurrentTarget)
+			if (target.type == CATargetType.None)
 			{
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			}

@@ -150,7 +150,7 @@ namespace EldeVia.CAT
 					target.WithTargets(context, (obj) => {
 						// With target type Self, any 3D hit counts, and the object added is the
 						// resolved target rather than the collider that was hit.
-						if (hit.collider.gameObject == obj || target.type == TargetType.Self)
+						if (hit.collider.gameObject == obj || target.type == CATargetType.Owner)
 						{
 							newTargets.Add(obj);
 						}
@@ -193,7 +193,7 @@ namespace EldeVia.CAT
 								}
 							});
 
-							if (target.type == TargetType.Self)
+							if (target.type == CATargetType.Owner)
 							{
 								newTargets.Add(hit2.collider.gameObject);
 							}
@@ -208,7 +208,7 @@ namespace EldeVia.CAT
 						Fire(true, newTargets);
 					}
 				}
-				else if (target.type == TargetType.Self && missingHits.Length > 0)
+				else if (target.type == CATargetType.Owner && missingHits.Length > 0)
 				{
 					foreach (RaycastHit hit in missingHits)
 					{

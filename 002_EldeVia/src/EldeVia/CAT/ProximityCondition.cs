@@ -57,9 +57,9 @@ namespace EldeVia.CAT
 
 				foreach (Collider c in col)
 				{
-					// Treating CurrentTarget as "no filter" means every overlapping collider is
+					// Treating None as "no filter" means every overlapping collider is
 					// added, including a collider that belongs to the target itself.
-					if (collideTarget.type == CATargetType.CurrentTarget)
+					if (collideTarget.type == CATargetType.None)
 					{
 						newTargets.Add(c.gameObject);
 					}
@@ -103,7 +103,7 @@ namespace EldeVia.CAT
 				results.Add(ValidationResult.Warning(this, "radius", "Radius should not be less than or equal to 0."));
 			}
 
-			if (target.type == CATargetType.CurrentTarget)
+			if (target.type == CATargetType.None)
 			{
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			}

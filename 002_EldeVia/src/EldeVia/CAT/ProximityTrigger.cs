@@ -48,7 +48,7 @@ namespace EldeVia.CAT
 			{
 				// context is assigned only in StartListening, so this reads triggerForNewTargets
 				// against whatever context was last stored.
-				return (triggerForNewTargets.GetValue(context) ? CATriggerType.FiresOnChange : CATriggerType.FiresOnOnly);
+				return (triggerForNewTargets.GetValue(context) ? CATriggerType.TargetedTrigger : CATriggerType.FiresOnOnly);
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace EldeVia.CAT
 					Collider[] cols = Physics.OverlapSphere(pos, radius.GetValue(context), layerMask.GetValue(context).value);
 					foreach (var collider in cols)
 					{
-						if (collideTarget.type == CATarget.TargetType.None)
+						if (collideTarget.type == CATargetType.None)
 						{
 							if (!active.Contains(collider.gameObject))
 							{
@@ -117,7 +117,7 @@ namespace EldeVia.CAT
 					for(int i = 0; i < count2D; i++)
 					{
 						Collider2D collider = collisions[i];
-						if (collideTarget.type == CATarget.TargetType.None)
+						if (collideTarget.type == CATargetType.None)
 						{
 							if (!active.Contains(collider.gameObject))
 							{
@@ -203,7 +203,7 @@ namespace EldeVia.CAT
 			{
 				list.Add(ValidationResult.Warning(this, "radius", "Radius should not be less than or equal to 0."));
 			}
-			if (target.type == CATarget.TargetType.None)
+			if (target.type == CATargetType.None)
 			{
 				list.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			}

@@ -91,7 +91,7 @@ namespace EldeVia.CAT
 						}
 					}
 
-					if (collideTarget.type != CATargetType.CurrentTarget)
+					if (collideTarget.type != CATargetType.None)
 					{
 						// Only the first collider hit is tested against the filter, so an obstacle
 						// hit before the wanted target counts as a miss.
@@ -126,7 +126,7 @@ namespace EldeVia.CAT
 			results.AddRange(ValidateField("destination"));
 			results.AddRange(ValidateField("layerMask"));
 
-			if (source.type == CATargetType.CurrentTarget)
+			if (source.type == CATargetType.None)
 			{
 				results.Add(ValidationResult.Warning(this, "source", "No source is specified, nothing will happen."));
 			}

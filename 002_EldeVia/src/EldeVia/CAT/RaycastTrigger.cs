@@ -48,7 +48,7 @@ namespace EldeVia.CAT
 		{
 			get
 			{
-				return (triggerForNewTargets.GetValue(context) ? CATriggerType.FiresOnChange : CATriggerType.FiresOnOnly);
+				return (triggerForNewTargets.GetValue(context) ? CATriggerType.TargetedTrigger : CATriggerType.FiresOnOnly);
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace EldeVia.CAT
 								if (hit.collider == null)
 									continue;
 
-								if(collideTarget.type == CATarget.TargetType.None)
+								if(collideTarget.type == CATargetType.None)
 								{
 									if (!active.Contains(hit.collider.gameObject))
 									{
@@ -133,7 +133,7 @@ namespace EldeVia.CAT
 							var hits = Physics.RaycastAll(ray, (epos - spos).magnitude, layerMask.GetValue(context));
 							foreach(var hit in hits)
 							{
-								if(collideTarget.type == CATarget.TargetType.None)
+								if(collideTarget.type == CATargetType.None)
 								{
 									if (!active.Contains(hit.collider.gameObject))
 									{

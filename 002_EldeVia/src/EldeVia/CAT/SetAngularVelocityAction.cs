@@ -160,7 +160,7 @@ namespace EldeVia.CAT
 			results.AddRange( ValidateField( "newVelocity" ) );
 
 			// Validate proper state.
-			if( target != null && target.type == CATarget.CATTargetType.World )
+			if( target != null && target.type == CATargetType.None )
 			{ results.Add( ValidationResult.Warning( this, "target", "No target is specified, nothing will happen." ) ); }
 
 			return results;

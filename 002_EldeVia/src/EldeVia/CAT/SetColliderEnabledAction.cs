@@ -138,7 +138,7 @@ namespace EldeVia.CAT
 			results.AddRange( ValidateField( "isEnabled" ) );
 
 			// Validate proper state.
-			if( target.type == CATarget.CATTargetType.World )
+			if( target.type == CATargetType.None )
 			{ results.Add( ValidationResult.Warning( this, "target", "No target is specified, nothing will happen." ) ); }
 
 			return results;

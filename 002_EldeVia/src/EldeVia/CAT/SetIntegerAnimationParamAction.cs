@@ -81,7 +81,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("target"));
             results.AddRange(ValidateField("parameterName"));
             results.AddRange(ValidateField("value"));
-            if (target != null && target.type == CATarget.TargetType.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
+            if (target != null && target.type == CATargetType.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
             if (parameterName != null && !parameterName.IsReference && string.IsNullOrEmpty(parameterName.value)) results.Add(ValidationResult.Warning(this, "parameterName", "This value is blank, which is probably not what you want."));
 
             return results;

@@ -76,7 +76,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("target"));
             results.AddRange(ValidateField("cookie"));
             // Unlike the animation actions, target is used here without a null check.
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
                 results.Add(ValidationResult.Warning(this, "target", "No target is specified so nothing will happen."));
             return results;
         }

@@ -101,7 +101,7 @@ namespace EldeVia.CAT
 
             toReturn.AddRange(ValidateField("target"));
 
-            if (target.type == CATarget.CATarget_type.None)
+            if (target.type == CATargetType.None)
                 toReturn.Add(ValidationResult.Warning(this, "target", "No target is specified so nothing will happen."));
 
             return toReturn;

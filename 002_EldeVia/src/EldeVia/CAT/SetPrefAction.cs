@@ -80,7 +80,7 @@ namespace EldeVia.CAT
 				&& prefNamePostfix.IsReference == false && prefNamePostfix.value == string.Empty )
 			{ results.Add( ValidationResult.Error( this, "prefName", "No name is set, so this will not work." ) ); }
 
-			if( value.target.type == CATarget.CATTargetType.World )
+			if( value.target.type == CATargetType.None )
 			{ results.Add( ValidationResult.Error( this, "value", "No value is set, so this will not work." ) ); }
 
 			return results;

@@ -39,7 +39,7 @@ namespace EldeVia.CAT
             results.AddRange(ValidateField("target"));
             results.AddRange(ValidateField("parameterName"));
             // A target of type None reaches no objects, so the action would have no effect.
-            if (target != null && target.type == CATarget.TargetType.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
+            if (target != null && target.type == CATargetType.None) results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
             // This blank check applies only to literal values; references are resolved at run
             // time.
             if (parameterName != null && !parameterName.IsReference && string.IsNullOrEmpty(parameterName.value)) results.Add(ValidationResult.Warning(this, "parameterName", "This value is blank, which is probably not what you want."));

@@ -88,7 +88,7 @@ namespace EldeVia.CAT {
 			results.AddRange(this.ValidateField("boolValue", this.boolValue));
 
 			// The Self target type here is treated as "nothing set", hence the warning.
-			if (this.target.type == CATarget.TargetType.Self) {
+			if (this.target.type == CATargetType.Owner) {
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
 			}
 

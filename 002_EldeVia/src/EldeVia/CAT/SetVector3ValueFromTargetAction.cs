@@ -100,9 +100,9 @@ namespace EldeVia.CAT
 			results.AddRange(ValidateField("target"));
 			results.AddRange(ValidateField("value"));
 			
-			// A target of type Unspecified still passes field validation, so it gets its own
+			// A target of type None still passes field validation, so it gets its own
 			// warning.
-			if(target.type == CATargetPosition.CATargetPositionType.Unspecified)
+			if(target.type == CATargetType.None)
 			{
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
 			}

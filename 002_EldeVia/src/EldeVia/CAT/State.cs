@@ -70,12 +70,12 @@ namespace EldeVia.CAT
 						return false;
 					}
 					// By settings
-					if (action.actionTypes != CATActionType.Undefined)
+					if (action.actionTypes != CATActionType.None)
 					{
 						return false;
 					}
 					return true;
-				}, neverEmpty: false);
+				});
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace EldeVia.CAT
 						return true;
 					}
 					return false;
-				}, neverEmpty: false);
+				});
 			}
 		}
 

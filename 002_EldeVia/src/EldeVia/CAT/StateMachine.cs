@@ -734,7 +734,7 @@ namespace EldeVia.CAT
 			foreach (var childCpt in childCpts)
 			{
 				// GetComponents doesn't return custom behaviours
-				if (childCpt is Values.CATCustomMonoBehaviour || (childCpt as MonoBehaviour).gameObject == gameObject)
+				if (childCpt is CATCustomMonoBehaviour || (childCpt as MonoBehaviour).gameObject == gameObject)
 				{
 					continue;
 				}

@@ -69,7 +69,7 @@ namespace EldeVia.CAT
 			var list = base.Validate();
 			list.AddRange(ValidateField("target", target));
 
-			if(target.type == CATarget.TargetType.None)
+			if(target.type == CATargetType.None)
 			{
 				list.Add(ValidationResult.Warning(this, "target", "Target is set to None, which will cause this trigger to have no effect."));
 			}

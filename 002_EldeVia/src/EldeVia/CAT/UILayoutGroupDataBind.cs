@@ -330,7 +330,7 @@ namespace EldeVia.CAT
                 {
                     return;
                 }
-                if(sortField.referenceTarget.type == UntypedReference.ReferenceType.unset)
+                if(sortField.referenceTarget.type == CATargetType.None)
                 {
                     l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
                 }
@@ -341,7 +341,7 @@ namespace EldeVia.CAT
                 nextIndex++;
             };
 
-            if(sortField.referenceTarget.type == UntypedReference.ReferenceType.unset)
+            if(sortField.referenceTarget.type == CATargetType.None)
             {
                 AddValues(objectListValue.GetRange(context, startIndex, endIndex - startIndex), oneMore);
             }
@@ -420,7 +420,7 @@ namespace EldeVia.CAT
                     l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
                     nextIndex++;
                 };
-                if(sortField.referenceTarget.type == UntypedReference.ReferenceType.unset)
+                if(sortField.referenceTarget.type == CATargetType.None)
                 {
                     AddValues(objectListValue.GetRange(context, startIndex, endIndex - startIndex), oneMore);
                 }
@@ -712,7 +712,7 @@ namespace EldeVia.CAT
         // rows and rebuilds parent layouts.
         private object DoneAdding(object result, object[] args)
         {
-            if (sortField.referenceTarget.type != UntypedReference.ReferenceType.unset)
+            if (sortField.referenceTarget.type != CATargetType.None)
             {
                 SortChildren();
             }

@@ -28,8 +28,8 @@ namespace EldeVia.CAT
             if(recipe.GetValue(context) != null)
             {
                 // "yes" means the recipe demands a fighter quality, so a sacrifice is needed.
-                // Quality.NONE shows "no".
-                if(recipe.GetValue(context).RequiredFighterQuality != Quality.NONE)
+                // Quality.None shows "no".
+                if(recipe.GetValue(context).RequiredFighterQuality != Quality.None)
                     text.text = yes.GetValue(context);
                 else
                     text.text = no.GetValue(context);
@@ -56,7 +56,7 @@ namespace EldeVia.CAT
             if(recipe.GetValue(context) == null)
                 return;
 
-            if(recipe.GetValue(context).RequiredFighterQuality != Quality.NONE)
+            if(recipe.GetValue(context).RequiredFighterQuality != Quality.None)
                 text.text = yes.GetValue(context);
             else
                 text.text = no.GetValue(context);

@@ -206,7 +206,7 @@ namespace EldeVia.CAT
             var result = base.Validate();
             result.AddRange(ValidateField("target"));
 
-            if (target.type == CATarget.TargetType.None)
+            if (target.type == CATargetType.None)
             {
                 result.Add(ValidationResult.Warning(this, "target", "No target is specified, nothing will happen."));
             }

@@ -50,7 +50,7 @@ namespace EldeVia.Quests
             results.AddRange(ValidateField("stageName"));
 
             // An empty literal is accepted when the stage name comes from a reference target.
-            if (stageName.referenceTarget.type == ObjectPath.TargetType.None
+            if (stageName.referenceTarget.type == CATargetType.None
                 && string.IsNullOrEmpty(stageName.value))
             {
                 results.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));

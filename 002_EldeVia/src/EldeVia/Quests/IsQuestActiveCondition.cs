@@ -50,7 +50,7 @@ namespace EldeVia.Quests
             results.AddRange(ValidateField("questName"));
 
             // An empty literal is accepted when the quest name comes from a reference target.
-            if (questName.referenceTarget.type == ObjectPath.TargetType.None
+            if (questName.referenceTarget.type == CATargetType.None
                 && string.IsNullOrEmpty(questName.value))
             {
                 results.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));

@@ -51,13 +51,13 @@ namespace EldeVia.Quests
 
 			// Emptiness can only be checked for literal values here, because referenced values are
 			// only resolved at check time.
-			if (questName.referenceTarget.type == ValueReferenceType.VALUE)
+			if (questName.referenceTarget.type == CATargetType.None)
 			{
 				if (string.IsNullOrEmpty(questName.value))
 					result.Add(ValidationResult.Error(this, "questName", "Quest Name must not be empty."));
 			}
 
-			if (stageName.referenceTarget.type == ValueReferenceType.VALUE)
+			if (stageName.referenceTarget.type == CATargetType.None)
 			{
 				if (string.IsNullOrEmpty(stageName.value))
 					result.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));

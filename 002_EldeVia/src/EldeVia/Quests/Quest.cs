@@ -242,7 +242,7 @@ namespace EldeVia.Quests
 			// A start action must have the DEFAULT type and a name without "stop" or "complete",
 			// compared case-insensitively. A DEFAULT action named with "stop" counts as a stop
 			// action instead.
-			get { return FilterChildren<CATAction>((CATAction action) => { if (action.name.ToLower().Contains("stop")) return false; if (action.name.ToLower().Contains("complete")) return false; if (action.actionTypes != CATActionType.DEFAULT) return false; return true; }); }
+			get { return FilterChildren<CATAction>((CATAction action) => { if (action.name.ToLower().Contains("stop")) return false; if (action.name.ToLower().Contains("complete")) return false; if (action.actionTypes != CATActionType.None) return false; return true; }); }
 		}
 
 		protected List<CATAction> StopActions

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using EldeVia.CAT;
 using UnityEngine;
 
@@ -28,7 +29,7 @@ namespace EldeVia.CAT.ObjectPooling
 
         public Deferred Stop()
         {
-            pools.ForEach((kv) =>
+            pools.ToList().ForEach((kv) =>
             {
                 kv.Value.Stop();
             });

@@ -19,7 +19,7 @@ namespace EldeVia.CAT.Values
 	[System.Serializable]
 
 	[CATegory("Value")]
-	public class CATValue<T> : CATValueBase, ICATValue<T>
+	public class CATValue<T> : CATValueBase, ICATValue<T>, IValidatable
 	{
 		public CATarget referenceTarget;
 		public string referenceName;

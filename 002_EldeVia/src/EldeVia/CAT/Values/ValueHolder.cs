@@ -9,7 +9,7 @@ namespace EldeVia.CAT.Values {
     /// loads them as one storable.
     /// </summary>
     public class ValueHolder : CATEventManager, IStorable {
-        public StorageLevel storageLevel = StorageLevel.NONE;
+        public StorageLevel storageLevel = StorageLevel.None;
         public string storageKey;
         public ValueHolder template;
 
@@ -157,7 +157,7 @@ namespace EldeVia.CAT.Values {
 
         public void SetAsGlobal() {
             globalValueHolder = this;
-            if (storageLevel != StorageLevel.NONE) {
+            if (storageLevel != StorageLevel.None) {
                 // The global holder saves on the global change event instead of the local one.
                 subscription = SubscribeGlobal("GlobalChanged", (evt) => {
                     QueueSave();
@@ -166,7 +166,7 @@ namespace EldeVia.CAT.Values {
         }
 
         public void QueueSave() {
-            if (storageLevel == StorageLevel.NONE) {
+            if (storageLevel == StorageLevel.None) {
                 return;
             }
             // Changes within the half-second delay share one pending save.
@@ -188,7 +188,7 @@ namespace EldeVia.CAT.Values {
         }
 
         public Deferred Save() {
-            if (storageLevel == StorageLevel.NONE) {
+            if (storageLevel == StorageLevel.None) {
                 return Deferred.Succeed(true);
             }
             if (queuedSaveCall != null) {
@@ -224,7 +224,7 @@ namespace EldeVia.CAT.Values {
             if (storageService == null) {
                 return Deferred.Succeed(false);
             }
-            if (storageLevel == StorageLevel.NONE) {
+            if (storageLevel == StorageLevel.None) {
                 return Deferred.Succeed(true);
             }
             var keys = StorageUtilities.GenerateGenericStorageKeys(storageLevel);
