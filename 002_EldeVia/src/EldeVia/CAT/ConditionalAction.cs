@@ -23,7 +23,7 @@ namespace EldeVia.CAT {
 		}
 
 		/// <summary>
-		/// Children whose name contains "else" in any case are excluded even when marked Normal,
+		/// Children whose name contains "else" in any case are excluded even when marked None,
 		/// and go to ElseActions instead.
 		/// </summary>
 		public List<CATAction> Actions {

@@ -18,9 +18,9 @@ namespace EldeVia.CAT {
 		public StringValue eventName;
 
 		protected override void DoAction(CATContext context) {
-			// The Self target type means fire the event globally, using the context owner as the
+			// The None target type means fire the event globally, using the context owner as the
 			// source.
-			if (this.target.type == CATargetType.Owner) {
+			if (this.target.type == CATargetType.None) {
 				// fire the event globally
                 CATEventManager.FireGlobalEvent(context.owner, eventName.GetValue(context), context);
 			} else {

@@ -129,7 +129,7 @@ namespace EldeVia.CAT
 		{
 			List<ValidationResult> results = base.Validate();
 			results.AddRange(ValidateField("target"));
-			if (target.type == CATargetType.Owner)
+			if (target.type == CATargetType.None)
 			{
 				results.Add(ValidationResult.Warning(this, "target", "Target is unspecified, nothing wll happen."));
 			}

@@ -22,7 +22,7 @@ namespace EldeVia.CAT {
 		}
 
 		/// <summary>
-		/// A name containing "stop" in any case moves a Normal child to StopActions.
+		/// A name containing "stop" in any case moves a child of type None to StopActions.
 		/// </summary>
 		public List<CATAction> StartActions {
 			get {

@@ -91,7 +91,7 @@ namespace EldeVia.CAT
 			results.AddRange(ValidateField("target"));
 
 			// Look if we were provided with a GameObject target at all.
-			if (target.type == CATargetType.Owner)
+			if (target.type == CATargetType.None)
 			{
 				results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
 			}

@@ -146,11 +146,11 @@ namespace EldeVia.CAT
 				// for each thing we got hit with.
 				foreach (RaycastHit hit in missingHits)
 				{
-					// item we hit is in our target list, or the target is Self.
+					// item we hit is in our target list.
 					target.WithTargets(context, (obj) => {
-						// With target type Self, any 3D hit counts, and the object added is the
-						// resolved target rather than the collider that was hit.
-						if (hit.collider.gameObject == obj || target.type == CATargetType.Owner)
+						// A None target resolves nothing here; the checks below then take the objects
+						// that were hit.
+						if (hit.collider.gameObject == obj || target.type == CATargetType.None)
 						{
 							newTargets.Add(obj);
 						}
@@ -193,7 +193,7 @@ namespace EldeVia.CAT
 								}
 							});
 
-							if (target.type == CATargetType.Owner)
+							if (target.type == CATargetType.None)
 							{
 								newTargets.Add(hit2.collider.gameObject);
 							}
@@ -208,7 +208,7 @@ namespace EldeVia.CAT
 						Fire(true, newTargets);
 					}
 				}
-				else if (target.type == CATargetType.Owner && missingHits.Length > 0)
+				else if (target.type == CATargetType.None && missingHits.Length > 0)
 				{
 					foreach (RaycastHit hit in missingHits)
 					{

@@ -87,8 +87,8 @@ namespace EldeVia.CAT {
 			results.AddRange(this.ValidateField("target", this.target));
 			results.AddRange(this.ValidateField("boolValue", this.boolValue));
 
-			// The Self target type here is treated as "nothing set", hence the warning.
-			if (this.target.type == CATargetType.Owner) {
+			// A None target resolves to nothing, hence the warning.
+			if (this.target.type == CATargetType.None) {
 				results.Add(ValidationResult.Warning(this, "target", "No target is specified, so nothing will happen."));
 			}
 

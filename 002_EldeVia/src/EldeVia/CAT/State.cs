@@ -60,7 +60,7 @@ namespace EldeVia.CAT
 		{
 			get
 			{
-				// An action counts as a start action only when its actionTypes is Undefined and
+				// An action counts as a start action only when its actionTypes is None and
 				// its name lacks "stop". An action with any other type is neither a start nor a
 				// stop action unless its type is Stop.
 				return FilterChildren<CATAction>(delegate(CATAction action) {

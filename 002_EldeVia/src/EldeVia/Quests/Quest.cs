@@ -239,8 +239,8 @@ namespace EldeVia.Quests
 
 		protected List<CATAction> StartActions
 		{
-			// A start action must have the DEFAULT type and a name without "stop" or "complete",
-			// compared case-insensitively. A DEFAULT action named with "stop" counts as a stop
+			// A start action must have the None type and a name without "stop" or "complete",
+			// compared case-insensitively. A None action named with "stop" counts as a stop
 			// action instead.
 			get { return FilterChildren<CATAction>((CATAction action) => { if (action.name.ToLower().Contains("stop")) return false; if (action.name.ToLower().Contains("complete")) return false; if (action.actionTypes != CATActionType.None) return false; return true; }); }
 		}
