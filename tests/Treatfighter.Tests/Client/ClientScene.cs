@@ -1,9 +1,11 @@
+extern alias EldeViaClient;
+
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using EldeVia.CAT;
-using EldeVia.CAT.Values;
+using EldeViaClient::EldeVia.CAT;
+using EldeViaClient::EldeVia.CAT.Values;
 using UnityEngine;
 using Xunit;
 

@@ -1,8 +1,10 @@
-using EldeVia;
-using EldeVia.CAT;
-using EldeVia.CAT.ObjectPooling;
-using EldeVia.CAT.Values;
-using EldeVia.Storage;
+extern alias EldeViaClient;
+
+using EldeViaClient::EldeVia;
+using EldeViaClient::EldeVia.CAT;
+using EldeViaClient::EldeVia.CAT.ObjectPooling;
+using EldeViaClient::EldeVia.CAT.Values;
+using EldeViaClient::EldeVia.Storage;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -51,7 +53,7 @@ namespace Treatfighter.Tests.Client
             using (var scene = new ClientScene())
             {
                 var triggered = scene.Add<TriggeredAction>("OnPing");
-                var trigger = scene.Add<EldeVia.CAT.EventTrigger>("Ping", triggered);
+                var trigger = scene.Add<EventTrigger>("Ping", triggered);
                 trigger.target = new CATarget(CATargetType.None);
                 trigger.eventName = new StringValue("Ping");
                 scene.Append(triggered, "ran");
