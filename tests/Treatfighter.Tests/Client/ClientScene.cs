@@ -9,9 +9,6 @@ using EldeViaClient::EldeVia.CAT.Values;
 using UnityEngine;
 using Xunit;
 
-// The engine and the platform keep static state, so no two tests run at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Treatfighter.Tests.Client
 {
     /// <summary>
