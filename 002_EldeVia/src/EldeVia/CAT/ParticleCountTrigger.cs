@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using EldeVia.CAT.Values;
 
 namespace EldeVia.CAT
 {
@@ -149,7 +150,7 @@ namespace EldeVia.CAT
 			results.AddRange(ValidateField("range"));
 
 			// Look if we were provided with a GameObject target at all.
-			if (target.type == TargetType.Self)
+			if (target.type == CATargetType.None)
 			{
 				results.Add(ValidationResult.Warning(this, "target", "Target is set to None and therefore this action won't do anything."));
 			}
