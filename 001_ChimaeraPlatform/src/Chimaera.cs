@@ -199,7 +199,7 @@ namespace ChimaeraPlatform
 
             (nameUpdateTimer as IDisposable)?.Dispose();
 
-            Wallet.Close();
+            Wallet?.Close();
 
             StorageService.Dispose();
         }

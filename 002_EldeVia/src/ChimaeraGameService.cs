@@ -128,11 +128,13 @@ public abstract class ChimaeraGameService<G, S> : ServiceBehaviour, IChimaeraGam
                     {
                         playerName = firstName
                     });
+                    // The callback runs once: the player is not asked for another name.
+                    return;
                 }
             }
             
-            // This subscription is made whether or not a local name was found;
-            // FirstLaunchResolvedAction raises the event with the player's chosen configuration.
+            // Without a local name the player is asked; FirstLaunchResolvedAction raises the event
+            // with the player's chosen configuration.
             CATEventManager.SubscribeGlobal("FirstLaunchResolved", (CATEvent e) =>
             {
                 callback((FirstLaunchConfiguration)e.data);

@@ -191,7 +191,7 @@ public class TreatfighterGameService
     {
         get => PlayerPrefs.GetString(KeyWalletCookiePath, string.Empty);
         set {
-            PlayerPrefs.SetString(KeyWalletCookiePath, ChimaeraPlatform.Utilities.WalletCookie.FolderPath);
+            PlayerPrefs.SetString(KeyWalletCookiePath, value);
             ChimaeraPlatform.Utilities.WalletCookie.FolderPath = value;}
     }
 
@@ -230,12 +230,13 @@ public class TreatfighterGameService
                 Debug.Log("Starting Game.");
                 InitLists();
                 Chimaera.OnModelUpdated += OnNewBlock;
-                UseCookie = !(PlayerPrefs.GetInt(KeyWalletUseCookie, 1) == 0);
+                // Settings never saved keep the ones the wallet was started with.
+                UseCookie = !(PlayerPrefs.GetInt(KeyWalletUseCookie, walletSettings.forceUserCredentials ? 0 : 1) == 0);
 
-                WalletCookiePath = PlayerPrefs.GetString(KeyWalletCookiePath, string.Empty);
-                WalletUsername = PlayerPrefs.GetString(KeyWalletUsername, string.Empty);
-                WalletPassword = PlayerPrefs.GetString(KeyWalletPassword, string.Empty);
-                WalletHostUrl = PlayerPrefs.GetString(KeyWalletHostUrl, string.Empty);
+                WalletCookiePath = PlayerPrefs.GetString(KeyWalletCookiePath, ChimaeraPlatform.Utilities.WalletCookie.FolderPath);
+                WalletUsername = PlayerPrefs.GetString(KeyWalletUsername, walletSettings.username);
+                WalletPassword = PlayerPrefs.GetString(KeyWalletPassword, walletSettings.password);
+                WalletHostUrl = PlayerPrefs.GetString(KeyWalletHostUrl, walletSettings.host);
             });
     }
 
@@ -412,7 +413,7 @@ public class TreatfighterGameService
         AddOtherGOs(State.Sweeteners, SweetenersGO, null,c=>c.Name,c=>c.Id);
 
 
-        if (LocalNames.Count > 0)
+        if (LocalNames.Count > 0 && ChiPlayer != null)
         {
             AddTournamentGOs(State.OpenTournaments, OpenTournamentsGO, openTournamentIds);
             AddTournamentGOs(State.CurrentPlayerInterestingTournaments, MyTournamentsGO, myTournamentIds);
@@ -604,7 +605,7 @@ public class TreatfighterGameService
             }
         }
         #endregion
-        if (LocalNames.Count > 0)
+        if (LocalNames.Count > 0 && ChiPlayer != null)
         {
             #region Tournaments
             IEnumerable<ITournament> newOpenTournaments = State.OpenTournaments.ToList().AsEnumerable();
