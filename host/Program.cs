@@ -79,7 +79,7 @@ namespace TreatFighterHost
         /// The scene: a Conductor with its ValueHolder and, as its children, the services the
         /// client looks up. Events the host answers or prints are subscribed first.
         /// </summary>
-        static void Build(Dictionary<string, string> options)
+        public static GameObject Build(Dictionary<string, string> options)
         {
             var data = Path.GetFullPath(options["data"]);
             Directory.CreateDirectory(data);
@@ -141,6 +141,7 @@ namespace TreatFighterHost
 
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             conductor.SetActive(true);
+            return conductor;
         }
 
         static T Service<T>(GameObject conductor) where T : Component
