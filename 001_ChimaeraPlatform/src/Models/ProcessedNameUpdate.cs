@@ -11,12 +11,10 @@ namespace ChimaeraPlatform.Models
     [Table("ProcessedNameUpdates")]
     public class ProcessedNameUpdate : BaseTable<string>
     {
-        public string Name { get; set; }
-
         public static ProcessedNameUpdate FromNameUpdate(IChimaeraName update)
         {
             if (string.IsNullOrEmpty(update?.Txid)) return null;
-            return new ProcessedNameUpdate { Id = update.Txid, Name = update.Name, DeletedHeight = Chimaera.CurrentBlockHeight };
+            return new ProcessedNameUpdate { Id = update.Txid, DeletedHeight = Chimaera.CurrentBlockHeight };
         }
     }
 }
