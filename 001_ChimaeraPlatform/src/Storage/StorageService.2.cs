@@ -151,9 +151,9 @@ namespace ChimaeraPlatform.Storage
 			storable.IsPending = Command.IsPending;
 
 			// Update returns the affected row count; 0 means no row exists yet in this connection,
-			// so it is inserted.
+			// so it is inserted. A pending copy keeps its id, so it shadows the stored row.
 			if (CurrentConnection.Update(storable) == 0)
-				CurrentConnection.Insert(storable);
+				CurrentConnection.Insert(storable, Command.IsPending ? "OR REPLACE" : "");
 
 			Cache<T>.PurgeAll();
 			SingleCache<T>.Purge(storable.GetId());
