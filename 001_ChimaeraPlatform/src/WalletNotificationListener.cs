@@ -21,10 +21,12 @@ namespace ChimaeraPlatform
 
         internal void Stop()
         {
+            // Once stopped, the finalizer must not terminate the context that later sockets use.
+            GC.SuppressFinalize(this);
             if (subscriber != null)
             {
-                subscriber.Close();
-                subscriber.Dispose();
+                // The listening thread closes its own socket once the context below is terminated;
+                // a NetMQ socket closed from another thread can leave the termination waiting.
                 subscriber = null;
                 Logger.Log("[WalletNotificationListener] No longer listening to wallet notifications.");
             }
@@ -39,7 +41,7 @@ namespace ChimaeraPlatform
             subscriber = new SubscriberSocket();
             subscriber.Connect(address);
             UpdateSubscriptions(subscriber.Subscribe);
-            ThreadPool.QueueUserWorkItem(Listen);
+            ThreadPool.QueueUserWorkItem(Listen, subscriber);
         }
 
         void UpdateSubscriptions(Action<string> action)
@@ -50,6 +52,7 @@ namespace ChimaeraPlatform
 
         void Listen(object x)
         {
+            var socket = (SubscriberSocket)x;
             Logger.Log("[WalletNotificationListener] Listening to wallet notifications via ØMQ.");
             try
             {
@@ -57,7 +60,7 @@ namespace ChimaeraPlatform
                 {
                     // Frames are topic, body and sequence. The body bytes become lowercase hex, a
                     // block hash or a raw transaction.
-                    var message = subscriber.ReceiveMultipartMessage(3);
+                    var message = socket.ReceiveMultipartMessage(3);
                     string topic = message[0].ConvertToString();
                     var bytes = message[1].ToByteArray(false);
                     string txid = BitConverter.ToString(bytes).Replace("-", "").Trim().ToLower();
@@ -77,8 +80,9 @@ namespace ChimaeraPlatform
             }
             catch (Exception e) when (e is TerminatingException || e is ObjectDisposedException || subscriber == null)
             {
-                // Stop closed the socket while this thread waited for a message.
+                // Stop terminated the context while this thread waited for a message.
             }
+            socket.Dispose();
         }
     }
 }
