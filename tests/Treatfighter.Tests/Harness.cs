@@ -12,6 +12,7 @@ using ChimaeraPlatform.Interfaces;
 using ChimaeraPlatform.Storage;
 using Newtonsoft.Json;
 using Treatfighter.Models;
+using TreatFighterCalculator.Models;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -113,8 +114,17 @@ namespace Treatfighter.Tests
         /// <summary>Starts the game and registers the player, whose registration initializes it.</summary>
         public Platform StartWithPlayer(string player = "alice")
         {
-            Start(player);
-            Register(player);
+            try
+            {
+                Start(player);
+                Register(player);
+            }
+            catch
+            {
+                // The platform is static: a start that fails must not leave it to the next test.
+                Dispose();
+                throw;
+            }
             return this;
         }
 
@@ -144,12 +154,77 @@ namespace Treatfighter.Tests
         /// <summary>Waits until the platform has processed the node's tip.</summary>
         public void Sync() => RunUntil(() => !Chimaera.IsTransporting && Chimaera.CurrentBlockHeight == Node.GetBlockCount());
 
-        /// <summary>Sends the queued commands in name updates, as the name update timer does, and mines them.</summary>
+        /// <summary>
+        /// Sends the queued commands in name updates, as the name update timer does, and mines them.
+        /// As the timer, it sends a name's low-priority commands (claims, FTUE steps) only along
+        /// with a command of priority 0 or more.
+        /// </summary>
         public void Confirm()
         {
+            var names = CommandBuilder.QueuedCommands.Where(c => c.Priority >= 0).Select(c => c.Name).Distinct().ToList();
             Chimaera.IssueNameUpdate();
-            RunUntil(() => CommandBuilder.CommandCount == 0);
+            // The timer's thread shares the database connection with this one, so nothing here
+            // touches the database, or pumps the callbacks that do, until its work is done: its
+            // updates reach the node, then it clears what it sent.
+            var end = DateTime.UtcNow.AddSeconds(30);
+            while (!names.All(n => Node.NamePending().Any(u => (string)u["name"] == n)))
+            {
+                if (DateTime.UtcNow > end) throw new TimeoutException("No name update for " + string.Join(", ", names));
+                Thread.Sleep(5);
+            }
+            Thread.Sleep(100);
+            RunUntil(() => !CommandBuilder.QueuedCommands.Any(c => c.Priority >= 0));
             Mine();
+        }
+
+        /// <summary>
+        /// Confirms low-priority commands (claims, FTUE steps) as a client's next purchase carries
+        /// them: the selected player buys the 10-crystal bundle.
+        /// </summary>
+        public void ConfirmCarried()
+        {
+            Bundle(10).Purchase();
+            Confirm();
+        }
+
+        public CrystalBundle Bundle(int quantity) => State.CrystalBundles.Single(b => b.Quantity == quantity);
+
+        public TreatfighterPlayerInventory Inventory => State.CurrentPlayerInventory;
+
+        public Fighter Fighter => State.CurrentPlayerFighters.Single();
+
+        /// <summary>The selected player buys crystals, cooks the starter recipe and claims its fighter.</summary>
+        public Fighter CookFighter()
+        {
+            Bundle(100).Purchase();
+            Confirm();
+            Inventory.Recipes.Single().Cook(null);
+            Confirm();
+            Mine(10);
+            Inventory.Recipes.Single().Claim();
+            ConfirmCarried();
+            return Fighter;
+        }
+
+        /// <summary>Registers g/tftr, the game administrator, and selects it.</summary>
+        public void RegisterAdmin()
+        {
+            State.RegisterGameAdmin("tftr");
+            Mine(11);
+            Chimaera.SetSelectedName("g/tftr");
+        }
+
+        /// <summary>
+        /// The selected administrator authors a recipe without moves and grants its fighter to the
+        /// player; such a fighter loses every match.
+        /// </summary>
+        public void GrantMovelessFighter(string player)
+        {
+            var recipe = new AuthoredRecipe { AnimationId = State.Animations.First().AuthoredId, FighterType = State.FighterTypes.First().AuthoredId };
+            Recipe.UpdateAuthoredRecipe(recipe);
+            Confirm();
+            Fighter.AdminGrantToPlayer(player, recipe.AuthoredId);
+            Confirm();
         }
 
         /// <summary>Pumps the main context until the condition holds on an idle context.</summary>
@@ -170,8 +245,10 @@ namespace Treatfighter.Tests
 
         public void Dispose()
         {
-            Chimaera.StopGame();
+            // The node's publisher closes first: stopping the game terminates the process-wide
+            // ZMQ context, which waits for every socket to close.
             Node.Stop();
+            Chimaera.StopGame();
             // The platform is static and keeps the wallet's name list for ten blocks; the next
             // test talks to a new node.
             typeof(Chimaera).GetField("lastCachedNamesBlock", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -11);
@@ -187,5 +264,22 @@ namespace Treatfighter.Tests
             listener.Stop();
             return port;
         }
+    }
+
+    /// <summary>A recipe as the authoring tool hands it over: common, without moves or candy.</summary>
+    public class AuthoredRecipe : IAuthoredRecipe
+    {
+        public Guid AuthoredId { get; set; } = Guid.NewGuid();
+        public Guid AnimationId { get; set; }
+        public List<IAuthoredArmor> Armor { get; } = new List<IAuthoredArmor>();
+        public string Name => "Moveless";
+        public int Duration => 10;
+        public Guid FighterType { get; set; }
+        public List<Guid> Moves { get; } = new List<Guid>();
+        public Quality Quality => Quality.Common;
+        public bool IsAccountBound => false;
+        public List<IAuthoredCandyAmount> RequiredCandy { get; } = new List<IAuthoredCandyAmount>();
+        public Quality RequiredFighterQuality => Quality.None;
+        public string FighterName => "Sparring Dummy";
     }
 }
