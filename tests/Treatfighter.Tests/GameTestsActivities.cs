@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using System.Linq;
+using ChimaeraPlatform;
+using ChimaeraPlatform.Interfaces;
+using Treatfighter.Activities;
+using Treatfighter.Models;
+using TreatFighterCalculator.Models;
+using Xunit;
+
+namespace Treatfighter.Tests
+{
+    /// <summary>Fighters away on expeditions and in tournaments.</summary>
+    public class GameTestsActivities
+    {
+        [Fact]
+        public void AnExpeditionReturnsItsFighterAfterItsDurationWithARewardToClaim()
+        {
+            using (var p = new Platform().StartWithPlayer())
+            {
+                p.State.OpenExpeditions.Single().SendFighter(p.CookFighter());
+                Assert.Equal(FighterStatus.Expedition, p.Fighter.Status);
+                Assert.Equal(ActivityState.Running, p.State.CurrentPlayerExpeditions.Single().State);
+                p.Confirm();
+                p.Mine(9);
+                Assert.Equal(FighterStatus.Expedition, p.Fighter.Status);
+                p.Mine();
+                var expedition = p.State.CurrentPlayerExpeditions.Single();
+                Assert.Equal(ActivityState.Resolved, expedition.State);
+                Assert.Equal(FighterStatus.Available, p.Fighter.Status);
+
+                // One roll on the expedition's table: a stack of candy or a recipe.
+                expedition.ClaimRewards();
+                Assert.Empty(p.State.CurrentPlayerExpeditions);
+                Assert.Equal(1, p.Inventory.Candy.Count() + p.Inventory.Recipes.Count());
+                p.ConfirmCarried();
+                Assert.Empty(p.State.CurrentPlayerExpeditions);
+                Assert.Equal(1, p.Inventory.Candy.Count() + p.Inventory.Recipes.Count());
+            }
+        }
+
+        [Fact]
+        public void AnOwnedEspressoIsSpentOnTheNextExpeditionAndHalvesIt()
+        {
+            using (var p = new Platform().StartWithPlayer())
+            {
+                var fighter = p.CookFighter();
+                p.State.Goodies.Single(g => g.GoodyType == GoodyType.Espresso).Purchase();
+                p.State.OpenExpeditions.Single().SendFighter(fighter);
+                p.Confirm();
+                Assert.Equal(1, p.Inventory.Goodies.Single().UseCount);
+                p.Mine(4);
+                Assert.Equal(FighterStatus.Expedition, p.Fighter.Status);
+                p.Mine();
+                Assert.Equal(FighterStatus.Available, p.Fighter.Status);
+            }
+        }
+
+        [Fact]
+        public void AFighterEntersAnOpenTournamentForItsFeeAndLeavesIt()
+        {
+            using (var p = new Platform().StartWithPlayer())
+            {
+                var fighter = p.CookFighter();
+                var crystals = p.Inventory.Crystals;
+                p.State.OpenTournaments.Single().Join(new List<Fighter> { fighter });
+                Assert.Equal(FighterStatus.Tournament, p.Fighter.Status);
+                Assert.Equal(crystals - 5, p.Inventory.Crystals);
+                p.Confirm();
+                var tournament = p.State.CurrentPlayerTournaments.Single();
+                Assert.Equal(ActivityState.OpenForJoining, tournament.State);
+
+                tournament.Leave();
+                Assert.Equal(FighterStatus.Available, p.Fighter.Status);
+                p.Confirm();
+                Assert.Equal(FighterStatus.Available, p.Fighter.Status);
+                Assert.Empty(p.State.TournamentInstances);
+                Assert.Equal(crystals - 5, p.Inventory.Crystals);
+            }
+        }
+
+        [Fact]
+        public void AFullTournamentIsFoughtAfterItsDurationAndItsRewardsAreClaimed()
+        {
+            using (var p = new Platform().StartWithPlayer())
+            {
+                var fighter = p.CookFighter();
+                p.Register("bob");
+                p.RegisterAdmin();
+                p.GrantMovelessFighter("bob");
+                Chimaera.SetSelectedName("p/bob");
+                p.Bundle(10).Purchase();
+                p.State.OpenTournaments.Single().Join(new List<Fighter> { p.Fighter });
+                Chimaera.SetSelectedName("p/alice");
+                p.State.OpenTournaments.Single().Join(new List<Fighter> { fighter });
+                Assert.Equal(2, p.State.AllFighters.Count(f => f.Status == FighterStatus.Tournament));
+                p.Confirm();
+                var tournament = p.State.TournamentInstances.Single();
+                Assert.Equal(ActivityState.Full, tournament.State);
+                p.Mine(10);
+
+                tournament = p.State.TournamentInstances.Single();
+                Assert.Equal(ActivityState.Done, tournament.State);
+                Assert.Equal("p/alice", tournament.WinnerId);
+                Assert.Equal(1025, p.Fighter.Rating);
+                Assert.Equal(1, p.Inventory.TournamentsWon);
+                Assert.Equal(FighterStatus.Available, p.Fighter.Status);
+
+                tournament.ClaimRewards();
+                p.ConfirmCarried();
+                Assert.True(p.Inventory.Candy.Any() || p.Inventory.Recipes.Any());
+                Chimaera.SetSelectedName("p/bob");
+                tournament.ClaimRewards();
+                p.ConfirmCarried();
+                Assert.Empty(p.State.TournamentInstances);
+            }
+        }
+    }
+}
