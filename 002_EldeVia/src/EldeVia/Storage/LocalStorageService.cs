@@ -333,7 +333,7 @@ namespace EldeVia.Storage
 		// Loads the list data from a given set of keys
 		private Dictionary<string, object> LoadListData(List<string> keys, string typeName)
 		{
-			string path = GetPath(keys, typeName, true);
+			string path = GetPath(keys, typeName);
 
 			// Check if we exist
 			if (!File.Exists(path))
@@ -395,7 +395,7 @@ namespace EldeVia.Storage
 		// Saves list data out given  set of keys
 		private void SaveListData(List<string> keys, string typeName, Dictionary<string, object> data)
 		{
-			string path = GetPath(keys, typeName, true);
+			string path = GetPath(keys, typeName);
 			if (!Directory.Exists(Path.GetDirectoryName(path)))
 				Directory.CreateDirectory(Path.GetDirectoryName(path));
 
