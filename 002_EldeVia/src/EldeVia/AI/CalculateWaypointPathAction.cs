@@ -75,7 +75,7 @@ namespace EldeVia.AI
                     int insertPoint = results.Count;
                     while (path != null && path.Count > 0)
                     {
-                        results.Insert(insertPoint, path.Pop());
+                        results.Insert(insertPoint++, path.Pop());
                     }
                 });
             });
