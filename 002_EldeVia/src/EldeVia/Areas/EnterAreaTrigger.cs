@@ -37,7 +37,7 @@ namespace EldeVia.Areas {
 
 			// areaID is resolved again with the captured context on every event. evt.data must be
 			// an Area, or reading areaID throws.
-			subscription = CATEventManager.SubscribeGlobal("OnEnterArea", (CATEvent evt) => {	// Subscribe to the global enter area event.
+			subscription = CATEventManager.SubscribeGlobal("OnAreaChange", (CATEvent evt) => {	// Subscribe to the global enter area event.
 				bool inArea = (evt.data as Area).areaID == areaID.GetValue(context);	// Store whether the new area matches the area to check for.
 				if(!triggered && inArea) {											// If the trigger hasn't been hit and the new area matches the area...
 					Fire(true, new List<GameObject>());								// ...fire the trigger.

@@ -38,7 +38,7 @@ namespace EldeVia.Areas {
 
 			// The handler reads the captured service's current area, not evt.data. The result
 			// depends on whether the service has switched areas when the event is raised.
-			subscription = CATEventManager.SubscribeGlobal("BeforeEnterArea", (CATEvent evt) => {	// Subscribe to the global enter area event.
+			subscription = CATEventManager.SubscribeGlobal("BeforeAreaChange", (CATEvent evt) => {	// Subscribe to the global enter area event.
 				bool inArea = asvc.GetAreaID() == areaID.GetValue(context);			// Store whether the current area matches the area to check for.
 				if(!triggered && inArea) {											// If the trigger hasn't been hit and the current area matches the area...
 					Fire(true, new List<GameObject>());								// ...fire the trigger.
