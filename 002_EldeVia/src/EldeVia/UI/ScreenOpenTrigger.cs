@@ -48,7 +48,7 @@ namespace EldeVia.UI {
 			// Close fires only after an open has fired, and it passes an empty target list.
 			if (triggered) {
 				List<GameObject> lobj = new List<GameObject>();
-				Fire(true, lobj);
+				Fire(false, lobj);
 			}
 		}
 
