@@ -47,6 +47,7 @@ namespace EldeVia.Player
             }
 
             state["name"] = name;
+            StorageUtilities.AddGenericStorageKeys(StorageLevel.Account, state);
 
             return state;
         }
