@@ -95,13 +95,13 @@ namespace EldeVia.Player
         {
             Character charac = new Character { name = name };
 
-            // CharactersChanged fires after the save completes, and the save result is passed
-            // through unchanged.
+            // CharactersChanged fires after the save completes, and the new character is passed
+            // on as the result.
             return charac.Save().AddCallback((res, args) =>
             {
                 CATEventManager.FireGlobalEvent(this.gameObject, "CharactersChanged", null);
 
-                return res;
+                return charac;
             });
         }
 
