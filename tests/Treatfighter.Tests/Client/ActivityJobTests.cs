@@ -148,10 +148,12 @@ namespace Treatfighter.Tests.Client
             }
         }
 
+        /// <summary>Runs frames until both the clock and the game's time have moved on by the given seconds.</summary>
         protected void Wait(double seconds)
         {
             var clock = Stopwatch.StartNew();
-            host.RunUntil(() => clock.Elapsed.TotalSeconds >= seconds);
+            var start = Time.time;
+            host.RunUntil(() => clock.Elapsed.TotalSeconds >= seconds && Time.time - start >= seconds);
         }
 
         protected int Rewards() => host.State.CurrentPlayerInventory.GetCandy().Sum(c => c.Amount) + host.State.CurrentPlayerInventory.GetRecipies().Count();
