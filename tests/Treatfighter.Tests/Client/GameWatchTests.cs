@@ -143,7 +143,7 @@ namespace Treatfighter.Tests.Client
             bool Named(Newtonsoft.Json.Linq.JArray names) => names.Any(n => (string)n["name"] == "g/tftr");
             if (!Named(host.Node.NameList()))
             {
-                host.State.RegisterGameAdmin("tftr");
+                if (!Named(host.Node.NamePending())) host.State.RegisterGameAdmin("tftr");
                 Registered("g/tftr");
             }
             Select("g/tftr");
