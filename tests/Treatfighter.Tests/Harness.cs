@@ -266,7 +266,7 @@ namespace Treatfighter.Tests
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

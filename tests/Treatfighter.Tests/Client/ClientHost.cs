@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using ChimaeraPlatform;
@@ -38,7 +36,7 @@ namespace Treatfighter.Tests.Client
         public ClientHost()
         {
             SynchronizationContext.SetSynchronizationContext(Context);
-            int port = FreePort(), zmqPort = FreePort();
+            int port = Platform.FreePort(), zmqPort = Platform.FreePort();
             Node = new ChimaeraNode.Node(port, $"tcp://127.0.0.1:{zmqPort}", Path.Combine(Folder, "node"), "user", "password");
             Node.Start();
             Node.Mine(2);
@@ -115,15 +113,6 @@ namespace Treatfighter.Tests.Client
             typeof(Chimaera).GetField("lastCachedNamesBlock", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -11);
             Application.persistentDataPath = null;
             try { Directory.Delete(Folder, true); } catch (IOException) { }
-        }
-
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }
