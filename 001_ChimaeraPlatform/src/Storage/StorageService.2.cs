@@ -51,7 +51,7 @@ namespace ChimaeraPlatform.Storage
 			SQLiteNetExtensions.Extensions.ReadOperations.EnableRuntimeAssertions = Settings.EnableRuntimeAssertions;
 
 			SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlite3());
-			SQLitePCL.raw.sqlite3_config(SQLitePCL.raw.SQLITE_CONFIG_MULTITHREAD);
+			SQLitePCL.raw.sqlite3_config(SQLitePCL.raw.SQLITE_CONFIG_SERIALIZED);
 
 			// Initialize must run once, after Settings is set; IsInitialized depends only on this
 			// connection.
