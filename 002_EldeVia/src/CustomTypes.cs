@@ -467,8 +467,8 @@ public class ObjectHolderComponent : CATEventManager {
             if ( recipeMoves != null )
                 return recipeMoves;
             recipeMoves = new List<GameObject>();
-            var rewardsTable = recipe.MoveRewardsTable;
-            // A missing move table gives an empty list with a warning, and the empty list stays
+            var rewardsTable = recipe.RewardsTable;
+            // A missing rewards table gives an empty list with a warning, and the empty list stays
             // cached until Reset.
             if (rewardsTable == null) {
                 Debug.LogWarning("Invalid rewards table on Sweetener Reward Choice: " + recipe.Id);

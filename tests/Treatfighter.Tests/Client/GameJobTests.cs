@@ -144,6 +144,73 @@ namespace Treatfighter.Tests.Client
             finally { SelectAlice(); }
         }
 
+        [Fact]
+        public void ASweetenerCooksOnASweetEnoughFighterWithTheChosenReward()
+        {
+            var name = NewPlayer();
+            try
+            {
+                var fighter = CookAndClaimStartingRecipe(name);
+                Func<bool> sweetEnough = () => Check<EldeViaClient::AnyFighterWithSweetnessCondition>(c =>
+                {
+                    c.minSweetness = new EldeViaClient::SweetnessValue { value = Sweetness.Bittersweet };
+                    c.maxSweetness = new EldeViaClient::SweetnessValue { value = Sweetness.Super_Sweet };
+                });
+                Assert.False(sweetEnough());
+                // No client job raises a rating to 1100 in a test: only tournament wins do, and who
+                // wins is drawn from the block hashes. The stored fighter is given that rating, as a
+                // tournament's resolution would, and the game's own rule sets its sweetness.
+                fighter.Rating = 1100;
+                fighter.UpdateSweetness();
+                fighter.Save();
+                host.Mine();
+                Assert.True(sweetEnough());
+                Func<bool> applicable = () => Check<EldeViaClient::HasApplicableSweetenerCondition>(c => c.fighter = new EldeViaClient::FighterValue { value = fighter });
+                Assert.False(applicable());
+
+                var blueprint = Held<SweetenerBlueprint>(Service.SweetenersGO.Single());
+                BuyCrystals(1);
+                var crystals = host.State.CurrentPlayerInventory.Crystals;
+                host.Run<EldeViaClient::PurchaseSweetenerAction>(a => a.sweetener = new EldeViaClient::SweetenerBlueprintValue { value = blueprint });
+                Assert.Equal(crystals - blueprint.Price, host.State.CurrentPlayerInventory.Crystals);
+                host.Confirm();
+                Assert.True(applicable());
+                var sweetener = Held<SweetenerInstance>(Service.MySweetenersGO.Single());
+                Assert.Equal(blueprint.Id, sweetener.SweetenerId);
+
+                // The sweetener's holder offers its reward choices with the moves each may give; the
+                // one taken needs no candy, as the starting candy went into the recipe.
+                var choiceHolder = Service.MySweetenersGO.Single().GetComponent<EldeViaClient::ObjectHolderComponent>().RewardChoices
+                    .Select(c => c.GetComponent<EldeViaClient::ObjectHolderComponent>()).Single(c => !((SweetenerRewardChoice)c.Object).RequiredCandy.Any());
+                var choice = (SweetenerRewardChoice)choiceHolder.Object;
+                Assert.Equal(choice.RewardsTable.Rewards.Count(r => r.Type == RewardType.Move), choiceHolder.RewardChoiceMoves.Count);
+                host.Run<EldeViaClient::SetRewardChoiceAction>(a =>
+                {
+                    a.sweetener = new EldeViaClient::SweetenerInstanceValue { value = sweetener };
+                    a.rewardChoice = new EldeViaClient::SweetenerRewardChoiceValue { value = choice };
+                });
+                Assert.True(sweetener.HasIngredients);
+                host.Run<EldeViaClient::CookSweetenerAction>(a =>
+                {
+                    a.sweetener = new EldeViaClient::SweetenerInstanceValue { value = sweetener };
+                    a.rewardChoice = new EldeViaClient::SweetenerRewardChoiceValue { value = choice };
+                    a.fighter = new EldeViaClient::FighterValue { value = fighter };
+                });
+                host.Confirm();
+                Assert.Equal(ActivityState.Running, Held<SweetenerInstance>(Service.MySweetenersGO.Single()).State);
+                Assert.False(applicable());
+                sweetener = MineUntil(() => Held<SweetenerInstance>(Service.MySweetenersGO.Single()) is var s && s.State == ActivityState.Cooked ? s : null);
+                host.Run<EldeViaClient::ClaimCookedSweetenerAction>(a => a.sweetener = new EldeViaClient::SweetenerInstanceValue { value = sweetener });
+                Assert.Empty(Service.MySweetenersGO);
+                BuyCrystals(1);
+                host.Confirm();
+                Assert.Equal(Sweetness.Bittersweet, StorageService.Single<Fighter>(fighter.Id, forcePersistent: true).HighestAppliedSweetener);
+                Assert.Equal(choice.BaseRollCount, StorageService.PersistentStorage.Table<MoveInstance>()
+                    .Count(m => m.FighterId == fighter.Id && m.RewardSource == RewardSource.Sweetener && m.RewardSourceId == sweetener.Id));
+            }
+            finally { SelectAlice(); }
+        }
+
         // --- the jobs' set-up, done through the client's own jobs ---
 
         /// <summary>
