@@ -129,7 +129,7 @@ namespace Treatfighter.Tests
             for (var i = 0; ; i++)
             {
                 Node.Mine(1);
-                try { RunUntil(() => Chimaera.CurrentBlockHeight == Node.GetBlockCount(), 2); break; }
+                try { RunUntil(() => !Chimaera.IsTransporting && Chimaera.CurrentBlockHeight == Node.GetBlockCount(), 2); break; }
                 catch (TimeoutException) when (i < 10) { }
             }
         }
