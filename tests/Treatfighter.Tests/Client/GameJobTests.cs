@@ -15,11 +15,9 @@ using Xunit;
 namespace Treatfighter.Tests.Client
 {
     [Collection("Client host")]
-    public class GameJobTests
+    public class GameJobTests : ClientJobs
     {
-        readonly ClientHost host;
-
-        public GameJobTests(ClientHost host) { this.host = host; }
+        public GameJobTests(ClientHost host) : base(host) { }
 
         static EldeViaClient::TreatfighterGameService Service => (EldeViaClient::TreatfighterGameService)ClientHost.Service;
 
@@ -242,12 +240,6 @@ namespace Treatfighter.Tests.Client
             return fighter;
         }
 
-        void BuyCrystals(int bundleId)
-        {
-            var bundle = StorageService.Single<CrystalBundle>(bundleId);
-            host.Run<EldeViaClient::PurchaseCrystalsAction>(a => a.bundle = new EldeViaClient::CrystalBundleValue { value = bundle });
-        }
-
         /// <summary>Registers a new player with the client's RegisterNameAction, which also selects it.</summary>
         string NewPlayer()
         {
@@ -298,13 +290,6 @@ namespace Treatfighter.Tests.Client
         }
 
         bool NameExists(string name) => Check<AccountNameExistsCondition>(c => c.accountName = new StringValue(name));
-
-        static bool Check<T>(Action<T> setUp) where T : CATCondition
-        {
-            var condition = new GameObject(typeof(T).Name).AddComponent<T>();
-            setUp(condition);
-            return (bool)condition.Check(new CATContext(condition.gameObject), new List<GameObject>()).result;
-        }
 
         static T Held<T>(GameObject holder) where T : class => (T)holder.GetComponent<EldeViaClient::ObjectHolderComponent>().Object;
 
