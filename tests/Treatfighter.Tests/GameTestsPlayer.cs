@@ -99,7 +99,7 @@ namespace Treatfighter.Tests
         }
 
         [Fact]
-        public void TheTutorialRefusesStepsBackOrPastItsEnd()
+        public void TheTutorialRefusesStepsBeforeItsStartOrPastItsEnd()
         {
             using (var p = new Platform().StartWithPlayer())
             {

@@ -350,6 +350,11 @@ namespace Treatfighter.Tests.Client
                 host.Confirm();
                 Assert.Equal(FTUEState.Completed, StorageService.Single<TreatfighterPlayerInventory>("p/learner", forcePersistent: true).FTUEState);
                 Assert.Equal(FTUEState.Completed, Game.FTUEState);
+
+                host.Run<ResetFTUEStateAction>(a => { }); // the player is ahead of what it owns: the reset lowers the stage
+                BuyCrystals(1);
+                host.Confirm();
+                Assert.Equal(FTUEState.JoinFirstExpedition, StorageService.Single<TreatfighterPlayerInventory>("p/learner", forcePersistent: true).FTUEState);
             });
         }
 

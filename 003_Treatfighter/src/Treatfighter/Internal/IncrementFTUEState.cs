@@ -9,7 +9,7 @@ namespace Treatfighter.Internal
     using ChimaeraPlatform.Storage;
 
     /// <summary>
-    /// Moves a player's onboarding state forward by the message amount.
+    /// Moves a player's onboarding state forward or back by the message amount.
     /// </summary>
     [CommandHandler(TreatfighterCommand.IncrementFTUEState)]
     internal class IncrementFTUEState : BaseCommandHandler<int>
@@ -22,9 +22,8 @@ namespace Treatfighter.Internal
             string message = "Could not validate command.";
 
             inventory = TargetPlayer.GetInventory();
-            // Negative steps are refused and the result may not pass TotalStates; landing exactly
-            // on it is allowed.
-            if (Message < 0 || inventory.FTUEState + Message > FTUEState.Completed)
+            // Steps go either way; the result may not leave Intro..Completed.
+            if (inventory.FTUEState + Message < FTUEState.Intro || inventory.FTUEState + Message > FTUEState.Completed)
             {
                 message = $"Invalid state {inventory.FTUEState} {Message}";
                 SendCommandError(name, message);
