@@ -1,5 +1,6 @@
 extern alias EldeViaClient;
 
+using System.Linq;
 using EldeViaClient::EldeVia;
 using EldeViaClient::EldeVia.CAT;
 using EldeViaClient::EldeVia.CAT.ObjectPooling;
@@ -93,18 +94,22 @@ namespace Treatfighter.Tests.Client
                 scene.Add<LocalStorageService>("Storage", conductor);
                 conductor.gameObject.SetActive(true);
 
-                Profile(scene, "Saved", 7).Save();
+                Profile(scene, "Saved", 7, "rookie", "explorer").Save();
                 var loaded = Profile(scene, "Loaded", 0);
                 loaded.Load();
+                Assert.Equal(new[] { "rookie", "explorer" }, loaded["badges"].GetGenericValue(new CATContext(loaded.gameObject)));
                 Assert.Equal(7, loaded["gold"].GetGenericValue(new CATContext(loaded.gameObject)));
             }
         }
 
-        private static ValueHolder Profile(ClientScene scene, string name, int gold)
+        private static ValueHolder Profile(ClientScene scene, string name, int gold, params string[] badges)
         {
             var holder = scene.Add<ValueHolder>(name, active: false);
             holder.storageLevel = StorageLevel.Global;
             holder.storageKey = "profile";
+            var list = scene.Add<StringListValueComponent>("badges", holder); // loaded before gold
+            list.persist = true;
+            list.value = badges.ToList();
             var value = scene.Add<IntegerValueComponent>("gold", holder);
             value.persist = true;
             value.value = gold;

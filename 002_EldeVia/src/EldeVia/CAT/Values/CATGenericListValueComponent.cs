@@ -80,5 +80,11 @@ namespace EldeVia.CAT.Values
         {
             return GetValue(context).Count;
         }
+
+        public override void SetState(EldeVia.Storage.IStorageService service, Dictionary<string, object> state)
+        {
+            // Storage returns an array, not a List<T>; each item is converted to T.
+            value = (state["value"] as IEnumerable)?.Cast<object>().Select(item => (T)System.Convert.ChangeType(item, typeof(T))).ToList();
+        }
     }
 }
