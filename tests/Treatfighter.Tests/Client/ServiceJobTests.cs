@@ -164,9 +164,23 @@ namespace Treatfighter.Tests.Client
             Run<SelectCharacterAction>(a => a.character = new CharacterValue(hero));
             Assert.True(players.GetCharacter() == hero && selections.Count == 1 && Holds<SelectedCharacterCondition>(c => { }));
 
+            var sidekick = Run<CreateCharacterAction>(a => a.characterName = new StringValue("sidekick"));
+            host.RunUntil(() => !sidekick.IsRunning);
+            Assert.Equal(new[] { "hero", "sidekick" }, Characters());
+
             var deleted = Run<DeleteCharacterAction>(a => a.character = new CharacterValue(hero));
             host.RunUntil(() => !deleted.IsRunning);
             Assert.True(players.GetCharacter() == null && Character.Load("hero").result == null);
+            Assert.Equal(new[] { "sidekick" }, Characters());
+        }
+
+        /// <summary>The account's characters, as GetCharactersAction reads them from storage.</summary>
+        IEnumerable<string> Characters()
+        {
+            var list = new CharacterListValue { referenceTarget = new CATarget(CATargetType.Global), referenceName = "characters" };
+            var listed = Run<GetCharactersAction>(a => a.target = list);
+            host.RunUntil(() => !listed.IsRunning);
+            return list.GetValue(new CATContext()).Select(c => c.name).OrderBy(n => n);
         }
 
         [Fact]

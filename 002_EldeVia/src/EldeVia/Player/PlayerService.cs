@@ -95,10 +95,11 @@ namespace EldeVia.Player
         {
             Character charac = new Character { name = name };
 
-            // CharactersChanged fires after the save completes, and the new character is passed
-            // on as the result.
+            // After the save completes, the character joins the account's list, CharactersChanged
+            // fires, and the new character is passed on as the result.
             return charac.Save().AddCallback((res, args) =>
             {
+                Conductor.GetConductor().GetLocalServiceByInterface<IStorageService>().UpdateListItem(charac);
                 CATEventManager.FireGlobalEvent(this.gameObject, "CharactersChanged", null);
 
                 return charac;
@@ -131,6 +132,7 @@ namespace EldeVia.Player
 
             return ss.Delete(character).AddCallback((res, args) =>
             {
+                ss.DeleteListItem(character);
                 CATEventManager.FireGlobalEvent(this.gameObject, "CharactersChanged", null);
 
                 return res;
