@@ -38,7 +38,9 @@ namespace TreatFighterHost
 
         public void Pump()
         {
-            while (queue.TryDequeue(out var call)) call.Key(call.Value);
+            // As Unity does, a callback's exception is logged and the next callback runs.
+            while (queue.TryDequeue(out var call))
+                try { call.Key(call.Value); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 
@@ -96,7 +98,7 @@ namespace TreatFighterHost
                     prompt.AddComponent<RegisterNameAction>().newName = new StringValue(options["player"]);
                 prompt.AddComponent<FirstLaunchResolvedAction>().selectedName = new StringValue(options["player"]);
                 foreach (var action in prompt.GetComponents<CATAction>()) action.Run(new CATContext(prompt));
-            });
+            }, true);
 
             var conductor = new GameObject("Conductor");
             conductor.SetActive(false);

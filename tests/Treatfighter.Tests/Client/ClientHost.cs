@@ -42,6 +42,14 @@ namespace Treatfighter.Tests.Client
             Node.Mine(2);
             foreach (var name in new[] { "GameReady", "OnFirstLaunch", "OnBlock" })
                 CATEventManager.SubscribeGlobal(name, e => Events.Add(new KeyValuePair<string, object>(e.name, e.data)));
+            // The first launch is first answered with an empty name, before the host's answer: the
+            // client refuses it and asks again.
+            CATEventManager.SubscribeGlobal("OnFirstLaunch", e =>
+            {
+                var empty = new GameObject("EmptyAnswer").AddComponent<EldeViaClient::FirstLaunchResolvedAction>();
+                empty.selectedName = new EldeViaClient::EldeVia.CAT.Values.StringValue("");
+                empty.Run(new CATContext(empty.gameObject));
+            }, true);
 
             Conductor = Host::TreatFighterHost.Program.Build(new Dictionary<string, string>
             {

@@ -33,6 +33,15 @@ namespace Treatfighter.Tests.Client
         }
 
         [Fact]
+        public void TheFirstLaunchRefusesAnEmptyNameAndAsksAgain()
+        {
+            // The fixture's empty answer came first, then the host's: the client asked twice and went
+            // on with alice.
+            Assert.Equal(2, host.Events.Count(e => e.Key == "OnFirstLaunch"));
+            Assert.Contains(Service.LocalNames, n => n.name == "p/alice");
+        }
+
+        [Fact]
         public void RegisteringANameMakesItExistAndStartsItsPlayer()
         {
             var name = "p/t" + Guid.NewGuid().ToString("N").Substring(0, 8);

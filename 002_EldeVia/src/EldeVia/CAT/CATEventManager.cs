@@ -251,20 +251,20 @@ namespace EldeVia.CAT
 			
 			var evt = new CATEvent(source, eventName, data);
 			var toRemove = new List<EventSubscription>();
-			// This iterates over the live list, so a callback that changes this event's
-			// subscriptions can skip entries or throw. Null callbacks are not skipped; they throw
-			// and are logged.
-			for (int i = 0; i < globalCallbacks[eventName].Count; i++)
+			// This iterates over a copy, so a subscription a callback adds waits for the next
+			// firing. Null callbacks are not skipped; they throw and are logged.
+			var subscriptions = new List<EventSubscription>(globalCallbacks[eventName]);
+			for (int i = 0; i < subscriptions.Count; i++)
 			{
 				// Perform the 'once' check outside of the try for old behaviour compatibility.
-				if(globalCallbacks[eventName][i].once)
+				if(subscriptions[i].once)
 				{
-					toRemove.Add(globalCallbacks[eventName][i]);
+					toRemove.Add(subscriptions[i]);
 				}
 				
 				try
 				{
-					globalCallbacks[eventName][i].callback(evt);
+					subscriptions[i].callback(evt);
                 }
 				catch (Exception e)
 				{
