@@ -331,11 +331,18 @@ namespace Treatfighter
 
         /// <summary>
         /// Returns the player's inventory, creating it first if none exists under the player's
-        /// name. This is shared by the player-created event and other internal callers.
+        /// name and no blocks are being transported. This is shared by the player-created event
+        /// and other internal callers.
         /// </summary>
         internal static TreatfighterPlayerInventory GuaranteeInventoryExists(ChimaeraPlayer player)
         {
             var inventory = StorageService.Single<TreatfighterPlayerInventory>(player.Name);
+            // While blocks are transported, the worker must see only the confirmed state: a
+            // missing inventory is handed back unsaved, and made after the transport.
+            if (inventory == null && Chimaera.IsTransporting)
+            {
+                return new TreatfighterPlayerInventory { Id = player.Name };
+            }
             if (inventory == null)
             {
                 // The new inventory row is inserted while the pending flag is forced on. The

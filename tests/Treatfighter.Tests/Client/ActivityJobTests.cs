@@ -49,11 +49,7 @@ namespace Treatfighter.Tests.Client
         /// <summary>Mines a name's registration until the player is initialized on chain and the platform sends its commands.</summary>
         protected void Registered(string name)
         {
-            // The client takes the registration in as pending first. Were that pass to meet the
-            // block, the service's refresh would make a pending inventory while the block is
-            // processed, and the block would refuse to initialize the player it shadows.
             host.RunUntil(() => host.Node.NamePending().Any(n => (string)n["name"] == name));
-            Wait(0.5);
             // The platform sends the commands of the wallet's names, which it caches for ten blocks.
             MineUntil(() => Chimaera.GetLocalNames().Any(n => n.Name == name)
                 && StorageService.Single<TreatfighterPlayerInventory>(name, forcePersistent: true)?.IsInitialized == true);

@@ -3,7 +3,9 @@ extern alias EldeViaClient;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ChimaeraPlatform;
 using ChimaeraPlatform.Interfaces;
+using ChimaeraPlatform.Models;
 using ChimaeraPlatform.Storage;
 using EldeViaClient::EldeVia.CAT;
 using EldeViaClient::EldeVia.CAT.Values;
@@ -46,18 +48,45 @@ namespace Treatfighter.Tests.Client
         {
             var name = "p/t" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Assert.False(NameExists(name));
+            // A screen reads the crystals every frame, and the node answers each block worker's
+            // first call late: the frames run while the worker waits to process the block.
+            Listen<CrystalsTrigger>(t => t.comparison = new FloatValue(0f));
+            var logger = Logger.logger;
+            Logger.logger = new SlowNode(logger);
             try
             {
                 host.Run<EldeViaClient::RegisterNameAction>(a => a.newName = new StringValue(name));
                 host.Mine();
                 Assert.True(NameExists(name));
                 WaitForPlayer(name);
+                MineUntil(() => PersistentInventory(name)?.IsInitialized == true ? name : null);
+                Assert.NotNull(StorageService.Single<ProcessedBlock>(Chimaera.History.LastProcessedBlockHeight, forcePersistent: true));
                 Assert.Contains(Service.LocalNames, n => n.name == name);
                 var recipe = Assert.Single(Service.RecipesGO.Select(Held<RecipeInstance>));
                 Assert.Equal(name, recipe.InventoryId);
                 Assert.Equal(recipe.RequiredCandy.Count, Service.CandyGO.Select(Held<CandyInstance>).Count(c => c.InventoryId == name));
             }
-            finally { SelectAlice(); }
+            finally
+            {
+                Logger.logger = logger;
+                SelectAlice();
+            }
+        }
+
+        /// <summary>The platform's log, holding the block worker a moment after the node answers its first call.</summary>
+        sealed class SlowNode : ILogger
+        {
+            readonly ILogger inner;
+            public SlowNode(ILogger inner) { this.inner = inner; }
+            public void Debug(object message) => inner.Debug(message);
+            public void Log(object message)
+            {
+                inner.Log(message);
+                if (message.ToString().StartsWith("[BlockTransporter] Blockchain Info")) System.Threading.Thread.Sleep(300);
+            }
+            public void LogWarning(object message) => inner.LogWarning(message);
+            public void LogError(object message) => inner.LogError(message);
+            public void LogException(Exception exception) => inner.LogException(exception);
         }
 
         [Fact]
