@@ -882,7 +882,7 @@ namespace ChimaeraPlatform
                             // lookups read LastProcessedBlockHeight before it is advanced below,
                             // so this order must be kept.
                             StorageService.Single<ProcessedBlock>(gameState.LastProcessedBlockHeight, false, false).Update(b => b.NextHash = block.Hash);
-                            StorageService.Single<ProcessedBlock>(gameState.LastProcessedBlockHeight - ClientConfiguration.RetainedHistoryLength, false, false).Delete();
+                            if (ClientConfiguration.RetainedHistoryLength != 0) StorageService.Single<ProcessedBlock>(gameState.LastProcessedBlockHeight - ClientConfiguration.RetainedHistoryLength, false, false).Delete();
                             gameState.Update(h => h.LastProcessedBlockHeight = block.Height);
                             if (cutoff > -1) Game.DestroyRowsOlderThan(cutoff, StorageService.PersistentStorage);
                             break;
@@ -962,7 +962,8 @@ namespace ChimaeraPlatform
             if (block.Height == (Wallet.Settings.UseTestnet ? ClientConfiguration.TestNetStartingHeight : ClientConfiguration.StartingHeight))
                 return intent;
 
-            var minimumKnownHeight = lastProcessedBlock - ClientConfiguration.RetainedHistoryLength;
+            // A length of 0 keeps every processed block, so the search reaches the starting block.
+            var minimumKnownHeight = ClientConfiguration.RetainedHistoryLength == 0 ? (Wallet.Settings.UseTestnet ? ClientConfiguration.TestNetStartingHeight : ClientConfiguration.StartingHeight) : lastProcessedBlock - ClientConfiguration.RetainedHistoryLength;
 
             // if we're testing, and a simulated fork was requested we need to start fast forwarding
             // from the known fork blockchain hash.

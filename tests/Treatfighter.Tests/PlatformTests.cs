@@ -208,10 +208,12 @@ namespace Treatfighter.Tests
             }
         }
 
-        [Fact]
-        public void AForkBelowTheRetainedHistoryRebuildsTheDatabase()
+        [Theory]
+        [InlineData(3, true)]
+        [InlineData(0, false)]
+        public void AForkBelowTheRetainedHistoryRebuildsTheDatabaseUnlessAllHistoryIsRetained(int retainedHistoryLength, bool rebuilt)
         {
-            using (var p = new Platform(retainedHistoryLength: 3).StartWithPlayer("alice"))
+            using (var p = new Platform(retainedHistoryLength).StartWithPlayer("alice"))
             {
                 StorageService.Single<CrystalBundle>(1).Purchase();
                 p.Confirm();
@@ -229,7 +231,7 @@ namespace Treatfighter.Tests
                 }
                 finally { Chimaera.OnReorganizationDidComplete -= onReorganized; }
 
-                Assert.Contains(p.Log.Lines, l => l.Contains("Database rebuild required"));
+                Assert.Equal(rebuilt, p.Log.Lines.Any(l => l.Contains("Database rebuild required")));
                 p.Mine();
                 Assert.Equal("p/alice", Chimaera.GetSelectedName());
                 Assert.Equal(10, Crystals("p/alice"));
