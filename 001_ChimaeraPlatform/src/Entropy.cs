@@ -19,9 +19,9 @@ namespace ChimaeraPlatform
             // Reseeding is skipped for the same seed, so repeated calls inside one block keep the
             // sequence going instead of restarting it.
             if (seed.Equals(currentSeed)) return;
-            // string.GetHashCode is not stable across runtimes or processes on every platform, so
-            // the determinism depends on the runtime.
-            int hashCode = seed.GetHashCode();
+            // The seed hash is computed from the characters directly, so it is the same in every
+            // runtime and process.
+            int hashCode = StableHash(seed);
             random = new Random(hashCode);
             currentSeed = seed;
         }
@@ -39,10 +39,25 @@ namespace ChimaeraPlatform
         public static List<T> Shuffle<T>(List<T> items)
         {
             List<T> shuffled = new List<T>(items);
-            // Comparator results are only -1 or 0, and the order follows List.Sort's internal
-            // algorithm.
-            shuffled.Sort((x, y) => GetRandom().Next(-1, 1));
+            // Fisher-Yates shuffle driven by the seeded random sequence.
+            for (int i = shuffled.Count - 1; i > 0; i--)
+            {
+                int j = GetRandom().Next(i + 1);
+                T tmp = shuffled[i];
+                shuffled[i] = shuffled[j];
+                shuffled[j] = tmp;
+            }
             return shuffled;
+        }
+
+        static int StableHash(string s)
+        {
+            unchecked
+            {
+                int hash = 23;
+                foreach (char c in s) hash = hash * 31 + c;
+                return hash;
+            }
         }
 
         static Random GetRandom()
