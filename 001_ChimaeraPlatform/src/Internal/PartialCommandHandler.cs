@@ -109,7 +109,7 @@ namespace ChimaeraPlatform.Internal
             {
                 // Only the parts deleted at the current block height are restored, which are the
                 // ones joined when this block was applied.
-                partialCommands = StorageService.Load<PartialCommand>(c => c.PlayerId == TargetPlayer.Id && c.DeletedHeight == Chimaera.CurrentBlockHeight, true).ToList();
+                partialCommands = StorageService.Load<PartialCommand>(c => c.PlayerId == TargetPlayer.Id && c.DeletedHeight == Chimaera.CurrentBlockHeight, true).OrderByDescending(c => c.Remain).ToList();
                 string data = "";
 
                 foreach (var pc in partialCommands)
