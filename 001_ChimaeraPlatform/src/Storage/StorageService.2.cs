@@ -60,7 +60,7 @@ namespace ChimaeraPlatform.Storage
 			PersistentStorage = new SQLiteConnection(Settings.Path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
 			PersistentStorage.Trace = Settings.Trace;
 			PersistentStorage.TimeExecution = Settings.TimeExecution;
-			PersistentStorage.ExecuteScalar<int>("pragma journal_mode = OFF;");
+			PersistentStorage.ExecuteScalar<int>("pragma journal_mode = DELETE;");
 			// On Windows, sync and shared locking are also dropped; other processes cannot open
 			// the file while it is held.
 			if (Chimaera.ClientConfiguration.ApplicationPlatform == ChimaeraPlatform.Interfaces.ApplicationPlatform.Windows)
@@ -179,7 +179,7 @@ namespace ChimaeraPlatform.Storage
 
 			storable.DeletedHeight = 0;
 
-            CurrentConnection.Update(storable);
+            Save(storable);
 			Cache<T>.PurgeAll();
 		}
 
