@@ -167,9 +167,9 @@ namespace ChimaeraPlatform.Storage
 			connection.Trace = settings.Trace;
 			connection.TimeExecution = settings.TimeExecution;
 
-			// Turns off the rollback journal, so a crash mid-write can leave the file inconsistent
-			// and rollbacks may not restore data.
-			connection.ExecuteScalar<int>("pragma journal_mode = OFF;");
+			// Uses the rollback journal, so a crash mid-write leaves the file consistent
+			// and rollbacks restore data.
+			connection.ExecuteScalar<int>("pragma journal_mode = DELETE;");
 		}
 
 		public void Close()
