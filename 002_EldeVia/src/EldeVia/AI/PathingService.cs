@@ -11,6 +11,14 @@ namespace EldeVia.AI
 
         private List<Waypoint> waypoints = new List<Waypoint>();
 
+        private class CostComparer : IComparer<float>
+        {
+            public int Compare(float a, float b)
+            {
+                return a < b ? -1 : 1;
+            }
+        }
+
         public void RegisterWaypoint(Waypoint waypoint)
         {
             // Registering twice adds a duplicate entry, which Unregister removes only once.
@@ -56,9 +64,9 @@ namespace EldeVia.AI
                 return null;
             }
 
-            // Keyed by estimated total cost; SortedList throws ArgumentException on a duplicate
-            // key, so two candidates with the same cost make this throw.
-            SortedList<float, Waypoint> nextWaypoint = new SortedList<float, Waypoint>();
+            // Keyed by estimated total cost; the comparer never reports equal keys, so candidates
+            // with the same cost are all kept.
+            SortedList<float, Waypoint> nextWaypoint = new SortedList<float, Waypoint>(new CostComparer());
             List<Waypoint> travelledWaypoints = new List<Waypoint>();
 
             nextWaypoint.Add(0, startWaypoint);
