@@ -99,6 +99,9 @@ namespace UnityEngine
 
         public static void OpenURL(string url) { }
 
+        /// <summary>There are no build settings here: every named scene can be loaded.</summary>
+        public static bool CanStreamedLevelBeLoaded(string levelName) => !string.IsNullOrEmpty(levelName);
+
         public static void Quit() => EngineLoop.RequestQuit();
 
         internal static bool HasLogListeners => logMessageReceived != null;

@@ -98,8 +98,7 @@ namespace EldeVia.Areas {
 		/// </summary>
 		public virtual Deferred LoadScene() {										// Load the scene.
 			if(!string.IsNullOrEmpty(sceneName)) {									// If the scene's name is valid...
-				Scene scene = SceneManager.GetSceneByName(sceneName);				// Get the scene.
-				if(scene.IsValid()) {												// If the scene is loaded...
+				if(Application.CanStreamedLevelBeLoaded(sceneName)) {				// If the scene can be loaded...
 					SceneManager.LoadScene(sceneName);								// ...load the scene.
 				}
 			}
