@@ -118,9 +118,9 @@ namespace EldeVia.CAT {
 					var results = parallelActions[i].Run(this.context);
 					results.AddBoth(this.FinishedAction);
 				}
-			} else if (this.runType == RunType.singleRandom) {
+			} else if (this.runType == RunType.singleRandom && parallelActions.Count > 0) {
 				// Range with ints excludes the upper bound, so with 3 actions the index is 0, 1 or
-				// 2. With no actions the indexing below fails.
+				// 2. With no actions nothing is started, as in the other modes.
 				int randomIndex = UnityEngine.Random.Range(0, parallelActions.Count);
 				this.currentAction = parallelActions[randomIndex];
 				var result = this.currentAction.Run(this.context);
