@@ -53,9 +53,9 @@ namespace EldeVia.CAT
                 // Targets whose animator lacks the named parameter are skipped instead of failing
                 // in GetBool later.
                 if(!animator.HasParameter(parameterName.GetValue(context))) return;
-                // Add throws if the same animator shows up twice, for example when two targets
-                // resolve to the same object.
-                animatorStates.Add(animator, animator.GetBool(boolParamName));
+                // The same animator may show up twice, for example when two targets
+                // resolve to the same object; it is stored only once.
+                animatorStates[animator] = animator.GetBool(boolParamName);
             });
             // The array is allocated once here and reused every frame.
             animatorList = new Animator[animatorStates.Count];
