@@ -308,6 +308,9 @@ namespace EldeVia.CAT
                                 field = type.GetProperty(referenceName);
 
                             }
+                            if (field == null) {
+                                continue;
+                            }
                             object value = null;
                             if (field is FieldInfo) {
                                 value = (field as FieldInfo).GetValue(comp);
