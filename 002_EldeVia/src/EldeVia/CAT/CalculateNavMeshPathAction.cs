@@ -43,12 +43,13 @@ namespace EldeVia.CAT
                     if (NavMesh.CalculatePath(svect, evect, mask, path))
                     {
                         List<Vector3> list;
-                        // With clear set, each successful pair replaces the stored list. So with
-                        // several pairs only the last successful path remains.
+                        // With clear set, the first successful pair replaces the stored list and
+                        // later pairs append to it.
                         if (clr)
                         {
                             list = new List<Vector3>();
                             storeIn.SetValue(context, list);
+                            clr = false;
                         }
                         else
                         {
