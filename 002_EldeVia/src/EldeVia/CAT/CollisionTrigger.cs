@@ -40,6 +40,7 @@ namespace EldeVia.CAT
             this.context = context;
             subscriptions = new List<EventSubscription>();
             colliding = new List<GameObject>();
+            var deferred = base.StartListening(context, callback);
             // checkOnStart replays a contact the StateMachine already holds, so a target that is
             // touching at start still fires. Trigger contacts are tried first and only when
             // isTrigger is set. A collision is replayed whenever one is held.
@@ -47,6 +48,11 @@ namespace EldeVia.CAT
             {
                 target.WithTargets(context, (GameObject obj) =>
                 {
+                    // A replayed fire may have stopped the trigger already.
+                    if (!IsListening)
+                    {
+                        return;
+                    }
                     var sm = obj.GetComponent<StateMachine>();
                     if (sm == null)
                     {
@@ -69,6 +75,10 @@ namespace EldeVia.CAT
                         OnCollided(new CATEvent(obj, "OnCollisionEnter", sm.CurrentCollision2D));
                     }
                 });
+                if (!IsListening)
+                {
+                    return deferred;
+                }
             }
             // Targets without a CATEventManager get no subscription, so they never raise enter or
             // exit here.
@@ -90,9 +100,9 @@ namespace EldeVia.CAT
                     subscriptions.Add(em.Subscribe("OnCollisionExit", OnCollisionStopped, false));
                 }
             });
-            // The base is started only after the subscriptions are in place. Repeat calls return
-            // earlier without subscribing again.
-            return base.StartListening(context, callback);
+            // The base is started before the start contact is replayed, so that fire reaches the
+            // callback. Repeat calls return earlier without subscribing again.
+            return deferred;
         }
         private void OnCollided(CATEvent evt)
         {
