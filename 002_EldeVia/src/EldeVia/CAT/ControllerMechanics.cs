@@ -423,6 +423,7 @@ namespace EldeVia.CAT
 
             // With maxJumps 2 the sequence ground, jump, air jump succeeds and a third press is
             // refused until landing resets the count.
+            int jumpsBefore = currentJumps;
             if(currentJumps < maxJumps)
             {
                 if(controller != null)
@@ -475,7 +476,7 @@ namespace EldeVia.CAT
             }
             
             // JumpStarted fires only for the first jump of a sequence.
-            if(eventManager != null &&currentJumps == 1)
+            if(eventManager != null && jumpsBefore == 0 && currentJumps == 1)
             {
                 eventManager.FireEvent("JumpStarted", null);
             }
