@@ -179,6 +179,12 @@ namespace EldeVia.CAT
         {
             this.ClearSubs(true);
             this.started = false;
+            this.pointerOver = false;
+            if (this.tooltip != null)
+            {
+                GameObject.Destroy(this.tooltip);
+                this.tooltip = null;
+            }
         }
 
         public virtual void OnClose()
@@ -217,8 +223,8 @@ namespace EldeVia.CAT
             var events = this.GetComponentInParent<IDataBindingEvents>() as CATEventManager;
             if (events != null)
             {
-                events.Subscribe("OnPointerEnter", this.OnPointerEnter);
-                events.Subscribe("OnPointerExit", this.OnPointerExit);
+                this.valueSubs.Add(events.Subscribe("OnPointerEnter", this.OnPointerEnter));
+                this.valueSubs.Add(events.Subscribe("OnPointerExit", this.OnPointerExit));
             }
             else
             {
