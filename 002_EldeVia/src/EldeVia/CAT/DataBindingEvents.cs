@@ -173,6 +173,10 @@ namespace EldeVia.CAT
         {
             get
             {
+                if (this.memberInfos.Count == 0)
+                {
+                    return null;
+                }
                 object currentObject = this.component as object;
                 if (this.propertyValues.Count > 1)
                 {
@@ -205,6 +209,10 @@ namespace EldeVia.CAT
             }
             set
             {
+                if (this.memberInfos.Count == 0)
+                {
+                    return;
+                }
                 object currentObject = this.component as object;
                 if (this.propertyValues.Count > 1)
                 {
@@ -219,7 +227,7 @@ namespace EldeVia.CAT
                     var fieldInfo = this.memberInfos[this.memberInfos.Count - 1] as FieldInfo;
                     // Only an exact type match is written; a subtype or a null value is not
                     // accepted.
-                    if (fieldInfo.FieldType == value.GetType())
+                    if (value != null && fieldInfo.FieldType == value.GetType())
                     {
                         (this.memberInfos[this.memberInfos.Count - 1] as FieldInfo).SetValue(currentObject, value);
                     }
@@ -228,7 +236,7 @@ namespace EldeVia.CAT
                 {
                     var propertyInfo = this.memberInfos[this.memberInfos.Count - 1] as PropertyInfo;
                     if ((this.memberInfos[this.memberInfos.Count - 1] as PropertyInfo).CanWrite &&
-                        (propertyInfo.PropertyType == value.GetType()))
+                        value != null && (propertyInfo.PropertyType == value.GetType()))
                     {
                         (this.memberInfos[this.memberInfos.Count - 1] as PropertyInfo).SetValue(currentObject, value, null);
                     }
@@ -254,7 +262,7 @@ namespace EldeVia.CAT
             }
             else
             {
-                if (this.propertyValues.Count > 1)
+                if (this.propertyValues.Count > 1 || value == null)
                 {
                     var currentObject = this.component as object;
                     bool changed = false;
@@ -313,7 +321,7 @@ namespace EldeVia.CAT
         public void MarkChanged(DataBindingEvents eventManager)
         {
             this.resetBinding();
-            eventManager.FireEvent(this.propertyName, this.propertyValues[this.propertyValues.Count - 1]);
+            eventManager.FireEvent(this.propertyName, this.propertyValues.Count > 0 ? this.propertyValues[this.propertyValues.Count - 1] : null);
         }
     }
 
