@@ -36,7 +36,7 @@ namespace EldeVia.CAT
 			List<ValidationResult> results = base.Validate();
 
 			// Validate nested structures.
-			ValidateField( "prefName" );
+			results.AddRange( ValidateField( "prefName" ) );
 
 			// Validate proper state.
 			if( prefName.IsReference == false && prefName.value == string.Empty )
