@@ -81,6 +81,7 @@ namespace EldeVia.CAT
 						// restore it.
 						originalTargets.Add( obj );
 						originalValues.Add( body.useGravity );
+						originalValues2d.Add( 0f );
 
 						body.useGravity = useGravity.GetValue( context );
 						// A sleeping body would not react to the new gravity setting until
@@ -90,6 +91,7 @@ namespace EldeVia.CAT
 					else if( body2D != null )
 					{
 						originalTargets.Add( obj );
+						originalValues.Add( false );
 						originalValues2d.Add( body2D.gravityScale );
 
 						// A 2D body has no gravity toggle, so true maps to a scale of 1 and false
@@ -123,8 +125,8 @@ namespace EldeVia.CAT
 					Rigidbody body = originalTargets[i].GetComponent<Rigidbody>();
 					Rigidbody2D body2d = originalTargets[i].GetComponent<Rigidbody2D>();
 
-					// originalValues gets entries only for 3D targets, so its index matches
-					// originalTargets only while no 2D target came before.
+					// Both value lists get an entry for every target, so their index matches
+					// originalTargets.
 					if( body != null )
 					{ body.useGravity = originalValues[i]; }
 					else if( body2d != null )
