@@ -88,8 +88,8 @@ namespace EldeVia.CAT
             _cachedRevert = revert.GetValue(_cachedContext);
 
             // A zero duration snaps every target straight to the facing direction and ends at
-            // once, whatever the movement type.
-            if (_cachedDuration == 0)
+            // once, except in Continuous mode, which keeps following every frame.
+            if (_cachedDuration == 0 && movementType != MovementType.Continuous)
             {
                 // Guards against an earlier Stop, which sets _targets to null.
                 if (_targets != null)
@@ -129,10 +129,13 @@ namespace EldeVia.CAT
                         {
                             var lookRot = Quaternion.LookRotation(_endPosition - _targets[i].transform.position);
 
-                            // Targets already within 5 degrees of the goal push elapsed to 2d,
-                            // which skips the rest of the forward turn.
+                            // Targets already within 5 degrees of the goal snap to it, which
+                            // skips the rest of their own forward turn.
                             if (Quaternion.Angle(_startRotations[i], lookRot) < 5f)
-                                _elapsed = _cachedDuration * 2;
+                            {
+                                _targets[i].transform.rotation = lookRot;
+                                continue;
+                            }
 
                             // Lerps from the recorded start rotation, so the curve shapes progress
                             // from 0 to 1 over the duration.
