@@ -31,7 +31,7 @@ namespace EldeVia.CAT
             // matches source index.
             IList filteredList = sourceList.GetValue(context).GetGenericValue(context) as IList;
 
-            // One context is reused for every element, with "value" in its scope set to the
+            // Each element gets its own context, with "value" in its scope set to the
             // element being tested.
             CATContext valueContextWithConditions = new CATContext(context);
             
@@ -39,6 +39,7 @@ namespace EldeVia.CAT
             List<Deferred> conditionsDefList = new List<Deferred>();
             foreach (var item in filteredList)
             {
+                valueContextWithConditions = new CATContext(context);
                 valueContextWithConditions.scope["value"] = new CATValue<object>(item);
 
                 List<Deferred> defList = new List<Deferred>();
