@@ -35,8 +35,7 @@ namespace EldeVia.CAT
             if (IsListening) return base.StartListening(context, callback);
             Deferred deferred = base.StartListening(context, callback);
 
-            // A new list each start; Check appends to it on every success, so it can grow across
-            // checks.
+            // A new list each start; Check refills it on every success.
             newTargets = new List<GameObject>();
 
             // The start check runs before context is stored and before subscribing.
@@ -103,6 +102,7 @@ namespace EldeVia.CAT
             }
 
             // Only a passing check adds the reference targets.
+            newTargets.Clear();
             if (target.referenceTarget.type != CATargetType.None)
             {
                 newTargets.AddRange(target.referenceTarget.GetTargets(context));
