@@ -61,7 +61,7 @@ namespace EldeVia.CAT
 				{
 					List<GameObject> selection = new List<GameObject>();
 					int numSelected = count.GetValue(context);
-					for(int i = 0; i < numSelected; i ++)
+					for(int i = 0; i < numSelected && newContext.targets.Count > 0; i ++)
 					{
 						// Random.Range with ints excludes the upper bound, so every index is valid
 						// while the list is non-empty.
@@ -138,15 +138,15 @@ namespace EldeVia.CAT
             {
                 List<GameObject> selection = new List<GameObject>();
                 int numSelected = count.GetValue(context);
-                for(int i = 0; i < numSelected; i ++)
+                for(int i = 0; i < numSelected && subList.Count > 0; i ++)
                 {
-                    // This range uses the raw start and end values, not the clamped or wrapped
-                    // indices used to build subList.
-                    int whichOne = Random.Range(start.GetValue(context), end.GetValue(context));
-                    selection.Add(newContext.targets[whichOne]);
+                    // Picks from subList, which holds the clamped and wrapped range.
+                    int whichOne = Random.Range(0, subList.Count);
+                    selection.Add(subList[whichOne]);
                     if(remove.GetValue(context))
                     {
-                        newContext.targets.RemoveAt(whichOne);
+                        newContext.targets.Remove(subList[whichOne]);
+                        subList.RemoveAt(whichOne);
                     }
                 }
                 newContext.targets = selection;
@@ -155,9 +155,8 @@ namespace EldeVia.CAT
             {
                 if (remove.GetValue(context))
                 {
-                    // Removal also uses the raw start and end, so useCount and negative indices do
-                    // not affect which items are removed here.
-                    newContext.targets.RemoveRange(start.GetValue(context), end.GetValue(context) - (start.GetValue(context)));
+                    // Removal uses the adjusted start and the items gathered into subList.
+                    newContext.targets.RemoveRange(startIndex, subList.Count);
 
                 }
                 newContext.targets = subList;
