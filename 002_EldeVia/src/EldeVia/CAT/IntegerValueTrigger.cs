@@ -36,8 +36,8 @@ namespace EldeVia.CAT
             if (IsListening) return base.StartListening(context, callback);
             Deferred deferred = base.StartListening(context, callback);
 
-            // Created fresh on each start; a successful Check appends the reference targets each
-            // time, so entries can repeat.
+            // Created fresh on each start; a successful Check replaces it with the current
+            // reference targets.
             newTargets = new List<GameObject>();
             subscriptions = new List<EventSubscription>();
 
@@ -82,6 +82,7 @@ namespace EldeVia.CAT
 
             if (success)
             {
+                newTargets = new List<GameObject>();
                 if (target.referenceTarget.type != CATargetType.None)
                 {
                     newTargets.AddRange(target.referenceTarget.GetTargets(context));
