@@ -18,6 +18,7 @@ namespace EldeVia.CAT
 		public EvaluationRequirement evaluationRequirement = EvaluationRequirement.Any;
 
 		private List<EventSubscription> subscriptions;
+		private int targetCount;
 		private List<GameObject> active; // add any gameobject checked to list, unless its disabled, when fired it checks if list count = target count
 
 		public override Deferred StartListening(CATContext context, TriggerCallback callback)
@@ -33,6 +34,7 @@ namespace EldeVia.CAT
 
 			active = new List<GameObject>();
 			subscriptions = new List<EventSubscription>();
+			targetCount = target.GetTargets(context).Count;
 
 			if (checkOnStart) // if true, check if the objets are enabled (in the starting game world)
 			{
@@ -83,10 +85,8 @@ namespace EldeVia.CAT
 				active.Remove(catEvent.source);
 			}
 
-			// The total is the number of subscriptions, not the number of targets, so a target
-			// without an event manager is not counted, and one with several managers counts more
-			// than once.
-			if (EvaluationUtilities.Evaluate(evaluationRequirement, active.Count, subscriptions.Count))
+			// The total is the number of targets found when listening started.
+			if (EvaluationUtilities.Evaluate(evaluationRequirement, active.Count, targetCount))
 			{
 				// evaluate _ and if true (trigger fired)
 				if (!triggered)
