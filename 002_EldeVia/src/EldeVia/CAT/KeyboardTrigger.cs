@@ -41,7 +41,7 @@ namespace EldeVia.CAT
             cachedContext = context;
             // The start check covers only a single key being held; anyInput is not checked at
             // start.
-            if(checkOnStart && !anyInput.GetValue(context) && Input.GetKey(key.GetValue(context))) Fire(true, new List<GameObject>());
+            if(checkOnStart && !anyInput.GetValue(context) && direction.GetValue(context) == PressType.Down && Input.GetKey(key.GetValue(context))) Fire(true, new List<GameObject>());
             return ret;
         }
 
