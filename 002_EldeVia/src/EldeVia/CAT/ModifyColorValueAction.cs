@@ -117,9 +117,9 @@ namespace EldeVia.CAT
 					Color output = new Color(sourceColor.r, sourceColor.g, sourceColor.b, sourceColor.a);
 					float transparency = modificationPercentage.GetValue(context);
 
-					// Adds the percentage to alpha rather than removing it, e.g. 20 on alpha 0.5
-					// gives 0.7; the result is not clamped.
-					output.a = transparency / 100.0f + output.a;
+					// Removes the percentage from alpha, e.g. 20 on alpha 0.5
+					// gives 0.3; the result is not clamped.
+					output.a = output.a - transparency / 100.0f;
 
 					sourceColor = output;
 					break;
@@ -128,9 +128,9 @@ namespace EldeVia.CAT
 					output = new Color(sourceColor.r, sourceColor.g, sourceColor.b, sourceColor.a);
 					transparency = modificationPercentage.GetValue(context);
 
-					// Adds 100 divided by the percentage, e.g. 50 adds 2 to alpha; a percentage of
-					// 0 makes alpha infinite.
-					output.a = (100.0f / transparency) + output.a;
+					// Adds the percentage to alpha, e.g. 50 adds 0.5 to alpha; the result is not
+					// clamped.
+					output.a = (transparency / 100.0f) + output.a;
 
 					sourceColor = output;
 					break;
