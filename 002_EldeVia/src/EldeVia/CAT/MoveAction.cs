@@ -123,7 +123,10 @@ namespace EldeVia.CAT
 					Vector3 position = this.targets[i].transform.position;
 					this.targets[i].transform.position = new Vector3((!this.cachedX) ? position.x : this.endPosition.x, (!this.cachedY) ? position.y : this.endPosition.y, (!this.cachedZ) ? position.z : this.endPosition.z);
 				}
-				this.Stop();
+				if (this.movementType != MovementType.Continuous)
+				{
+					this.Stop();
+				}
 			}
 			return result;
 		}
@@ -141,7 +144,9 @@ namespace EldeVia.CAT
 				{
 					// The curve is evaluated at elapsed/duration, e.g. 0.5 s into a 2 s move gives
 					// t = 0.25, so a linear curve places targets a quarter of the way.
-					this.targets[i].transform.position = Vector3.Lerp(this.startPositions[i], this.endPosition, this.curve.Evaluate(this.elapsed / this.cachedDuration));
+					Vector3 lerped = Vector3.Lerp(this.startPositions[i], this.endPosition, this.curve.Evaluate(this.elapsed / this.cachedDuration));
+					Vector3 current = this.targets[i].transform.position;
+					this.targets[i].transform.position = new Vector3(this.cachedX ? lerped.x : current.x, this.cachedY ? lerped.y : current.y, this.cachedZ ? lerped.z : current.z);
 				}
 				else
 				{
