@@ -64,6 +64,7 @@ namespace EldeVia.CAT
         protected float timeElapsed;
         protected Vector2 cachedOffsetScale;
 		protected WaitForEndOfFrame waitForEndOfFrame;
+		private Coroutine updateCoroutine;
 
 		public override bool IsContinuous
 		{
@@ -116,7 +117,7 @@ namespace EldeVia.CAT
                 }
             });
 
-			StartCoroutine(DoUpdate());
+			updateCoroutine = StartCoroutine(DoUpdate());
 			return deferred;
 		}
 
@@ -125,9 +126,13 @@ namespace EldeVia.CAT
             if (!IsRunning)
                 return false;
             
-            // A new DoUpdate call gives a different enumerator, so it is the IsRunning check in
-            // the loop that ends the coroutine.
-            StopCoroutine(DoUpdate());
+            // The handle from Run identifies the running loop, so it ends here even if the
+            // action is started again within the same frame.
+            if (updateCoroutine != null)
+            {
+                StopCoroutine(updateCoroutine);
+                updateCoroutine = null;
+            }
 
             // The null check covers Stop being reached after the list was already cleared.
             if (this.revertOnStop && originalValues != null)
