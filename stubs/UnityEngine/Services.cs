@@ -5,9 +5,12 @@ namespace UnityEngine.AI
 {
     public struct NavMeshHit { }
 
+    public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
+
     public sealed class NavMeshPath
     {
         public Vector3[] corners => new Vector3[0];
+        public NavMeshPathStatus status => NavMeshPathStatus.PathInvalid;
     }
 
     public static class NavMesh

@@ -94,7 +94,7 @@ namespace EldeVia.CAT
 					total++;
 					
 					// A false return leaves the pair counted in total but not in success.
-					if (NavMesh.CalculatePath(svect, evect, mask, path))
+					if (NavMesh.CalculatePath(svect, evect, mask, path) && path.status == NavMeshPathStatus.PathComplete)
 					{
 						// The path length is the sum of straight segments between consecutive
 						// corners. For corners (0,0,0), (3,0,0) and (3,4,0) this is 3 + 4 = 7.
