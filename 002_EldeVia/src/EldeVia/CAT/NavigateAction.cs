@@ -48,6 +48,7 @@ namespace EldeVia.CAT
 				yield break;
 			}
 			string pname = this.walkParameterName.GetValue(context);
+			this.animators = null;
 			this.animationTarget.WithTargets(context, delegate(GameObject obj)
 			{
 				Animator component = obj.GetComponent<Animator>();
