@@ -63,9 +63,10 @@ namespace EldeVia.CAT.ObjectPooling
         public void DestroyPool(string name)
         {
             // Stop already destroys every idle item, so the extra Destroy only matters if items
-            // were returned in between. The pool GameObject itself stays in the scene.
+            // were returned in between. The pool GameObject itself is then removed from the scene.
             pools[name].Stop();
             pools[name].Destroy();
+            UnityEngine.Object.Destroy(pools[name].gameObject);
             pools.Remove(name);
         }
 
