@@ -127,6 +127,10 @@ namespace EldeVia.CAT
                 return;
             }
 
+            ChimaeraPlatform.Utilities.Wallet.OnWalletBecameUnavailable -= WalletNotOpen;
+
+            ChimaeraPlatform.Utilities.Wallet.OnWalletBecameAvailable -= WalletOpen;
+
             base.StopListening();
         }
     }
