@@ -325,8 +325,8 @@ namespace EldeVia.CAT
 	
 				case AnimatorControllerParameterType.Int:
 					
-					// Unboxing to int needs the data to be a boxed int; a boxed float throws here.
-					animator.SetInteger(parameter.name, (int)data);
+					// Accepts a boxed int as is; a boxed float is truncated to int.
+					animator.SetInteger(parameter.name, data is int ? (int)data : (int)(float)data);
 					break;
 
 				case AnimatorControllerParameterType.Trigger:
