@@ -170,8 +170,8 @@ namespace EldeVia.CAT
 		{
 			if (!String.IsNullOrEmpty(groundTag) && collision.gameObject.tag != groundTag) return;
 
-			// Leaving an object that was never ground is ignored; leaving any other object clears
-			// the grounded state even if other ground is still touched.
+			// Leaving an object that was never ground is ignored; leaving the last touched ground
+			// clears the grounded state.
 			if (nonGroundCollisions.Contains(collision.gameObject) && !groundCollisions.Contains(collision.gameObject))
 			{
 				nonGroundCollisions.Remove(collision.gameObject);
@@ -179,6 +179,7 @@ namespace EldeVia.CAT
 			}
 
 			groundCollisions.Remove(collision.gameObject);
+			if (groundCollisions.Count > 0) return;
 			onGround = false;
 			if (eventManager != null) eventManager.FireEvent("Grounded", 0f);
 			if (leaveGroundCallback != null) leaveGroundCallback();
@@ -199,6 +200,7 @@ namespace EldeVia.CAT
 			}
 
 			groundCollisions.Remove(collision.gameObject);
+			if (groundCollisions.Count > 0) return;
 			onGround = false;
 			if (eventManager != null) eventManager.FireEvent("Grounded", 0f);
 			if (leaveGroundCallback != null) leaveGroundCallback();
@@ -211,7 +213,7 @@ namespace EldeVia.CAT
 		void OnControllerColliderHit(ControllerColliderHit hit)
 		{
 			// CharacterController hits only come while Move runs; a hit with no upward normal
-			// leaves the ground at once.
+			// leaves the ground only when no upward hit came in the previous frame.
 			if (hit.normal.y > 0)
 			{
 				jumpCount = 0;
@@ -222,7 +224,7 @@ namespace EldeVia.CAT
 					if (landCallback != null) landCallback();
 				}
 			}
-			else if (onGround)
+			else if (onGround && jumpCount > 1)
 			{
 				onGround = false;
 				if (eventManager != null) eventManager.FireEvent("Grounded", 0f);
