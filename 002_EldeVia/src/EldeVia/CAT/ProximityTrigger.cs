@@ -164,7 +164,7 @@ namespace EldeVia.CAT
 					// it from re-firing true.
 					if (tnt)
 					{
-						active.AddRange(newTargets);
+						active.AddRange(newTargets.Distinct());
 					}
 					if (tnt || triggered == false)
 					{
