@@ -181,7 +181,7 @@ namespace EldeVia.CAT
 					// frame, and the triggered check below keeps it from re-firing true.
 					if (tnt)
 					{
-						active.AddRange(newTargets);
+						active.AddRange(newTargets.Distinct());
 					}
 					if (tnt || triggered == false)
 					{
