@@ -105,6 +105,7 @@ namespace EldeVia.CAT
 				return;
 			}
 			this.elapsed += Time.deltaTime;
+			bool allArrived = true;
 			for (int i = 0; i < this.targets.Count; i++)
 			{
 				if (this.movementType == MovementType.Duration)
@@ -128,34 +129,39 @@ namespace EldeVia.CAT
 				}
 				else
 				{
-					Vector3 normalized = (this.endScale - this.targets[i].transform.localScale).normalized;
+					Vector3 normalized = (this.EndScaleFor(this.targets[i].transform.localScale) - this.targets[i].transform.localScale).normalized;
 					// Speed mode steps local scale toward the size by speed * deltaTime per frame
 					// along the direction of the remaining difference.
 					Vector3 b2 = normalized * this.cachedDuration * Time.deltaTime;
 					if (!this.cachedX)
 					{
-						b2.x = this.targets[i].transform.localScale.x;
+						b2.x = 0f;
 					}
 					if (!this.cachedY)
 					{
-						b2.y = this.targets[i].transform.localScale.y;
+						b2.y = 0f;
 					}
 					if (!this.cachedZ)
 					{
-						b2.z = this.targets[i].transform.localScale.z;
+						b2.z = 0f;
 					}
 					this.targets[i].transform.localScale += b2;
-					// Arrival is measured against the full end scale, including disabled axes.
-					if ((this.targets[i].transform.localScale - this.endScale).magnitude <= this.cachedDuration * Time.deltaTime)
+					// Arrival is measured against the end scale on enabled axes only.
+					Vector3 end = this.EndScaleFor(this.targets[i].transform.localScale);
+					if ((this.targets[i].transform.localScale - end).magnitude <= this.cachedDuration * Time.deltaTime)
 					{
-						this.targets[i].transform.localScale = this.endScale;
-						if (this.movementType != MovementType.Continuous)
+						this.targets[i].transform.localScale = end;
+						if (this.movementType != MovementType.Continuous && allArrived && i == this.targets.Count - 1)
 						{
 							this.Stop();
 							// Stop clears the target list, so the loop must break before indexing
 							// it again.
 							break;
 						}
+					}
+					else
+					{
+						allArrived = false;
 					}
 				}
 			}
@@ -170,6 +176,11 @@ namespace EldeVia.CAT
 			this.targets = null;
 			this.startScales = null;
 			return base.Stop();
+		}
+
+		private Vector3 EndScaleFor(Vector3 current)
+		{
+			return new Vector3(this.cachedX ? this.endScale.x : current.x, this.cachedY ? this.endScale.y : current.y, this.cachedZ ? this.endScale.z : current.z);
 		}
 
 		public override List<ValidationResult> Validate()
