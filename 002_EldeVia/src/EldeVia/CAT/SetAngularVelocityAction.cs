@@ -130,17 +130,17 @@ namespace EldeVia.CAT
 			// If we were honoring the revertOnStop value, let's do that.
 			if( revertOnStop == true )
 			{
-				// Entries in the 2D list line up with originalTargets only if no 3D target was
-				// recorded first.
+				// The 3D and 2D lists each keep their own position, in the order targets were recorded.
+				int index3D = 0, index2D = 0;
 				for( int i = 0; i < originalTargets.Count; i++ )
 				{
 					Rigidbody body = originalTargets[i].GetComponent<Rigidbody>();
 					Rigidbody2D body2d = originalTargets[i].GetComponent<Rigidbody2D>();
 
 					if( body != null )
-					{ body.angularVelocity = originalValues[i]; }
+					{ body.angularVelocity = originalValues[index3D++]; }
 					else if( body2d != null )
-					{ body2d.angularVelocity = original2DValues[i]; }
+					{ body2d.angularVelocity = original2DValues[index2D++]; }
 				}
 			}
 
