@@ -83,8 +83,8 @@ namespace EldeVia.CAT
 	    if (!this.IsRunning)
 		return false;
 
-	    // With revertOnStop set and no CATCamera found in Run, catCamera is null and this throws.
-	    if (revertOnStop)
+	    // With revertOnStop set and no CATCamera found in Run, catCamera is null and nothing is restored.
+	    if (revertOnStop && catCamera != null)
 	    {
 		// Restores the value captured at the first Run; repeated Runs while running never
 		// overwrite it.
