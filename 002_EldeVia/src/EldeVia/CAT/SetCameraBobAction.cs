@@ -82,8 +82,8 @@ namespace EldeVia.CAT
 	    if (!this.IsRunning)
 		return false;
 
-	    // This needs the catCamera found in Run; a null camera throws here.
-	    if (revertOnStop)
+	    // This needs the catCamera found in Run; a null camera skips the revert.
+	    if (revertOnStop && catCamera != null)
 	    {
 		catCamera.ActiveCameraType.CameraBob = originalBob;
 	    }
