@@ -82,9 +82,9 @@ namespace EldeVia.CAT
 	    if (!this.IsRunning)
 		return false;
 
-	    if (revertOnStop)
+	    if (revertOnStop && catCamera != null)
 	    {
-		// Restores the distance saved at the first Run. It throws if no CATCamera was found.
+		// Restores the distance saved at the first Run. Nothing is restored if no CATCamera was found.
 		catCamera.ActiveCameraType.CameraDistance = originalDistance;
 	    }
 
