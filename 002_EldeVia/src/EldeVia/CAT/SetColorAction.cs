@@ -108,7 +108,7 @@ namespace EldeVia.CAT
 
             // Instant runs stay in the running state only to await Stop; Update must not fade
             // them.
-            if (cachedMode == LoopMode.None)
+            if (cachedMode == LoopMode.None || cachedDuration <= 0f)
                 return;
 
             elapsed += Time.deltaTime;
