@@ -71,11 +71,12 @@ namespace EldeVia.CAT
 				});
 
 
-			// Without revert, Stop runs before base.Run, so IsRunning is still false and Stop
-			// returns at once.
+			// Without revert, Stop runs after base.Run, so the action is marked running first
+			// and then stopped at once.
+			var result = base.Run(context);
 			if (!revertOnStop) Stop();
 
-			return base.Run(context);
+			return result;
 		}
 
 		public override bool Stop()
