@@ -13,10 +13,12 @@ namespace UnityEngine
         internal static float fixedTimeValue;
         internal static bool inFixedStep;
         private static float frameDelta;
+        private static float unscaledFrameDelta;
         internal const float maximumDeltaTime = 1f / 3f;
 
         public static float time => inFixedStep ? fixedTimeValue : timeValue;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
+        public static float unscaledDeltaTime => unscaledFrameDelta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
@@ -24,6 +26,7 @@ namespace UnityEngine
         internal static void BeginFrame(float unscaledDelta)
         {
             frameCount++;
+            unscaledFrameDelta = unscaledDelta;
             frameDelta = unscaledDelta * timeScale;
             timeValue += frameDelta;
         }

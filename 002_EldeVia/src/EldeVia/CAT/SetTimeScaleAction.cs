@@ -102,9 +102,9 @@ namespace EldeVia.CAT
             if (cachedMode == LoopMode.None)
                 return;
 
-            // Steps by the fixed timestep rather than frame time, so the fade keeps moving even
+            // Steps by unscaled frame time, so the fade keeps moving even
             // with a time scale of zero.
-            elapsed += Time.fixedDeltaTime;
+            elapsed += Time.unscaledDeltaTime;
 
             // Lerp clamps its factor to 0..1, so a step past duration still lands exactly on the
             // end value.
