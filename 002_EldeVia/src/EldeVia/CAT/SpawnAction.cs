@@ -43,9 +43,13 @@ namespace EldeVia.CAT
 
 			spawn = new List<GameObject>();
 
-			// With no prefab, the action returns early and stays running with an empty spawn list,
-			// even if revertOnStop is off.
-			if (prefab.GetValue(context) == null) return currentRun;
+			// With no prefab, the action returns early with an empty spawn list,
+			// and stays running only if revertOnStop is on.
+			if (prefab.GetValue(context) == null)
+			{
+				if (!revertOnStop) Stop();
+				return currentRun;
+			}
 
 			target.WithPositions(context,
 				position =>
