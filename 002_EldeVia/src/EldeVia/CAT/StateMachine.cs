@@ -101,6 +101,8 @@ namespace EldeVia.CAT
 		}
 
 		State currentState = null;
+		// The state left on disable, entered again on enable unless the state is changed meanwhile.
+		State resumeState = null;
 
 		List<QueuedState> queuedStates = new List<QueuedState>();
 
@@ -196,6 +198,7 @@ namespace EldeVia.CAT
 				context = new CATContext(context, gameObject);
 				context.scope = scope;
 			}
+			resumeState = null;
 
 			// If the state machine is disabled, just change the state, do nothing else.
 			if (!gameObject.activeSelf)
@@ -251,6 +254,10 @@ namespace EldeVia.CAT
 			if (gameObject.activeInHierarchy)
 			{
 				StartCoroutine(FinishChange());
+			}
+			else
+			{
+				changingState = false;
 			}
 			return returnVal;
 		}
@@ -370,9 +377,11 @@ namespace EldeVia.CAT
 			}
 
 			IsRunning = true;
+			if (!hasStarted)
+			{
+				ProcessTemplate();
+			}
 			hasStarted = true;
-
-			ProcessTemplate();
 
 			// Initial state
 			if (CurrentState == null)
@@ -429,8 +438,8 @@ namespace EldeVia.CAT
 
 		/// <summary>
 		/// States with the same name already on this machine take precedence and are not copied.
-		/// Non-State children of the template are always copied, so running again would duplicate
-		/// them.
+		/// Non-State children of the template are always copied, so this is only done on the first
+		/// run.
 		/// </summary>
 		private void ProcessTemplate()
 		{
@@ -558,12 +567,15 @@ namespace EldeVia.CAT
 			FireEvent("Disabled", this);
 			FireEvent("IsEnabled", false);
 
-			// The state is left here and then again by Stop, through CurrentState = null.
+			// The state is left here and remembered, so OnEnable can enter it again.
+			State lastState = currentState;
 			if (currentState != null)
 			{
 				currentState.Leave(new CATContext(gameObject));
 			}
+			currentState = null;
 			Stop();
+			resumeState = lastState;
 			// Clears a change that was cut off when the coroutine halted on disable.
 			changingState = false;
 		}
@@ -583,6 +595,10 @@ namespace EldeVia.CAT
 				// The state is entered again but IsRunning stays false after the Stop in
 				// OnDisable, so a later Run repeats the start actions.
 				currentState.Enter(new CATContext(gameObject));
+			}
+			else if (resumeState != null)
+			{
+				CurrentState = resumeState;
 			}
 			else
 			{
@@ -809,7 +825,7 @@ namespace EldeVia.CAT
 			foreach (var childCpt in childCpts)
 			{
 				string childName = (childCpt as MonoBehaviour).name;
-				if (!children.ContainsKey(childName) || (childCpt as MonoBehaviour).gameObject == gameObject)
+				if (childCpt is CATCustomMonoBehaviour || !children.ContainsKey(childName) || (childCpt as MonoBehaviour).gameObject == gameObject)
 				{
 					continue;
 				}
