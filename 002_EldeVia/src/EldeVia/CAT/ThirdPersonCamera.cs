@@ -281,8 +281,8 @@ namespace EldeVia.CAT
                 var origin = TargetPosition;
                 RaycastHit hit;
                 // The ray is cast backward from the targets along the camera's current facing, up
-                // to maxDistance, looking for something in between.
-                Physics.Raycast(origin, -cameraRef.transform.forward, out hit, maxDistance.GetValue(cachedContext));
+                // to the zoom distance, looking for something in between.
+                Physics.Raycast(origin, -cameraRef.transform.forward, out hit, zoomDist);
 
                 // Hits on the camera targets themselves are ignored, so the view is not pulled in
                 // by the object it follows.
