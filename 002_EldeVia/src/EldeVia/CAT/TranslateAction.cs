@@ -163,11 +163,11 @@ namespace EldeVia.CAT
 
 						targets[i].transform.Translate(direction);
 
-						// The arrival check compares the remaining distance with elapsed divided
+						// The arrival check compares the remaining distance with elapsed multiplied
 						// by the speed value.
-						if (endPosition.magnitude <= elapsed / cachedDuration)
+						if (endPosition.magnitude <= elapsed * cachedDuration)
 						{
-							Vector3 correctiveDirection = endPosition.normalized * (endPosition.magnitude - elapsed / cachedDuration);
+							Vector3 correctiveDirection = endPosition.normalized * (endPosition.magnitude - elapsed * cachedDuration);
 							targets[i].transform.Translate(correctiveDirection);
 							if (cachedClampToGround) Clamp(targets[i].transform);
 
