@@ -120,7 +120,14 @@ namespace EldeVia.CAT
                                     var iact = Instantiate(actions[a]);
                                     List<GameObject> nList = new List<GameObject>();
                                     nList.Add(newTargets[n]);
-                                    _active[newTargets[n]].Add(iact);
+                                    // A copy that finished at once may have removed the entry.
+                                    List<CATAction> targetEntry;
+                                    if (!_active.TryGetValue(newTargets[n], out targetEntry))
+                                    {
+                                        targetEntry = new List<CATAction>();
+                                        _active[newTargets[n]] = targetEntry;
+                                    }
+                                    targetEntry.Add(iact);
                                     // The target is passed as the callback argument so the
                                     // finished copy can be removed from that target's entry.
                                     iact.Run(new CATContext(context.owner, nList)).AddBoth((result, args) =>
@@ -131,11 +138,15 @@ namespace EldeVia.CAT
                                             return null;
 
                                         var obj = args[0] as GameObject;
-                                        _active[obj].Remove(iact);
-                                        // An empty entry is removed so the else actions can run
-                                        // once no targets remain active.
-                                        if (_active[obj].Count == 0)
-                                            _active.Remove(obj);
+                                        List<CATAction> entry;
+                                        if (_active.TryGetValue(obj, out entry))
+                                        {
+                                            entry.Remove(iact);
+                                            // An empty entry is removed so the else actions can run
+                                            // once no targets remain active.
+                                            if (entry.Count == 0)
+                                                _active.Remove(obj);
+                                        }
 
                                         //Destroy the duplicated action
                                         Destroy(iact.gameObject);
@@ -161,7 +172,7 @@ namespace EldeVia.CAT
                         {
                             if (_active.ContainsKey(newTargets[n]))
                             {
-                                var thing = _active[newTargets[n]];
+                                var thing = new List<CATAction>(_active[newTargets[n]]);
                                 for (int s = 0; s < thing.Count; s++)
                                 {
                                     var action = thing[s];
@@ -180,7 +191,7 @@ namespace EldeVia.CAT
                         List<GameObject> keys = new List<GameObject>(_active.Keys);
                         for (int i = 0; i < keys.Count; i++)
                         {
-                            List<CATAction> activeActions = _active[keys[i]];
+                            List<CATAction> activeActions = new List<CATAction>(_active[keys[i]]);
                             for (int a = 0; a < activeActions.Count; a++)
                             {
                                 var action = activeActions[a];
@@ -236,9 +247,10 @@ namespace EldeVia.CAT
                 var keys = new List<GameObject>(_active.Keys);
                 for (int i = 0; i < keys.Count; i++)
                 {
-                    var curr = _active[keys[i]];
-                    if (curr == null)
+                    List<CATAction> curr;
+                    if (!_active.TryGetValue(keys[i], out curr) || curr == null)
                         continue;
+                    curr = new List<CATAction>(curr);
                     for (int a = 0; a < curr.Count; a++)
                     {
                         var action = curr[a];
