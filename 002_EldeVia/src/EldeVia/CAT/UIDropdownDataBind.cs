@@ -61,7 +61,10 @@ namespace EldeVia.CAT
 				{
 					// Here options is only filled if optionList is a reference; an option missing
 					// from the list gives an index of -1.
-					dropdown.value = options.IndexOf(selectedOption.GetValue(context));
+					if (options != null)
+					{
+						dropdown.value = options.IndexOf(selectedOption.GetValue(context));
+					}
 					valueSubs.Add(selectedOption.Subscribe(context, UpdateDropdownFromOption));
 				}
 			}
@@ -108,7 +111,7 @@ namespace EldeVia.CAT
 			{
 				dropdownValue.SetValue(context, dropdownEvt.value);
 			}
-			if (selectedOption.IsReference)
+			if (selectedOption.IsReference && options != null)
 			{
 				// The index from the dropdown reads straight from options, so the two lists must
 				// stay the same length and order.
@@ -134,7 +137,10 @@ namespace EldeVia.CAT
 			updating = true;
 			try
 			{
-				dropdown.value = options.IndexOf(selectedOption.GetValue(context));
+				if (options != null)
+				{
+					dropdown.value = options.IndexOf(selectedOption.GetValue(context));
+				}
 			}
 			finally
 			{
