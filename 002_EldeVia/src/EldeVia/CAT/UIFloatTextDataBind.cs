@@ -85,7 +85,10 @@ namespace EldeVia.CAT
 			{
 				// float.Parse throws on text it cannot read and uses the current culture, which
 				// also applies to the group separators added by the "n" format.
-				value.SetValue(context, float.Parse(body));
+				if (body != value.GetValue(context).ToString("n" + decimalPlaces.GetValue(context)))
+				{
+					value.SetValue(context, float.Parse(body));
+				}
 			}
 			if (textColorValue.IsReference)
 			{
