@@ -19,6 +19,8 @@ namespace EldeVia.CAT
 
 		private List<EventSubscription> subscriptions;
 
+		private Dictionary<Image, Sprite> lastSprites;
+
 		#endregion
 
 		public override CATriggerType TriggerType
@@ -37,6 +39,7 @@ namespace EldeVia.CAT
 				return base.StartListening(context, callback);
 			}
 			subscriptions = new List<EventSubscription>();
+			lastSprites = new Dictionary<Image, Sprite>();
 			target.WithTargets(context, obj =>
 			{
 				var image = obj.GetComponent<Image>();
@@ -44,6 +47,7 @@ namespace EldeVia.CAT
 				{
 					// Adds UIImageEvents if it is missing. Objects without an Image are skipped.
 					var events = image.gameObject.GetOrAddComponent<UIImageEvents>();
+					lastSprites[image] = image.sprite;
 					subscriptions.Add(events.Subscribe(events.EventName, OnImageSpriteChanged));
 				}
 			});
@@ -79,10 +83,19 @@ namespace EldeVia.CAT
 
 		private void OnImageSpriteChanged(CATEvent evt)
 		{
-			// Only events carrying an Image fire. Any other payload is ignored.
+			// Only events carrying an Image whose sprite changed fire. Any other payload is ignored.
 			var image = evt.data as Image;
 			if(image != null)
 			{
+				Sprite previous;
+				if (lastSprites != null && lastSprites.TryGetValue(image, out previous) && previous == image.sprite)
+				{
+					return;
+				}
+				if (lastSprites != null)
+				{
+					lastSprites[image] = image.sprite;
+				}
 				var list = new List<GameObject>();
 				list.Add(image.gameObject);
 				Fire(true, list);
