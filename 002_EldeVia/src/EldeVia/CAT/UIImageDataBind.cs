@@ -70,7 +70,7 @@ namespace EldeVia.CAT
 			{
 				spriteValue.SetValue(context, evtImage.sprite);
 			}
-			if (imageColorValue.IsReference)
+			if (imageColorValue.IsReference && modifyColorActions.Count == 0)
 			{
 				imageColorValue.SetValue(context, evtImage.color);
 			}
