@@ -29,6 +29,11 @@ namespace EldeVia.CAT
 		private List<ModifyDataBindText> modifyTextActions;
 		// Private list of potential color modify actions from other binds
 		private List<ModifyDataBindColor> modifyColorActions;
+		// Private flag set while the field text is being set from data
+		private bool isUpdatingText;
+		// Private copies of the prefix and postfix last shown in the field
+		private string shownPrefix;
+		private string shownPostfix;
 
 		// Used to get our needed references to the Input Field component on the same object, as well as intial setup for some of the values
 		protected void Awake()
@@ -101,16 +106,24 @@ namespace EldeVia.CAT
 		// Function used for updating our values when the InputField component has been modified via hand
 		private void UpdateValues()
 		{
-			if(inputField == null)
+			if(inputField == null || isUpdatingText)
 			{
 				return;
 			}
 
 			if (textValue.IsReference)
 			{
-				// Whatever is written back is the full field text, including any prefix and
-				// postfix, not only the body.
-				textValue.SetValue(context, inputField.text);
+				// Only the body is written back; the shown prefix and postfix are removed first.
+				string text = inputField.text ?? string.Empty;
+				if (!string.IsNullOrEmpty(shownPrefix) && text.StartsWith(shownPrefix, System.StringComparison.Ordinal))
+				{
+					text = text.Substring(shownPrefix.Length);
+				}
+				if (!string.IsNullOrEmpty(shownPostfix) && text.EndsWith(shownPostfix, System.StringComparison.Ordinal))
+				{
+					text = text.Substring(0, text.Length - shownPostfix.Length);
+				}
+				textValue.SetValue(context, text);
 			}
 			if (textColorValue.IsReference)
 			{
@@ -147,9 +160,18 @@ namespace EldeVia.CAT
 				thePostfix = mod.ModifyPostfix(context, thePostfix);
 			}
 
-			// Setting the text raises onValueChanged, which runs UpdateValues and writes the
-			// combined text straight back into textValue.
-			inputField.text = thePrefix + body + thePostfix;
+			// Setting the text raises onValueChanged; UpdateValues skips it while the flag is set.
+			shownPrefix = thePrefix;
+			shownPostfix = thePostfix;
+			isUpdatingText = true;
+			try
+			{
+				inputField.text = thePrefix + body + thePostfix;
+			}
+			finally
+			{
+				isUpdatingText = false;
+			}
 		}
 		// Function used for updating our text color if the text color has changed
 		private void UpdateTextColor(CATEvent evt)
