@@ -73,15 +73,15 @@ namespace EldeVia.CAT
             }
             set
             {
-                // The lower bound is applied first. With no data, PageCount is 0, so the page ends
-                // up as -1.
-                if (value < 0)
-                {
-                    value = 0;
-                }
+                // The upper bound is applied first. With no data, PageCount is 0, so the page ends
+                // up as 0.
                 if (value >= PageCount)
                 {
                     value = PageCount - 1;
+                }
+                if (value < 0)
+                {
+                    value = 0;
                 }
                 currentPage = value;
                 // Before Start the page is only stored, and the first rebuild picks it up.
@@ -416,8 +416,15 @@ namespace EldeVia.CAT
                     {
                         return;
                     }
-                    // This path always reads unsorted, even when a sort field is set.
-                    l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
+                    // Reads in the same order as the main range, sorted when a sort field is set.
+                    if(sortField.referenceTarget.type == CATargetType.None)
+                    {
+                        l.AddRange(objectListValue.GetRange(context, nextIndex, 1));
+                    }
+                    else
+                    {
+                        l.AddRange(objectListValue.GetSortedRange(context, nextIndex, 1, sortDirection, sortField));
+                    }
                     nextIndex++;
                 };
                 if(sortField.referenceTarget.type == CATargetType.None)
@@ -657,7 +664,17 @@ namespace EldeVia.CAT
                         var holder = value.GetComponent<ObjectHolderComponent>();
                         // The group gets same-named entries appended. AddItem skips entries that
                         // are already in it.
-                        holder.ListItem.AddRange(items);
+                        if (holder != null)
+                        {
+                            if (holder.ListItem == null)
+                            {
+                                holder.ListItem = new CollapsedListItem(items);
+                            }
+                            else
+                            {
+                                holder.ListItem.AddRange(items);
+                            }
+                        }
                         selectedValues.Add(value);
                     }
 
