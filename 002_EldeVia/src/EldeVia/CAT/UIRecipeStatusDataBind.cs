@@ -40,7 +40,12 @@ namespace EldeVia.CAT
             }
 
             // The text and colour are always set together, so they never disagree.
-            if(recipe.GetValue(context).HasIngredients)
+            var recipeData = recipe.GetValue(context);
+            if(recipeData == null)
+            {
+                return;
+            }
+            if(recipeData.HasIngredients)
             {
                 text.text = hasIngredients.GetValue(context);
                 text.color = hasIngredientsColor.GetValue(context);
