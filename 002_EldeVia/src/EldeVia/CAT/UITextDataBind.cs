@@ -21,6 +21,7 @@ namespace EldeVia.CAT{
         /// Modify the color being displayed
         /// </summary>
         private List<ModifyDataBindColor> modifyColorActions;
+        private string shownText;
 
         private Text text;
         private UITextEvents textEvents;
@@ -100,15 +101,40 @@ namespace EldeVia.CAT{
         private void UpdateValues(CATEvent evt)
         {
             var localText = evt.data as Text;
-            if (textValue.IsReference)
+            // The text this bind displayed itself is not read back, as modifiers changed it.
+            if (textValue.IsReference && localText.text != shownText)
             {
-                // Writes user-edited text back, including any prefix and postfix, since the whole
-                // displayed string is read.
-                textValue.SetValue(context, localText.text);
+                // Writes user-edited text back; the displayed prefix and postfix are stripped from
+                // the whole displayed string first.
+                string body = localText.text;
+                string shownPrefix = prefix.GetValue(context);
+                string shownPostfix = postfix.GetValue(context);
+                foreach (var modify in modifyTextActions)
+                {
+                    shownPrefix = modify.ModifyPrefix(context, shownPrefix);
+                    shownPostfix = modify.ModifyPostfix(context, shownPostfix);
+                }
+                if (!string.IsNullOrEmpty(shownPrefix) && body.StartsWith(shownPrefix))
+                {
+                    body = body.Substring(shownPrefix.Length);
+                }
+                if (!string.IsNullOrEmpty(shownPostfix) && body.EndsWith(shownPostfix))
+                {
+                    body = body.Substring(0, body.Length - shownPostfix.Length);
+                }
+                textValue.SetValue(context, body);
             }
             if (textColorValue.IsReference)
             {
-                textColorValue.SetValue(context, localText.color);
+                Color shownColor = textColorValue.GetValue(context);
+                foreach (var modify in modifyColorActions)
+                {
+                    shownColor = modify.ModifyColor(context, shownColor);
+                }
+                if (localText.color != shownColor)
+                {
+                    textColorValue.SetValue(context, localText.color);
+                }
             }
             if (fontSizeValue.IsReference)
             {
@@ -139,7 +165,8 @@ namespace EldeVia.CAT{
                 tempPostfix = modify.ModifyPostfix(context, tempPostfix);
             }
 
-            text.text = tempPrefix + tempText + tempPostfix;
+            shownText = tempPrefix + tempText + tempPostfix;
+            text.text = shownText;
         }
 
         
