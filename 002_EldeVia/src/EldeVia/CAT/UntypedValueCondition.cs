@@ -34,9 +34,9 @@ namespace EldeVia.CAT
 	    switch (comparison)
 	    {
 		case ObjectComparisonType.Equal:
-		    // Both values are object-typed, so == is reference equality. Two boxed equal integers
-		    // compare as different.
-		    if (compareObject == targetObject)
+		    // Both values are object-typed, so value equality is used. Two boxed equal integers
+		    // compare as equal.
+		    if (object.Equals(compareObject, targetObject))
 		    {
 			return Deferred.Succeed(true);
 		    }
@@ -50,7 +50,7 @@ namespace EldeVia.CAT
 			var compareList = compareObject as System.Collections.IList;
 			for (int i = 0; i < compareList.Count; i++)
 			{
-			    if (targetObject == compareList[i])
+			    if (object.Equals(targetObject, compareList[i]))
 			    {
 				compareFound = true;
 				break;
@@ -69,7 +69,7 @@ namespace EldeVia.CAT
 		    }
 		    return Deferred.Succeed(false);
 		case ObjectComparisonType.NotEqual:
-		    if (compareObject != targetObject)
+		    if (!object.Equals(compareObject, targetObject))
 		    {
 			return Deferred.Succeed(true);
 		    }
@@ -82,9 +82,9 @@ namespace EldeVia.CAT
 			var compareList = compareObject as System.Collections.IList;
 			for (int i = 0; i < compareList.Count; i++)
 			{
-			    // Reference equality again, so boxed value types in the list never match the
+			    // Value equality again, so boxed value types in the list match an equal
 			    // target.
-			    if (targetObject == compareList[i])
+			    if (object.Equals(targetObject, compareList[i]))
 			    {
 				compareNotFound = true;
 				break;
