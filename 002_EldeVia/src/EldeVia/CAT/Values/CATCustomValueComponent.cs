@@ -44,7 +44,7 @@ namespace EldeVia.CAT.Values
         }
 
         /// <summary>
-        /// Global values raise global events. Holder values raise events under the component name
+        /// Global values raise global events. Holder values raise events under the namespaced name
         /// and also a ValueChanged event.
         /// </summary>
         public void MarkChanged(CATContext context)
@@ -55,19 +55,19 @@ namespace EldeVia.CAT.Values
             }
             if (ValueHolder.Globals == valueHolder)
             {
-                CATEventManager.FireGlobalEvent(valueHolder.gameObject, name, GetValue(context));
+                CATEventManager.FireGlobalEvent(valueHolder.gameObject, nameSpaceName, GetValue(context));
                 CATEventManager.FireGlobalEvent(valueHolder.gameObject, "GlobalChanged", name);
             }
             else
             {
-                valueHolder.FireEvent(name, GetValue(context));
+                valueHolder.FireEvent(nameSpaceName, GetValue(context));
                 valueHolder.FireEvent("ValueChanged", name);
             }
         }
 
         /// <summary>
         /// Returns null without a holder, which is why callers skip null subscriptions. This
-        /// subscribes by nameSpaceName, while MarkChanged fires by the object name.
+        /// subscribes by nameSpaceName, the same name MarkChanged fires by.
         /// </summary>
         public virtual EventSubscription Subscribe(CATContext context, System.Action<CATEvent> callback, bool once = false)
         {
