@@ -27,6 +27,7 @@ namespace EldeVia.CAT.Values
         protected override Deferred DoCheck(CATContext context, List<GameObject> newTargets)
         {
             List<T> values = targetValue.GetValue(context);
+            if (values == null) return Deferred.Succeed(false);
             int compareValue = comparisonValue.GetValue(context);
 
             // The comparison works on the difference: with 5 items and a comparison value of 3,
