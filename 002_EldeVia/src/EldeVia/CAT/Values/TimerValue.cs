@@ -18,6 +18,7 @@ namespace EldeVia.CAT.Values {
         private float startTime;
         private float lastValue;
         private bool timing = false;
+        private Coroutine updateRoutine;
 		
 		public override float GetValue(CATContext context) {
 			if (!timing) {
@@ -51,23 +52,27 @@ namespace EldeVia.CAT.Values {
 		/// rest as elapsed seconds.
 		/// </summary>
 		public override void SetValue(CATContext context, float val) {
+            val -= startValue.GetValue(context);
             for (int i = operations.Count - 1; i >= 0; i--) {
                 val = operations[i].Remove(context, val);
             }
-            val -= startValue.GetValue(context);
 			startTime = Time.time - val;
 		}
 		
 		public void StartTiming(CATContext context) {
 			startTime = Time.time;
 			timing = true;
+			if (updateRoutine != null) {
+				StopCoroutine(updateRoutine);
+				updateRoutine = null;
+			}
 			if (updateFrequency.GetValue(context) > 0) {
-				StartCoroutine(updateLoop(context));
+				updateRoutine = StartCoroutine(updateLoop(context));
 			}
 			if (endValue.GetValue(context) > 0) {
 				// The end value is turned back into raw seconds before waiting, so the timer stops
 				// when the transformed reading reaches it.
-				StartCoroutine(stopAfter(context, removeOperators(context, endValue.GetValue(context))));
+				StartCoroutine(stopAfter(context, removeOperators(context, endValue.GetValue(context) - startValue.GetValue(context))));
 			}
 		}
 		
