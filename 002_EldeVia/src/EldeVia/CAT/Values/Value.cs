@@ -420,11 +420,17 @@ namespace EldeVia.CAT.Values
 				referenceTarget.WithTargets( context, obj =>
 				{
 					// Before the first bind, TryBindData with no callback reads the member into
-					// this.value and keeps no binding, so the value passed in is not pushed to the
-					// component on this call.
+					// this.value and keeps no binding, so the value passed in is pushed through the
+					// target's DataBindingEvents directly.
 					if( dataBinding == null )
 					{
 						TryBindData( context, null );
+						DataBindingEvents binding = referenceTarget.First( context ).GetComponent<DataBindingEvents>();
+						if( didBindData && binding != null )
+						{
+							value = val;
+							binding.SetPropertyValue( referenceName, val );
+						}
 					}
 					else
 					{
