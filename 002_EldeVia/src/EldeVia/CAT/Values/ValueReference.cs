@@ -179,7 +179,8 @@ namespace EldeVia.CAT.Values
 
             if (typeof(T) == typeof(string))
             {
-                return (T)(object)value.GetGenericValue(context).ToString();
+                object genericValue = value.GetGenericValue(context);
+                return (T)(object)(genericValue == null ? string.Empty : genericValue.ToString());
             }
 
             if (value is ICATValue<string>)
