@@ -247,9 +247,9 @@ namespace EldeVia.Name
 			// entry.
 			string processedName = name.Replace("(Clone)",string.Empty).Trim();
 			
-			if(caseSensitive){
-				// The result of ToLower is discarded, so names are never lowercased here.
-				processedName.ToLower();
+			if(!caseSensitive){
+				// Names are lowercased here when lookups ignore case.
+				processedName = processedName.ToLower();
 			}
 			
 			return processedName;
