@@ -33,9 +33,10 @@ namespace EldeVia.Quests
             IQuestService qsvc = Conductor.GetConductor().GetLocalServiceByInterface<IQuestService>();
             if (qsvc == null) { return; }
 
-            // The quest is looked up by questName through the service, not taken from the
-            // enclosing quest object.
-            Quest quest = qsvc.GetQuest(questName.GetValue(context));
+            // The quest is looked up by questName through the service, or taken from the
+            // enclosing quest object when questName is empty.
+            string qname = questName.GetValue(context);
+            Quest quest = string.IsNullOrEmpty(qname) ? GetComponentInParent<Quest>() : qsvc.GetQuest(qname);
             if (quest == null) { return; }
 
             // The quest is responsible for deactivating the previous stage.
@@ -56,8 +57,8 @@ namespace EldeVia.Quests
                 results.Add(ValidationResult.Error(this, "stageName", "Stage Name must not be empty."));
             }
             
-            // The action is checked to sit under a Quest in the hierarchy, but at run time it uses
-            // questName.
+            // The action is checked to sit under a Quest in the hierarchy, which is used at run time
+            // when questName is empty.
             Quest comp = GetComponentInParent<Quest>();
             if (comp == null)
             {
