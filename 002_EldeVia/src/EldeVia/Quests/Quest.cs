@@ -380,7 +380,8 @@ namespace EldeVia.Quests
 			// saves normally.
 			initializing = false;
 
-			Activate();
+			if (status == QuestStatus.Active)
+				Activate();
 		}
 
 		public override List<ValidationResult> Validate()
