@@ -249,7 +249,9 @@ namespace EldeVia.Quests
                     if(localQuest == null) {
                         // Clones the template under this transform so the prefab itself is never
                         // changed.
-                        localQuest = GameObject.Instantiate(quest.gameObject, transform).GetComponent<Quest>();
+                        GameObject clone = GameObject.Instantiate(quest.gameObject, transform);
+                        clone.name = quest.name;
+                        localQuest = clone.GetComponent<Quest>();
                     }
                     if(localQuest == null) {
                         return false;
@@ -410,6 +412,7 @@ namespace EldeVia.Quests
 					quest.gameObject,
 					transform
 				); // clone it so as not to disrupt the prefab.
+				q.name = quest.name;
 			}
 		}
 
