@@ -40,8 +40,8 @@ public class RankedPlayersListValueComponent : CATCustomValueComponent<List<Game
         // changed here.
         List<GameObject> inputList = new List<GameObject>(GetValue(context));
 		if (string.IsNullOrEmpty (fieldName)) {
-			// With no field name this falls back to the default comparer on GameObject.
-			inputList.Sort ();
+			// With no field name this falls back to ordering by the holder name, the player id.
+			inputList.Sort ((a, b) => string.CompareOrdinal (a.name, b.name));
 		} else {
 			inputList.Sort (new FieldComparer<GameObject> (fieldName));
 		}
@@ -74,7 +74,7 @@ public class RankedPlayersListValueComponent : CATCustomValueComponent<List<Game
 		// bound.
 		if ( pool.Count > inputList.Count ) {
 			for ( int i = inputList.Count ; i < pool.Count ; ++i ) {
-				GameObject.Destroy (pool [i]);
+				GameObject.Destroy (pool [i].gameObject);
 			}
 			// Removes exactly the entries destroyed above: with 10 pooled and 4 returned, indices
 			// 4 to 9 go.
