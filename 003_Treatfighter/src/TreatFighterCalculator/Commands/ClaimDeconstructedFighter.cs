@@ -109,8 +109,8 @@ namespace TreatFighterCalculator.Commands
             var inventory = TargetPlayer.GetInventory();
             deconstructedCandies.RestoreAll(); // Put the candies back
             var candy = new Dictionary<int, int>();
-            // Candy types are keys here, so a repeated type keeps only its last quantity.
-            deconstructedCandies.ForEach(r => candy[r.CandyType] = r.Quantity);
+            // Candy types are keys here, so quantities of a repeated type are summed.
+            deconstructedCandies.ForEach(r => candy[r.CandyType] = (candy.TryGetValue(r.CandyType, out var q) ? q : 0) + r.Quantity);
             inventory.DeductCandy(candy);
             // The deconstruction comes back before its fighter, matching the reverse of the update
             // order.
