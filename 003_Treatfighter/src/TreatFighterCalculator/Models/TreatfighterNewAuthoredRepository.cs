@@ -143,7 +143,7 @@ namespace TreatFighterCalculator.Models
         public float probability;
         public float Probability => this.probability;
         public Guid authoredId;
-        public Guid AuthoredId { get; set; }
+        public Guid AuthoredId { get => this.authoredId; set => this.authoredId = value; }
     }
 
     [Table(@"FighterTypeMoveProbabilities")]
@@ -222,7 +222,7 @@ namespace TreatFighterCalculator.Models
         public static void UpdateAuthoredFighterType(IAuthoredFighterType authoredFighterType)
         {
             Logger.Log("[UpdateAuthoredFighterType] Updating fighter type! " + authoredFighterType.Name);
-            // The move odds sent here carry no AuthoredId, so they arrive with an empty id.
+            // The move odds sent here carry their AuthoredId, so they keep their ids.
             var aft = new AuthoredFighterType
             {
                 AuthoredId = authoredFighterType.AuthoredId,
@@ -231,6 +231,7 @@ namespace TreatFighterCalculator.Models
                 MoveProbabilities = authoredFighterType.MoveProbabilities
                     .Select(amp => new FighterTypeMoveProbability
                     {
+                        AuthoredId = amp.AuthoredId,
                         MoveType = amp.MoveType,
                         Probability = amp.Probability
                     }).ToList()
