@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using ChimaeraPlatform;
+using ChimaeraPlatform.Storage;
+using Treatfighter.Activities;
 using Treatfighter.Models;
 using TreatFighterCalculator.Models;
 using Xunit;
@@ -41,13 +43,16 @@ namespace Treatfighter.Tests
                 var starter = p.Inventory.Recipes.Single().Recipe.AuthoredId;
                 p.RegisterAdmin();
                 var bundle = p.Bundle(10);
+                var table = StorageService.Load<ExpeditionBlueprint>().Single().BaseRewardsTable;
+                var rewards = StorageService.Load<ActivityReward>(r => r.TableId == table.Id).Count();
+                ActivityRewardsTable.DeleteAuthoredRewardsTable(table.AuthoredId);
                 CrystalBundle.UpdateAuthoredCrystalBundle(new AuthoredCrystalBundle { AuthoredId = bundle.AuthoredId, Quantity = 20, CHICost = bundle.CHICost });
                 Goody.DeleteAuthoredGoody(p.State.Goodies.First().AuthoredId);
                 Fighter.AdminGrantToPlayer("alice", starter);
                 Assert.Single(p.State.Goodies);
                 p.Confirm();
-                Func<string> content = () => $"bundle {p.State.CrystalBundles.Single(b => b.Id == bundle.Id).Quantity}, goodies {p.State.Goodies.Count()}, fighters {p.State.AllFighters.Count()}";
-                Assert.Equal("bundle 20, goodies 1, fighters 1", content());
+                Func<string> content = () => $"bundle {p.State.CrystalBundles.Single(b => b.Id == bundle.Id).Quantity}, goodies {p.State.Goodies.Count()}, fighters {p.State.AllFighters.Count()}, rewards {StorageService.Load<ActivityReward>(r => r.TableId == table.Id).Count()}";
+                Assert.Equal("bundle 20, goodies 1, fighters 1, rewards 0", content());
 
                 string rewound = null;
                 Action observe = () => rewound = content();
@@ -63,9 +68,9 @@ namespace Treatfighter.Tests
                 {
                     Chimaera.OnReorganizationDidComplete -= observe;
                 }
-                Assert.Equal("bundle 10, goodies 2, fighters 0", rewound);
+                Assert.Equal($"bundle 10, goodies 2, fighters 0, rewards {rewards}", rewound);
                 p.Mine();
-                Assert.Equal("bundle 20, goodies 1, fighters 1", content());
+                Assert.Equal("bundle 20, goodies 1, fighters 1, rewards 0", content());
             }
         }
     }

@@ -48,6 +48,7 @@ namespace Treatfighter.Internal.TreatFighterCalculator.Commands
             // found and restored.
             table = StorageService.Single<ActivityRewardsTable>(a => a.AuthoredId == Message, true);
             table.Restore();
+            StorageService.Load<ActivityReward>(r => r.TableId == table.Id && r.DeletedHeight == Chimaera.CurrentBlockHeight, true).RestoreAll();
         }
     }
 }
