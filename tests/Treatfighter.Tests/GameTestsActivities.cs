@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ChimaeraPlatform;
 using ChimaeraPlatform.Interfaces;
+using ChimaeraPlatform.Storage;
 using Treatfighter.Activities;
 using Treatfighter.Models;
 using TreatFighterCalculator.Models;
@@ -35,6 +37,56 @@ namespace Treatfighter.Tests
                 p.ConfirmCarried();
                 Assert.Empty(p.State.CurrentPlayerExpeditions);
                 Assert.Equal(1, p.Inventory.Candy.Count() + p.Inventory.Recipes.Count());
+            }
+        }
+
+        class RewardsTable : IActivityRewardsTable
+        {
+            public Guid AuthoredId { get; set; }
+            public string Name { get; set; }
+            public List<IActivityReward> Rewards { get; set; }
+        }
+
+        class Reward : IActivityReward
+        {
+            public RewardType Type { get; set; }
+            public Quality GeneratedRecipeQuality { get; set; }
+            public Guid CraftedRecipeId { get; set; }
+            public Guid MoveId { get; set; }
+            public ArmorType ArmorType { get; set; }
+            public Guid AnimationId { get; set; }
+            public Guid CandyType { get; set; }
+            public Guid ListTableId { get; set; }
+            public int Quantity { get; set; }
+            public int Weight { get; set; }
+        }
+
+        [Fact]
+        public void AZeroWeightRewardIsNeverRolled()
+        {
+            using (var p = new Platform().StartWithPlayer())
+            {
+                var table = StorageService.Load<ExpeditionBlueprint>().Single().BaseRewardsTable;
+                p.RegisterAdmin();
+                ActivityRewardsTable.UpdateAuthoredRewardsTable(new RewardsTable
+                {
+                    AuthoredId = table.AuthoredId,
+                    Name = table.Name,
+                    Rewards = new List<IActivityReward>
+                    {
+                        new Reward { Type = RewardType.Candy, CandyType = StorageService.Load<Candy>().First().AuthoredId, Quantity = 1, Weight = 0 },
+                        new Reward { Type = RewardType.GeneratedRecipe, GeneratedRecipeQuality = Quality.Common, Weight = 1 },
+                    },
+                });
+                Chimaera.SetSelectedName("p/alice");
+                p.State.OpenExpeditions.Single().SendFighter(p.CookFighter());
+                p.Confirm();
+                p.Mine(10);
+
+                p.State.CurrentPlayerExpeditions.Single().ClaimRewards();
+                p.ConfirmCarried();
+                Assert.Empty(p.Inventory.Candy);
+                Assert.Single(p.Inventory.Recipes);
             }
         }
 

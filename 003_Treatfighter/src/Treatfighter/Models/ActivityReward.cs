@@ -238,7 +238,7 @@ namespace Treatfighter.Models
 
         /// <summary>
         /// Picks one entry by cumulative weight. For example, weights 3, 5 and 2 give a total of 10
-        /// and running sums 3, 8 and 10. The first entry whose running sum is at least the roll is
+        /// and running sums 3, 8 and 10. The first entry whose running sum is greater than the roll is
         /// applied. Exceptions are logged and an empty list is returned.
         /// </summary>
         public List<ActivityRewardInstance> Roll(IResolvable activity, ChimaeraPlayer player)
@@ -255,7 +255,7 @@ namespace Treatfighter.Models
                 foreach (var r in rewards)
                 {
                     weightsSoFar += r.Weight;
-                    if (roll <= weightsSoFar)
+                    if (roll < weightsSoFar)
                     {
                         return r.ApplyToActivity(activity, player);
                     }
@@ -284,7 +284,7 @@ namespace Treatfighter.Models
             foreach (var r in rewards)
             {
                 weightsSoFar += r.Weight;
-                if (roll <= weightsSoFar)
+                if (roll < weightsSoFar)
                 {
                     return r.ApplyToActivity(null, null);
                 }
