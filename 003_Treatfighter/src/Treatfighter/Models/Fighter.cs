@@ -185,9 +185,9 @@ namespace Treatfighter.Models
                 if (this.Rating >= maxRatingSweetness)
                 {
                     // Sets the step from the rating and never lowers it. Rating 1450 gives (1450 -
-                    // 1000) / 100 = 4.5, which Convert.ToInt32 rounds half to even to 4, then + 1
+                    // 1000) / 100 = 4 with integer division, which drops the remainder, then + 1
                     // = 5.
-                    this.Sweetness = (Sweetness) ((System.Convert.ToInt32((float) (this.Rating - 1000) / 100)) + 1);
+                    this.Sweetness = (Sweetness) (((this.Rating - 1000) / 100) + 1);
                     this.Save();
                 }
 
