@@ -77,12 +77,15 @@ namespace Treatfighter.Models
             {
                 try
                 {
-                    var total = Tournaments.Count();
+                    // Finished tournaments no longer hold the player's fighters, so the inventory's
+                    // counts are used.
+                    var inventory = CurrentPlayerInventory;
+                    var total = inventory.TournamentsCompleted;
                     if (total == 0)
                     {
                         return 0;
                     }
-                    return (int)(100.0f * ((float)Tournaments.Count(i => i.DidCurrentPlayerWin) / (float)total));
+                    return (int)(100.0f * ((float)inventory.TournamentsWon / (float)total));
                 }
                 catch (DivideByZeroException)
                 {
