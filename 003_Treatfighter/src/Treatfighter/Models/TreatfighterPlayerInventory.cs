@@ -91,9 +91,9 @@ namespace Treatfighter.Models
 		{
 			get 
 			{
-				// Average throws on an empty sequence, so this property fails for a player with no
-				// fighters.
-				return (int)this.Fighters.Average(i => i.Rating);
+				// A player with no fighters has an average rating of zero.
+				var fighters = this.Fighters.ToList();
+				return fighters.Count > 0 ? (int)fighters.Average(i => i.Rating) : 0;
 			}
 		}
 		public double TournamentPerformance
