@@ -62,8 +62,7 @@ namespace Treatfighter.Utilities
                                 resourceMap.Add(entry.Key.ToString(), entry.Value.ToString());
                         }
 
-                        if (!resourceMap.ContainsKey(System.IO.Path.GetFileNameWithoutExtension(file.Name)))
-                            resourceMap.Add(System.IO.Path.GetFileNameWithoutExtension(file.Name), json);
+                        resourceMap[System.IO.Path.GetFileNameWithoutExtension(file.Name)] = json;
 
                         foreach (KeyValuePair<String, String> resource in resourceMap)
                         {
