@@ -185,13 +185,12 @@ public class UndoLog : AutoIncrementedTable
         {
             // The current value's runtime type picks which stored field to write back. Enums go
             // through Integer, which matches Do being called with the enum cast to int. A null
-            // string fails every test, so nothing is restored in that case, but the row is still
-            // destroyed.
+            // string is recognised by the property's declared type.
             var prop = item.GetType().GetProperty(Property);
             var value = prop.GetValue(item, null);
             if (value is int)
                 prop.SetValue(item, Integer, null);
-            else if (value is string)
+            else if (value is string || prop.PropertyType == typeof(string))
                 prop.SetValue(item, String, null);
             else if (value is Guid)
                 prop.SetValue(item, Guid, null);
