@@ -56,8 +56,8 @@ namespace EldeVia.CAT
                 Animator animator = obj.GetComponent<Animator>();
                 if(animator == null) return;
                 if(!animator.HasParameter(parameterName.GetValue(context))) return;
-                // Add throws if the same animator comes from two targets.
-                animatorStates.Add(animator, animator.GetFloat(boolParamName));
+                // The same animator may come from two targets; it is stored only once.
+                animatorStates[animator] = animator.GetFloat(boolParamName);
             });
             // Sized to match the dictionary so the CopyTo in Check fits exactly.
             animatorList = new Animator[animatorStates.Count];

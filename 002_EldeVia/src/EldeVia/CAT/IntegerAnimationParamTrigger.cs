@@ -53,8 +53,8 @@ namespace EldeVia.CAT
                 Animator animator = obj.GetComponent<Animator>();
                 if(animator == null) return;
                 if(!animator.HasParameter(parameterName.GetValue(context))) return;
-                // Add throws if two targets resolve to the same animator.
-                animatorStates.Add(animator, animator.GetInteger(boolParamName));
+                // Two targets may resolve to the same animator; it is stored only once.
+                animatorStates[animator] = animator.GetInteger(boolParamName);
             });
             // Sized to the dictionary count so CopyTo in Check fills it exactly.
             animatorList = new Animator[animatorStates.Count];
