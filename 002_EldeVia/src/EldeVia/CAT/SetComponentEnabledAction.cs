@@ -51,21 +51,21 @@ namespace EldeVia.CAT
 					if (component is Behaviour)
 					{
 						var ins = component as Behaviour;
-						// Dictionary.Add throws if the same component comes up twice in one run,
-						// for example when the same object is targeted twice.
-						behaviourStates.Add(ins, ins.enabled);
+						// The same component may come up twice in one run, for example when the
+						// same object is targeted twice; only its first state is kept.
+						if (!behaviourStates.ContainsKey(ins)) behaviourStates.Add(ins, ins.enabled);
 						ins.enabled = enable.GetValue(context);
 					}
 					else if (component is Collider)
 					{
 						var ins = component as Collider;
-						colliderStates.Add(ins, ins.enabled);
+						if (!colliderStates.ContainsKey(ins)) colliderStates.Add(ins, ins.enabled);
 						ins.enabled = enable.GetValue(context);
 					}
 					else if (component is Renderer)
 					{
 						var ins = component as Renderer;
-						rendererStates.Add(ins, ins.enabled);
+						if (!rendererStates.ContainsKey(ins)) rendererStates.Add(ins, ins.enabled);
 						ins.enabled = enable.GetValue(context);
 					}
 				});
