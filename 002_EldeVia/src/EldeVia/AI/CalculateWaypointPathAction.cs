@@ -51,8 +51,8 @@ namespace EldeVia.AI
                 Debug.LogError("The Pathing Service is required for CalculateWaypointPathAction.", gameObject);
                 return;
             }
-            // Read once outside the loops, so with several positions and clear on, each pair
-            // replaces the list and only the last pair's path remains.
+            // Read once outside the loops; with several positions and clear on, the first pair
+            // replaces the list and later pairs append to it.
             bool clr = clear.GetValue(context);
             start.WithPositions(context, (svect) =>
             {
@@ -64,6 +64,7 @@ namespace EldeVia.AI
                     {
                         results = new List<Vector3>();
                         storeIn.SetValue(context, results);
+                        clr = false;
                     }
                     else
                     {
