@@ -27,12 +27,14 @@ namespace EldeVia.CAT
 			// first Check runs.
 			cachedContext = context;
 
+			// The base is started first, so a fire from the start check reaches the callback.
+			var result = base.StartListening(context, callback);
 			if (checkOnStart)
 			{
 				Check();
 			}
 
-			return base.StartListening(context, callback);
+			return result;
 		}
 
 		private void Update()

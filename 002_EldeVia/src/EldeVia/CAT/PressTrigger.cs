@@ -37,6 +37,8 @@ namespace EldeVia.CAT
 			// The direction is read once here; a change to its source while listening has no
 			// effect until listening restarts.
 			this.cachedDirection = direction.GetValue(context);
+			// The base is started first, so a fire from the start check reaches the callback.
+			var result = base.StartListening(context, callback);
 
 			if (checkOnStart)
 			{
@@ -47,6 +49,10 @@ namespace EldeVia.CAT
 				else
 				{
 					Check(Input.GetMouseButtonUp(0));
+				}
+				if (!IsListening)
+				{
+					return result;
 				}
 			}
 
@@ -100,7 +106,7 @@ namespace EldeVia.CAT
 				}));
 			});
 
-			return base.StartListening(context, callback);
+			return result;
 		}
 
 		private void Update()

@@ -18,6 +18,8 @@ namespace EldeVia.UI {
 			_uiService = Conductor.GetConductor().GetLocalServiceByInterface<IUIService>();
 			_context = context;
 			subs = new List<EldeVia.CAT.EventSubscription>();
+			// The base is started first, so a fire from the start check reaches the callback.
+			var result = base.StartListening(context, callback);
 
 			// checkOnStart fires at once for a screen that is already open, passing its GameObject
 			// as the target.
@@ -25,6 +27,9 @@ namespace EldeVia.UI {
 				List<GameObject> lobj = new List<GameObject>();
 				lobj.Add(_uiService.GetOpenUIElement(screenName.GetValue(context)).gameObject);
 				Fire(true, lobj);
+				if (!IsListening) {
+					return result;
+				}
 			}
 
 			// These event names must match the ones UIService fires, the screen name followed by
@@ -32,7 +37,7 @@ namespace EldeVia.UI {
 			subs.Add(CATEventManager.SubscribeGlobal(screenName.GetValue(context) + "Open", OnOpen));
 			subs.Add(CATEventManager.SubscribeGlobal(screenName.GetValue(context) + "Close", OnClose));
 
-			return base.StartListening(context, callback);
+			return result;
 		}
 
 		void OnOpen(CATEvent evt) {
