@@ -138,6 +138,7 @@ namespace EldeVia.CAT
 				return;
 			}
 			this.elapsed += Time.deltaTime;
+			bool allArrived = true;
 			for (int i = 0; i < this.targets.Count; i++)
 			{
 				if (this.movementType == MovementType.Duration)
@@ -219,13 +220,18 @@ namespace EldeVia.CAT
 							{
 								this.Clamp(this.targets[i].transform);
 							}
-							if (this.movementType != MovementType.Continuous)
+							// The action stops once every target has arrived.
+							if (this.movementType != MovementType.Continuous && allArrived && i == this.targets.Count - 1)
 							{
 								this.Stop();
 								// Stop clears the target list, so the loop must break before
 								// indexing it again.
 								break;
 							}
+						}
+						else
+						{
+							allArrived = false;
 						}
 					}
 					if (this.cachedClampToGround)
