@@ -133,7 +133,9 @@ namespace EldeVia.CAT
 						// moves the target 1 unit along x.
 						Vector3 position = Vector3.Lerp(Vector3.zero, endPosition, curve.Evaluate(elapsed / cachedDuration));
 						Vector3 lastPosition = Vector3.Lerp(Vector3.zero, endPosition, curve.Evaluate((elapsed - Time.deltaTime) / cachedDuration));
-						targets[i].transform.Translate(position - lastPosition);
+						// Disabled axes do not move, as in the other modes.
+						Vector3 step = position - lastPosition;
+						targets[i].transform.Translate(new Vector3(cachedX ? step.x : 0, cachedY ? step.y : 0, cachedZ ? step.z : 0));
 					}
 					else
 					{
