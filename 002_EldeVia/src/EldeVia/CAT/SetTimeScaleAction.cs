@@ -99,7 +99,7 @@ namespace EldeVia.CAT
             if (!IsRunning)
                 return;
 
-            if (cachedMode == LoopMode.None)
+            if (cachedMode == LoopMode.None || cachedDuration <= 0f)
                 return;
 
             // Steps by unscaled frame time, so the fade keeps moving even
