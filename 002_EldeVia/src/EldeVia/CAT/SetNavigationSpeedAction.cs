@@ -57,6 +57,8 @@ namespace EldeVia.CAT
 					agent.speed = speedVal;
 				});
 
+			if (!revertOnStop) Stop();
+
 			return currentRun;
 		}
 

@@ -38,8 +38,9 @@ namespace EldeVia.CAT
 			if (parentTransform == null)
 			{
 				Debug.LogError("Parent target is null.", this);
-				// When there is no parent, nothing is reparented, but the action stays running
-				// with empty lists.
+				// When there is no parent, nothing is reparented; the action stays running with
+				// empty lists only if revertOnStop is on.
+				if (!revertOnStop) Stop();
 				return currentRun;
 			}
 
