@@ -18,6 +18,7 @@ namespace EldeVia.CAT
 		public CATarget target;
 
 		private List<EventSubscription> subscriptions;
+		private Dictionary<Text, string> lastTexts;
 
 		#endregion
 
@@ -37,11 +38,13 @@ namespace EldeVia.CAT
 				return base.StartListening(context, callback);
 			}
 			subscriptions = new List<EventSubscription>();
+			lastTexts = new Dictionary<Text, string>();
 			target.WithTargets(context, obj =>
 			{
 				var text = obj.GetComponent<Text>();
 				if (text != null)
 				{
+					lastTexts[text] = text.text;
 					// Adds UITextEvents if it is missing. Objects without a Text are skipped.
 					var events = text.gameObject.GetOrAddComponent<UITextEvents>();
 					subscriptions.Add(events.Subscribe(events.EventName, OnTextValueChanged));
@@ -78,10 +81,19 @@ namespace EldeVia.CAT
 
 		private void OnTextValueChanged(CATEvent evt)
 		{
-			// Only events carrying a Text fire. Any other payload is ignored.
+			// Only events carrying a Text whose text changed fire. Any other payload is ignored.
 			var text = evt.data as Text;
 			if(text != null)
 			{
+				string previous;
+				if (lastTexts != null && lastTexts.TryGetValue(text, out previous) && previous == text.text)
+				{
+					return;
+				}
+				if (lastTexts != null)
+				{
+					lastTexts[text] = text.text;
+				}
 				var list = new List<GameObject>();
 				list.Add(text.gameObject);
 				Fire(true, list);
