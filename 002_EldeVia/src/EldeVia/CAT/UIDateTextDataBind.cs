@@ -86,7 +86,8 @@ namespace EldeVia.CAT
 			// Only colour and font size are written back; the date is never parsed from the text.
 			Text evtText = (evt.data as Text);
 
-			if (textColorValue.IsReference)
+			// A modified colour is not written back over the bound value.
+			if (textColorValue.IsReference && modifyColorActions.Count == 0)
 			{
 				textColorValue.SetValue(context, evtText.color);
 			}

@@ -125,7 +125,8 @@ namespace EldeVia.CAT
 				}
 				textValue.SetValue(context, text);
 			}
-			if (textColorValue.IsReference)
+			// A modified colour is not written back over the bound value.
+			if (textColorValue.IsReference && modifyColorActions.Count == 0)
 			{
 				textColorValue.SetValue(context, inputField.textComponent.color);
 			}
