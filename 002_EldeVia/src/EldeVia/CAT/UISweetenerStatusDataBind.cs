@@ -43,6 +43,10 @@ namespace EldeVia.CAT
             }
 
             SweetenerInstance instance = recipe.GetValue(context);
+            if(instance == null)
+            {
+                return;
+            }
 
             // The order sets priority. Missing fighters outranks missing ingredients, and the
             // ready message appears only when both checks pass. Swapping the branches changes
