@@ -53,9 +53,8 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> results = base.Validate();
 
-            // These results are not added to the returned list, so they never reach the caller.
-            ValidateField("target");
-            ValidateField("customPage");
+            results.AddRange(ValidateField("target"));
+            results.AddRange(ValidateField("customPage"));
             
             return results;
         }

@@ -45,9 +45,8 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> results = base.Validate();
             
-            // These results are discarded, so only base validation is reported.
-            ValidateField("target");
-            ValidateField("sortField");
+            results.AddRange(ValidateField("target"));
+            results.AddRange(ValidateField("sortField"));
             
             return results;
         }

@@ -37,9 +37,8 @@ namespace EldeVia.CAT
         {
             List<ValidationResult> results = base.Validate();
 
-            // These results are discarded, so only base validation is returned.
-            ValidateField("target");
-            ValidateField("storeIn");
+            results.AddRange(ValidateField("target"));
+            results.AddRange(ValidateField("storeIn"));
 
             return results;
         }

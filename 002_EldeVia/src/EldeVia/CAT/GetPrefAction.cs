@@ -54,9 +54,8 @@ namespace EldeVia.CAT
 			List<ValidationResult> results = base.Validate();
 
 			// Validate nested structures.
-			ValidateField( "prefName" );
-			// The returned results are discarded, as with prefName.
-			ValidateField( "storeIn" );
+			results.AddRange( ValidateField( "prefName" ) );
+			results.AddRange( ValidateField( "storeIn" ) );
 
 			// Validate proper state.
 			if( prefName.IsReference == false && prefName.value == string.Empty )
