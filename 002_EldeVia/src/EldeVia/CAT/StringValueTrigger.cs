@@ -49,6 +49,7 @@ namespace EldeVia.CAT
             // transition and never fire the same state twice in a row.
             subscriptions.Add(target.Subscribe(context, (CATEvent obj) =>
             {
+                newTargets = new List<GameObject>();
                 bool check = Check(context);
                 if(check)
 {
@@ -68,8 +69,6 @@ namespace EldeVia.CAT
 
             subscriptions.Add(compareTo.Subscribe(context, (CATEvent obj) =>
             {
-                // Only this handler resets newTargets, so targets gathered after target changes
-                // keep piling up until compareTo changes.
                 newTargets = new List<GameObject>();
                 bool check = Check(context);
                 if (check)
