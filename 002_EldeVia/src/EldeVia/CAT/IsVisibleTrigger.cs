@@ -19,6 +19,7 @@ namespace EldeVia.CAT
 
 		private List<EventSubscription> subscriptions;
 		private List<GameObject> active;
+		private int targetCount;
 
 		public override Deferred StartListening(CATContext context, TriggerCallback callback)
 		{
@@ -32,6 +33,7 @@ namespace EldeVia.CAT
 
 			this.active = new List<GameObject>();
 			this.subscriptions = new List<EventSubscription>();
+			targetCount = target.GetTargets(context).Count;
 
 			// If we are supposed to check on start.
 			if (checkOnStart)
@@ -51,8 +53,6 @@ namespace EldeVia.CAT
 					}
 				});
 
-				// The start check counts all targets, while later events count subscriptions, so
-				// the two totals can differ.
 				if (EvaluationUtilities.Evaluate(evaluationRequirement, newTargets.Count, target.GetTargets(context).Count))
 				{
 					Fire(true, newTargets);
@@ -90,7 +90,8 @@ namespace EldeVia.CAT
 			}
 
 			// If the evaluation requirement is satisfied.
-			if (EvaluationUtilities.Evaluate(evaluationRequirement, active.Count, subscriptions.Count))
+			// The total is the number of targets found when listening started, as at the start check.
+			if (EvaluationUtilities.Evaluate(evaluationRequirement, active.Count, targetCount))
 			{
 				// If triggfered is false but evaluation requirment is met.
 				if (!triggered)
