@@ -27,6 +27,8 @@ namespace EldeVia.CAT.Values
                 {
                     // Any global type is accepted and turned to text with ToString, so a numeric
                     // global yields its text form.
+                    if (ValueHolder.Globals[referenceName].GetGenericValue(context) == null)
+                        return string.Empty;
                     return ValueHolder.Globals[referenceName].GetGenericValue(context).ToString();
                 }
                 else
@@ -50,6 +52,8 @@ namespace EldeVia.CAT.Values
                 // branches.
                 if (context.scope.ContainsKey(referenceName))
                 {
+                    if (context.scope[referenceName].GetGenericValue(context) == null)
+                        return string.Empty;
                     return context.scope[referenceName].GetGenericValue(context).ToString();
                 }
             }
@@ -122,6 +126,8 @@ namespace EldeVia.CAT.Values
             {
                 if (ValueHolder.Globals.ContainsKey(referenceName))
                 {
+                    if (ValueHolder.Globals[referenceName].GetGenericValue(context) == null)
+                        return string.Empty;
                     return ValueHolder.Globals[referenceName].GetGenericValue(context).ToString();
                 }
                 else
@@ -140,6 +146,8 @@ namespace EldeVia.CAT.Values
             {
                 if (context.scope.ContainsKey(referenceName))
                 {
+                    if (context.scope[referenceName].GetGenericValue(context) == null)
+                        return string.Empty;
                     return context.scope[referenceName].GetGenericValue(context).ToString();
                 }
             }

@@ -206,7 +206,8 @@ namespace EldeVia.CAT.Values
 
 			if( typeof(T) == typeof(string) )
 			{
-				return (T) (object) value.GetGenericValue( context ).ToString();
+				object genericValue = value.GetGenericValue( context );
+				return (T) (object) ( genericValue == null ? string.Empty : genericValue.ToString() );
 			}
 
 			// Unparsable text becomes 0 because TryParse sets its out argument to zero on failure.
