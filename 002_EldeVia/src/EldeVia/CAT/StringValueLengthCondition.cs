@@ -27,11 +27,11 @@ namespace EldeVia.CAT
 	#endregion
 
 
-	// Compares the character count of the target string; a null string throws when its Length is
-	// read.
+	// Compares the character count of the target string; a null string fails the check.
 	protected override Deferred DoCheck(CATContext context, List<GameObject> newTargets)
 	{
 	    var target = this.target.GetValue(context);
+	    if (target == null) return Deferred.Succeed(false);
 	    var compare = compareTo.GetValue(context);
 
 	    var difference = target.Length - compare;
