@@ -32,10 +32,10 @@ namespace EldeVia.CAT.Values {
         public void MarkChanged(CATContext context) {
             if (valueHolder != null) {
                 if (ValueHolder.Globals == valueHolder) {
-                    CATEventManager.FireGlobalEvent(valueHolder.gameObject, name, GetValue(context));
+                    CATEventManager.FireGlobalEvent(valueHolder.gameObject, nameSpaceName, GetValue(context));
                     CATEventManager.FireGlobalEvent(valueHolder.gameObject, "GlobalChanged", name);
                 } else {
-                    valueHolder.FireEvent(name, GetValue(context));
+                    valueHolder.FireEvent(nameSpaceName, GetValue(context));
                     valueHolder.FireEvent("ValueChanged", name);
                 }
             }
