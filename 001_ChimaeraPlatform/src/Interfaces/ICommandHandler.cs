@@ -1,10 +1,26 @@
-using ChimaeraPlatform.Internal;
 using ChimaeraPlatform.Models;
 
 namespace ChimaeraPlatform.Interfaces
 {
-    /// <summary>
-    /// Raised once the platform has initialised.
-    /// </summary>
-    public delegate void ChimaeraPlatformInitialized();
+    public interface ICommandHandler
+    {
+        /// <summary>
+        /// Called before Validate and the Execute methods, so handlers can read the player, raw
+        /// object and index.
+        /// </summary>
+        void Init(ChimaeraPlayer player, string obj, int index);
+
+        bool Validate();
+
+        /// <summary>
+        /// Set when the handler reported a command error.
+        /// </summary>
+        bool Error { get; }
+
+        void ExecutePending();
+
+        void ExecuteUpdate();
+
+        void ExecuteUndo();
+    }
 }
