@@ -36,7 +36,7 @@ namespace EldeVia.CAT
         /// </summary>
         private Dictionary<Animator, float> animatorStates;
         private Animator[] animatorList;
-        private string boolParamName;
+        private string floatParamName;
         private CATContext context;
 
         /// <summary>
@@ -50,14 +50,14 @@ namespace EldeVia.CAT
             // Animators are collected only once here, so later targets are ignored until listening
             // restarts.
             animatorStates = new Dictionary<Animator, float>();
-            boolParamName = parameterName.GetValue(context);
+            floatParamName = parameterName.GetValue(context);
             this.context = context;
             target.WithTargets(context, delegate(GameObject obj){
                 Animator animator = obj.GetComponent<Animator>();
                 if(animator == null) return;
                 if(!animator.HasParameter(parameterName.GetValue(context))) return;
                 // The same animator may come from two targets; it is stored only once.
-                animatorStates[animator] = animator.GetFloat(boolParamName);
+                animatorStates[animator] = animator.GetFloat(floatParamName);
             });
             // Sized to match the dictionary so the CopyTo in Check fits exactly.
             animatorList = new Animator[animatorStates.Count];
@@ -72,7 +72,7 @@ namespace EldeVia.CAT
         {
             if(!IsListening) return;
             base.StopListening();
-            boolParamName = string.Empty;
+            floatParamName = string.Empty;
             animatorStates = null;
             animatorList = null;
             context = null;
@@ -113,7 +113,7 @@ namespace EldeVia.CAT
             List<GameObject> triggerers = new List<GameObject>();
             foreach (Animator anim in animatorList)
             {
-                float result = anim.GetFloat(boolParamName);
+                float result = anim.GetFloat(floatParamName);
                 // Read for each animator, so a referenced comparison value may change partway
                 // through the loop.
                 float comparisonValue = comparison.GetValue(context);

@@ -33,7 +33,7 @@ namespace EldeVia.CAT
         /// </summary>
         private Dictionary<Animator, int> animatorStates;
         private Animator[] animatorList;
-        private string boolParamName;
+        private string intParamName;
         private CATContext context;
 
         /// <summary>
@@ -47,14 +47,14 @@ namespace EldeVia.CAT
             // Animators are collected only once here; targets added later are ignored until
             // listening restarts.
             animatorStates = new Dictionary<Animator, int>();
-            boolParamName = parameterName.GetValue(context);
+            intParamName = parameterName.GetValue(context);
             this.context = context;
             target.WithTargets(context, delegate(GameObject obj){
                 Animator animator = obj.GetComponent<Animator>();
                 if(animator == null) return;
                 if(!animator.HasParameter(parameterName.GetValue(context))) return;
                 // Two targets may resolve to the same animator; it is stored only once.
-                animatorStates[animator] = animator.GetInteger(boolParamName);
+                animatorStates[animator] = animator.GetInteger(intParamName);
             });
             // Sized to the dictionary count so CopyTo in Check fills it exactly.
             animatorList = new Animator[animatorStates.Count];
@@ -69,7 +69,7 @@ namespace EldeVia.CAT
         {
             if(!IsListening) return;
             base.StopListening();
-            boolParamName = string.Empty;
+            intParamName = string.Empty;
             animatorStates = null;
             animatorList = null;
             context = null;
@@ -110,7 +110,7 @@ namespace EldeVia.CAT
             List<GameObject> triggerers = new List<GameObject>();
             foreach (Animator anim in animatorList)
             {
-                int result = anim.GetInteger(boolParamName);
+                int result = anim.GetInteger(intParamName);
                 int comparisonValue = comparison.GetValue(context);
                 // The subtraction can overflow for values far apart, for example int.MinValue
                 // minus 1 wraps to int.MaxValue.

@@ -56,8 +56,8 @@ namespace EldeVia.CAT
 
 			target.WithTargets(context, obj =>
 			{
-				CATEventManager[] garbo = obj.GetComponents<CATEventManager>();
-				foreach (var em in garbo)
+				CATEventManager[] eventManagers = obj.GetComponents<CATEventManager>();
+				foreach (var em in eventManagers)
 				{
 					// The null check on subscriptions matters because StopListening sets the list
 					// to null.

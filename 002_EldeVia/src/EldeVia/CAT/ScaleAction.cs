@@ -132,20 +132,20 @@ namespace EldeVia.CAT
 					Vector3 normalized = (this.EndScaleFor(this.targets[i].transform.localScale) - this.targets[i].transform.localScale).normalized;
 					// Speed mode steps local scale toward the size by speed * deltaTime per frame
 					// along the direction of the remaining difference.
-					Vector3 b2 = normalized * this.cachedDuration * Time.deltaTime;
+					Vector3 step = normalized * this.cachedDuration * Time.deltaTime;
 					if (!this.cachedX)
 					{
-						b2.x = 0f;
+						step.x = 0f;
 					}
 					if (!this.cachedY)
 					{
-						b2.y = 0f;
+						step.y = 0f;
 					}
 					if (!this.cachedZ)
 					{
-						b2.z = 0f;
+						step.z = 0f;
 					}
-					this.targets[i].transform.localScale += b2;
+					this.targets[i].transform.localScale += step;
 					// Arrival is measured against the end scale on enabled axes only.
 					Vector3 end = this.EndScaleFor(this.targets[i].transform.localScale);
 					if ((this.targets[i].transform.localScale - end).magnitude <= this.cachedDuration * Time.deltaTime)

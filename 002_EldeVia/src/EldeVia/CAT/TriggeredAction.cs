@@ -172,10 +172,10 @@ namespace EldeVia.CAT
                         {
                             if (_active.ContainsKey(newTargets[n]))
                             {
-                                var thing = new List<CATAction>(_active[newTargets[n]]);
-                                for (int s = 0; s < thing.Count; s++)
+                                var targetActions = new List<CATAction>(_active[newTargets[n]]);
+                                for (int s = 0; s < targetActions.Count; s++)
                                 {
-                                    var action = thing[s];
+                                    var action = targetActions[s];
                                     Debug.Log("Stopping " + action.name + " for " + newTargets[n].name);
                                     action.Stop();
                                     //Destroy the duplicated action
