@@ -581,9 +581,9 @@ public class TreatfighterGameService
         {
             IEnumerable<ChimaeraName> localNames = Chimaera.GetLocalNames().ToList();
             var localNamesList = new List<ChimaeraName>(localNames);
-            var localNamesList2 = localNames.Select(n => n.Name);
-            var addedNames = localNamesList2.Except(nameIds);
-            var removedNames = nameIds.Except(localNamesList2);
+            var localNameStrings = localNames.Select(n => n.Name);
+            var addedNames = localNameStrings.Except(nameIds);
+            var removedNames = nameIds.Except(localNameStrings);
 
             localNames = localNames.Where(n => addedNames.Contains(n.Name));
             var localNameGoesToRemove =

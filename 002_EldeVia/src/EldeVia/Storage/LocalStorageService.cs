@@ -185,8 +185,8 @@ namespace EldeVia.Storage
 				// If this is a component class, instantiate it onto a new object and load it.
 				else if (typeof(Component).IsAssignableFrom(typeof(T)))
 				{
-					GameObject temp2 = new GameObject("temp", typeof(T));
-					temp = temp2.GetComponent<T>();
+					GameObject holder = new GameObject("temp", typeof(T));
+					temp = holder.GetComponent<T>();
 				}
 				// Otherwise create a new instance and load that.
 				else
@@ -223,25 +223,25 @@ namespace EldeVia.Storage
 						if (parent != null && !string.IsNullOrEmpty(name))
 						{
 							Transform child = parent.Find(name);
-							GameObject temp2 = null;
+							GameObject itemObject = null;
 							if (child == null)
 							{
-								temp2 = new GameObject(name, typeof(T));
-								temp2.transform.parent = parent;
+								itemObject = new GameObject(name, typeof(T));
+								itemObject.transform.parent = parent;
 							}
 							else
 							{
-								temp2 = child.gameObject;
+								itemObject = child.gameObject;
 							}
-							item = temp2.GetComponent<T>();
+							item = itemObject.GetComponent<T>();
 						}
 						else
 						{
-							GameObject temp2 = new GameObject(name, typeof(T));
-							item = temp2.GetComponent<T>();
+							GameObject itemObject = new GameObject(name, typeof(T));
+							item = itemObject.GetComponent<T>();
 
 							if (parent != null)
-								temp2.transform.parent = parent;
+								itemObject.transform.parent = parent;
 						}
 					}
 					else
