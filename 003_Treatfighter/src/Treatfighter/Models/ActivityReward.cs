@@ -132,10 +132,10 @@ namespace Treatfighter.Models
             // The same GeneratedRecipeId field holds the instance of the fixed crafted recipe.
             if (Type == RewardType.CraftedRecipe)
             {
-                var ri2 = new RecipeInstance() { RecipeId = CraftedRecipeId };
-                ri2.Insert();
-                instance.GeneratedRecipeId = ri2.Id;
-                ChimaeraPlatform.Logger.Log($"[ApplyToActivity] Created instance {ri2.Id}");
+                var craftedInstance = new RecipeInstance() { RecipeId = CraftedRecipeId };
+                craftedInstance.Insert();
+                instance.GeneratedRecipeId = craftedInstance.Id;
+                ChimaeraPlatform.Logger.Log($"[ApplyToActivity] Created instance {craftedInstance.Id}");
             }
             // The instance built above is not returned for List rewards; only the nested results
             // are.

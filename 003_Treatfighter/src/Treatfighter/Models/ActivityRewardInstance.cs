@@ -66,21 +66,21 @@ namespace Treatfighter.Models
 				case RewardType.CraftedRecipe:
 					// The recipe instance already exists; granting only moves it into the player's
 					// inventory, so a missing instance grants nothing.
-					var rInstance0 = StorageService.Single<RecipeInstance>(GeneratedRecipeId);
-					if (rInstance0 != null)
+					var craftedInstance = StorageService.Single<RecipeInstance>(GeneratedRecipeId);
+					if (craftedInstance != null)
 					{
-						rInstance0.InventoryId = this.PlayerId;
-						rInstance0.Save();
-						Logger.Log($"[Rewards] Granting Crafted Recipe {rInstance0.Id} to {this.Player.Id}");
+						craftedInstance.InventoryId = this.PlayerId;
+						craftedInstance.Save();
+						Logger.Log($"[Rewards] Granting Crafted Recipe {craftedInstance.Id} to {this.Player.Id}");
 					}
 					break;
 				case RewardType.GeneratedRecipe:
-					var rInstance1 = StorageService.Single<RecipeInstance>(GeneratedRecipeId);
-					if (rInstance1 != null)
+					var generatedInstance = StorageService.Single<RecipeInstance>(GeneratedRecipeId);
+					if (generatedInstance != null)
 					{
-						rInstance1.InventoryId = this.PlayerId;
-						rInstance1.Save();
-						Logger.Log($"[Rewards] Granting Generated Recipe {rInstance1.Id} to {this.Player.Id}");
+						generatedInstance.InventoryId = this.PlayerId;
+						generatedInstance.Save();
+						Logger.Log($"[Rewards] Granting Generated Recipe {generatedInstance.Id} to {this.Player.Id}");
 					}
 					break;
 				case RewardType.Move:
@@ -154,23 +154,23 @@ namespace Treatfighter.Models
 					Player.GetInventory().DeductCandy(candy);
 					break;
 				case RewardType.CraftedRecipe:
-					var crInstance0 = StorageService.Single<RecipeInstance>(GeneratedRecipeId);
-					if (crInstance0 != null)
+					var craftedInstance = StorageService.Single<RecipeInstance>(GeneratedRecipeId);
+					if (craftedInstance != null)
 					{
 						// Clearing InventoryId detaches the recipe from the player while keeping
 						// the instance for a later grant.
-						crInstance0.InventoryId = "";
-						crInstance0.Save();
-						Logger.Log($"[Rewards] Undo Crafted Recipe {crInstance0.Id} to {this.Player.Id}");
+						craftedInstance.InventoryId = "";
+						craftedInstance.Save();
+						Logger.Log($"[Rewards] Undo Crafted Recipe {craftedInstance.Id} to {this.Player.Id}");
 					}
 					break;
 				case RewardType.GeneratedRecipe:
-					var grInstance1 = StorageService.Single<RecipeInstance>(GeneratedRecipeId);
-					if (grInstance1 != null)
+					var generatedInstance = StorageService.Single<RecipeInstance>(GeneratedRecipeId);
+					if (generatedInstance != null)
 					{
-						grInstance1.InventoryId = "";
-						grInstance1.Save();
-						Logger.Log($"[Rewards] Undo Generated Recipe {grInstance1.Id} to {this.Player.Id}");
+						generatedInstance.InventoryId = "";
+						generatedInstance.Save();
+						Logger.Log($"[Rewards] Undo Generated Recipe {generatedInstance.Id} to {this.Player.Id}");
 					}
 					break;
 				case RewardType.Move:

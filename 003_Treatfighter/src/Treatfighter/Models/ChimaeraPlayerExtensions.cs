@@ -114,26 +114,26 @@ namespace Treatfighter.Models
             // has one of these qualities.
             Func<Quality, float> fPerc = (Quality q) => (float)fighters.Count(f => f.Quality == q) / (float)fighterCount;
             var epicPerc = fPerc(Quality.Epic);
-            var raraPerc = fPerc(Quality.Rare);
+            var rarePerc = fPerc(Quality.Rare);
             var uncoPerc = fPerc(Quality.Uncommon);
             var commPerc = fPerc(Quality.Common);
             // Quality weights run 1300/1200/1100/1000, each scaled by log10(n+1). E.g. 9 fighters
             // gives log10(10) = 1, so an all-Epic roster scores 1300.
             var epicScore = epicPerc * 1300f * Math.Log10(fighterCount + 1);
-            var rareScore = raraPerc * 1200f * Math.Log10(fighterCount + 1);
+            var rareScore = rarePerc * 1200f * Math.Log10(fighterCount + 1);
             var uncoScore = uncoPerc * 1100f * Math.Log10(fighterCount + 1);
             var commScore = commPerc * 1000f * Math.Log10(fighterCount + 1);
             var avgRating = fighters.Average(f => f.Rating) * 1f * Math.Log10(fighterCount + 1);
 
-            var twins = inventory.TournamentsWon;
-            var tcounts = inventory.TournamentsCompleted;
+            var tournamentsWon = inventory.TournamentsWon;
+            var tournamentsCompleted = inventory.TournamentsCompleted;
 
             double winModifier = 0;
-            if (tcounts > 0)
+            if (tournamentsCompleted > 0)
             {
                 // Win rate times log10(completed+1), halved. E.g. 5 wins of 9 gives 0.556 × 1 ×
                 // 0.5 ≈ 0.28, a 28% boost.
-                winModifier = ((float)twins / (float)tcounts) * Math.Log10(tcounts + 1);
+                winModifier = ((float)tournamentsWon / (float)tournamentsCompleted) * Math.Log10(tournamentsCompleted + 1);
                 winModifier *= .5;
             }
 

@@ -32,13 +32,13 @@ namespace Treatfighter.Models
         {
             get
             {
-                var openTournamentIds = StorageService.Load<TournamentInstance>(t => t.State == ActivityState.OpenForJoining).ToList();
+                var openTournaments = StorageService.Load<TournamentInstance>(t => t.State == ActivityState.OpenForJoining).ToList();
 
-                openTournamentIds = openTournamentIds.Where(t => t.OpenSlots > 0).ToList();
-                var blueprintIds = openTournamentIds.Select(t => t.TournamentBlueprintId).ToList();
+                openTournaments = openTournaments.Where(t => t.OpenSlots > 0).ToList();
+                var blueprintIds = openTournaments.Select(t => t.TournamentBlueprintId).ToList();
                 var unusedBlueprints = StorageService.Load<TournamentBlueprint>(b => !blueprintIds.Contains(b.Id)).Cast<ITournament>();
                 
-                return openTournamentIds.Cast<ITournament>().Union(unusedBlueprints);
+                return openTournaments.Cast<ITournament>().Union(unusedBlueprints);
             }
         }
 
