@@ -164,8 +164,7 @@ namespace ChimaeraPlatform
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            var itm = Guid.Empty;
-            if (itm.Equals(value))
+            if (Guid.Empty.Equals(value))
             {
                 writer.WriteValue("");
                 return;

@@ -401,7 +401,7 @@ namespace ChimaeraPlatform.Storage
 		public static void RunInTransaction(Action transaction)
 		{
 			// A process-wide mutex serializes transactions on whichever connection is current.
-			var WaitOneResult = Mutex.WaitOne();
+			Mutex.WaitOne();
 			try
 			{
 				StorageService.CurrentConnection.RunInTransaction(transaction);

@@ -122,7 +122,7 @@ namespace EldeVia.CAT
 									animator.SetFloat(parameter.name, vel);
 									break;
 								case AnimatorControllerParameterType.Int:
-									animator.SetInteger(parameter.name, (int)Math.Round((double)vel));
+									animator.SetInteger(parameter.name, (int)Math.Round(vel));
 									break;
 								}
 								break;

@@ -40,8 +40,7 @@ namespace EldeVia.Chi {
         /// Returns a new deferred that nothing resolves.
         /// </summary>
         public Deferred Stop() {
-            Deferred deferred = new Deferred();
-            return deferred;
+            return new Deferred();
         }
     }
 }

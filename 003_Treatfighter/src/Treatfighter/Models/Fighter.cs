@@ -95,17 +95,13 @@ namespace Treatfighter.Models
                 switch (this.Status)
                 {
                     case FighterStatus.Expedition:
-                        var expedition = StorageService.Single<ExpeditionInstance>(e => e.FighterId == this.Id);
-                        return expedition;
+                        return StorageService.Single<ExpeditionInstance>(e => e.FighterId == this.Id);
                     case FighterStatus.Tournament:
-                        var tournament = StorageService.Single<TournamentInstance>(TournamentInstanceId);
-                        return tournament;
+                        return StorageService.Single<TournamentInstance>(TournamentInstanceId);
                     case FighterStatus.Cooking:
-                        var sweetener = StorageService.Single<SweetenerInstance>(s => s.FighterId == this.Id);
-                        return sweetener;
+                        return StorageService.Single<SweetenerInstance>(s => s.FighterId == this.Id);
                     case FighterStatus.Deconstructing:
-                        var deconstruction = StorageService.Single<Deconstruction>(d => d.FighterId == this.Id);
-                        return deconstruction;
+                        return StorageService.Single<Deconstruction>(d => d.FighterId == this.Id);
                 }
 
                 return null;
@@ -148,8 +144,7 @@ namespace Treatfighter.Models
                 if (this.Status != FighterStatus.Exchange)
                     return null;
 
-                var listing = StorageService.Single<FighterForSale>(f => f.FighterId == this.Id);
-                return listing;
+                return StorageService.Single<FighterForSale>(f => f.FighterId == this.Id);
             }
         }
 
