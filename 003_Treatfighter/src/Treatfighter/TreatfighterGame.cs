@@ -324,7 +324,7 @@ namespace Treatfighter
             // initialised.
             if (!ChimaeraPlayer.Current.GetInventory().IsInitialized)
             {
-                Command.Submit(TreatfighterCommand.InitializePlayer, 1, -100);
+                Command.Submit(TreatfighterCommand.InitializePlayer, 1, CommandPriority.Lowest);
                 ChimaeraPlatform.Logger.Log("[TreatFighter] Sending command to initialize local player!");
             }
         }
@@ -366,7 +366,7 @@ namespace Treatfighter
             // null, because a missing one was just created.
             if (player.Name == Chimaera.GetSelectedName() && !inventory.IsInitialized)
             {
-                Command.Submit(TreatfighterCommand.InitializePlayer, 1, -100);
+                Command.Submit(TreatfighterCommand.InitializePlayer, 1, CommandPriority.Lowest);
                 ChimaeraPlatform.Logger.Log("[TreatFighter] Sending command to initialize local player!");
             }
             return inventory;

@@ -253,7 +253,7 @@ namespace TreatFighterCalculator.Models
         public void Claim()
         {
             if (this.State == ActivityState.Resolved)
-                Command.Submit(TreatfighterCommand.ClaimCookedSweetener, this.Id, -100);
+                Command.Submit(TreatfighterCommand.ClaimCookedSweetener, this.Id, CommandPriority.Lowest);
         }
 
         public void Resolve(TreatfighterGameState state)

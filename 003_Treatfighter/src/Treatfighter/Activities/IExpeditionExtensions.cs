@@ -62,7 +62,7 @@ public static class IExpeditionExtensions {
 		{
 			ExpeditionId	= expedition.Id
 		};
-		Command.Submit (TreatfighterCommand.ClaimExpeditionRewards, data, -100);
+		Command.Submit (TreatfighterCommand.ClaimExpeditionRewards, data, CommandPriority.Lowest);
 	}
 }
 }

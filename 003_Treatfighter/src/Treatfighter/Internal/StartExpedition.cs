@@ -58,8 +58,8 @@ namespace Treatfighter.Internal
 			}
 
 			// This blueprint is the FTUE expedition; it is refused once the player's FTUE state is
-			// past 7.
-			if (blueprint.AuthoredId == new Guid("c064e7f7-acbf-4f74-fab8-cccd7b2d4004") && (int)TargetPlayer.GetInventory().FTUEState > 7)
+			// past FirstExpeditionPending.
+			if (blueprint.AuthoredId == new Guid("c064e7f7-acbf-4f74-fab8-cccd7b2d4004") && (int)TargetPlayer.GetInventory().FTUEState > (int)FTUEState.FirstExpeditionPending)
 			{
 				reason = "Can't go on FTUE expedition again!";
 				SendCommandError(name, reason);

@@ -89,7 +89,7 @@ namespace Treatfighter.Models
 				Command.Submit(TreatfighterCommand.ClaimTournamentRewards, new ClaimTournamentRewardsData
 				            {
 				                UnclaimedTournamentRewardsId = claim.Id
-				            }, -100);
+				            }, CommandPriority.Lowest);
 			}
 		}
 

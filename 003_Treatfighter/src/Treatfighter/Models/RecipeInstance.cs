@@ -330,7 +330,7 @@ namespace Treatfighter.Models
         {
             if (State == ActivityState.Resolved) {
                 // Only resolved recipes can be claimed. Other states do nothing.
-                Command.Submit(TreatfighterCommand.ClaimCookedRecipe, this.Id, -100);
+                Command.Submit(TreatfighterCommand.ClaimCookedRecipe, this.Id, CommandPriority.Lowest);
             }
         }
 

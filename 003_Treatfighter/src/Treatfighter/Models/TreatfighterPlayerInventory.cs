@@ -373,7 +373,7 @@ namespace Treatfighter.Models
         {
 			// The change goes through a submitted command and is not saved here, so FTUEState does
 			// not update until that command is processed.
-			Command.Submit(TreatfighterCommand.IncrementFTUEState, amount, -100);
+			Command.Submit(TreatfighterCommand.IncrementFTUEState, amount, CommandPriority.Lowest);
         }
 
         /// <summary>
@@ -389,41 +389,41 @@ namespace Treatfighter.Models
 			{
 				// With no fighters, the target is stage zero, so the whole current value is
 				// subtracted.
-				if(this.FTUEState != 0) Command.Submit(TreatfighterCommand.IncrementFTUEState, -(int)this.FTUEState, -100);
+				if(this.FTUEState != FTUEState.Intro) Command.Submit(TreatfighterCommand.IncrementFTUEState, -(int)this.FTUEState, CommandPriority.Lowest);
 				return this.FTUEState;
 			}
 			//player cooked fighter but havent entered expedition
 			else if(fightersCount == 1)
 			{
-				// One fighter and no candy targets stage 6; one fighter with candy targets stage
-				// 10.
+				// One fighter and no candy targets JoinFirstExpedition; one fighter with candy
+				// targets CookSecondRecipe.
 				if(this.Candy.Count() == 0)
 				{
 					if(this.FTUEState != FTUEState.JoinFirstExpedition)
-						Command.Submit(TreatfighterCommand.IncrementFTUEState, 6 - (int)this.FTUEState, -100);
+						Command.Submit(TreatfighterCommand.IncrementFTUEState, (int)FTUEState.JoinFirstExpedition - (int)this.FTUEState, CommandPriority.Lowest);
 					return this.FTUEState;	
 				}
 
 				if(this.FTUEState != FTUEState.CookSecondRecipe)
-						Command.Submit(TreatfighterCommand.IncrementFTUEState, 10 - (int)this.FTUEState, -100);
+						Command.Submit(TreatfighterCommand.IncrementFTUEState, (int)FTUEState.CookSecondRecipe - (int)this.FTUEState, CommandPriority.Lowest);
 					return this.FTUEState;
 			}
 
 			//player cooked a second treat but not entered tournament
 			if(fightersCount == 2 && this.TournamentsCompleted == 0 )
 			{
-				// Two fighters, no completed tournaments and no current entry targets stage 14.
-				// Any other case targets stage 17.
+				// Two fighters, no completed tournaments and no current entry targets
+				// JoinFirstTournament. Any other case targets Completed.
 				if(!TreatfighterGame.StateInternal.CurrentPlayerTournaments.Any())
 				{
 					if(this.FTUEState != FTUEState.JoinFirstTournament)
-						Command.Submit(TreatfighterCommand.IncrementFTUEState, 14 - (int)this.FTUEState, -100);
+						Command.Submit(TreatfighterCommand.IncrementFTUEState, (int)FTUEState.JoinFirstTournament - (int)this.FTUEState, CommandPriority.Lowest);
 						return this.FTUEState;
 				}
 			}
 
 			if(this.FTUEState != FTUEState.Completed)
-				Command.Submit(TreatfighterCommand.IncrementFTUEState, 17 - (int)this.FTUEState, -100);
+				Command.Submit(TreatfighterCommand.IncrementFTUEState, (int)FTUEState.Completed - (int)this.FTUEState, CommandPriority.Lowest);
 			return this.FTUEState;
 
 		}
