@@ -119,11 +119,11 @@ namespace Treatfighter.Models
             var commPerc = fPerc(Quality.Common);
             // Quality weights run 1300/1200/1100/1000, each scaled by log10(n+1). E.g. 9 fighters
             // gives log10(10) = 1, so an all-Epic roster scores 1300.
-            var epicScore = epicPerc * 1300f * Math.Log10(fighterCount + 1);
-            var rareScore = rarePerc * 1200f * Math.Log10(fighterCount + 1);
-            var uncoScore = uncoPerc * 1100f * Math.Log10(fighterCount + 1);
-            var commScore = commPerc * 1000f * Math.Log10(fighterCount + 1);
-            var avgRating = fighters.Average(f => f.Rating) * 1f * Math.Log10(fighterCount + 1);
+            var epicScore = epicPerc * TreatfighterPlayerInventory.EPIC_MOD * Math.Log10(fighterCount + 1);
+            var rareScore = rarePerc * TreatfighterPlayerInventory.RARE_MOD * Math.Log10(fighterCount + 1);
+            var uncoScore = uncoPerc * TreatfighterPlayerInventory.UNCOMMON_MOD * Math.Log10(fighterCount + 1);
+            var commScore = commPerc * TreatfighterPlayerInventory.COMMON_MOD * Math.Log10(fighterCount + 1);
+            var avgRating = fighters.Average(f => f.Rating) * TreatfighterPlayerInventory.AVG_RATING_MOD * Math.Log10(fighterCount + 1);
 
             var tournamentsWon = inventory.TournamentsWon;
             var tournamentsCompleted = inventory.TournamentsCompleted;
@@ -134,7 +134,7 @@ namespace Treatfighter.Models
                 // Win rate times log10(completed+1), halved. E.g. 5 wins of 9 gives 0.556 × 1 ×
                 // 0.5 ≈ 0.28, a 28% boost.
                 winModifier = ((float)tournamentsWon / (float)tournamentsCompleted) * Math.Log10(tournamentsCompleted + 1);
-                winModifier *= .5;
+                winModifier *= TreatfighterPlayerInventory.TOURNAMENT_PERFORMANCE_MOD;
             }
 
             // Truncated toward zero when cast to int.
