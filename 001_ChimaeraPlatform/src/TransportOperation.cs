@@ -234,11 +234,11 @@ namespace ChimaeraPlatform
         /// ends the current wait. The optional condition is checked only while the operation is
         /// unfinished.
         /// </summary>
-        bool CheckWhilePredicate(bool okToStop, Func<bool> compliment = null)
+        bool CheckWhilePredicate(bool okToStop, Func<bool> complement = null)
         {
             if (IsFinished) return false;
             if (!(whilePredicate?.Invoke(this) ?? true)) { if (okToStop) Stop(); else return false; }
-            return compliment != null ? !IsFinished && compliment() : !IsFinished;
+            return complement != null ? !IsFinished && complement() : !IsFinished;
         }
     }
 }

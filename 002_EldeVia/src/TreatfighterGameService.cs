@@ -727,25 +727,25 @@ public class TreatfighterGameService
             #endregion
             #region Recipes
 
-            IEnumerable<RecipeInstance> newRecipies =
+            IEnumerable<RecipeInstance> newRecipes =
                 State.CurrentPlayerInventory.GetRecipies()
                     .ToList().AsEnumerable();
-            var recipesList = new List<RecipeInstance>(newRecipies);
-            var newRecipeIds = newRecipies.Select(r => r.Id);
-            var addedRecipies = newRecipeIds.Except(recipeIds);
-            var removedRecipies = recipeIds.Except(newRecipeIds);
+            var recipesList = new List<RecipeInstance>(newRecipes);
+            var newRecipeIds = newRecipes.Select(r => r.Id);
+            var addedRecipes = newRecipeIds.Except(recipeIds);
+            var removedRecipes = recipeIds.Except(newRecipeIds);
 
-            newRecipies =
-                newRecipies.Where(r => addedRecipies.Contains(r.Id));
+            newRecipes =
+                newRecipes.Where(r => addedRecipes.Contains(r.Id));
 
             var recipeGoesToRemove =
                 new List<UnityEngine.GameObject>(RecipesGO.Where(go =>
-                    removedRecipies.Contains(
+                    removedRecipes.Contains(
                         (go.GetComponent<ObjectHolderComponent>().Object as RecipeInstance).Id)));
 
             if (logAddRemoveActivity)
-                Debug.Log("Adding " + newRecipies.Count() + " recipes!");
-            recipeDirty = AddOtherGOs(newRecipies, RecipesGO, recipeIds,r=>r.Name,r=>r.Id);
+                Debug.Log("Adding " + newRecipes.Count() + " recipes!");
+            recipeDirty = AddOtherGOs(newRecipes, RecipesGO, recipeIds,r=>r.Name,r=>r.Id);
 
             if (logAddRemoveActivity)
                 Debug.Log("Removing " + recipeGoesToRemove.Count() + " Reciped!");

@@ -282,7 +282,7 @@ namespace Treatfighter
 
             // Activities are reversed only after the hash check. Reversing them first would change
             // the state the hash is taken from and cause a false mismatch.
-            var list = State.GetReversableActivities().ToList();
+            var list = State.GetReversibleActivities().ToList();
             if (list.Count > 0)
             {
                 Logger.Log($"[Treatfighter] Reversing {list.Count} Activities");

@@ -18,7 +18,7 @@ namespace EldeVia.CAT
         public ParticleTriggerType triggerType;
         [Tooltip("Value to store the affected particles in.")]
         public ValueReference storeIn;
-        private CATContext cachedContex;
+        private CATContext cachedContext;
         private List<ParticleSystem> systems;
         private List<EventSubscription> subscriptions;
         
@@ -46,7 +46,7 @@ namespace EldeVia.CAT
             }
             var ret = base.StartListening(context, callback);
 
-            cachedContex = context;
+            cachedContext = context;
             systems = new List<ParticleSystem>();
             subscriptions = new List<EventSubscription>();
             target.WithTargets(context, (GameObject obj) =>
@@ -104,13 +104,13 @@ namespace EldeVia.CAT
                     var particles = sys.GetTriggerParticles(ParticleSystemTriggerEventType.Enter, tempList);
                     if (particles > 0)
                     {
-                        storeIn.SetValue(cachedContex, tempList);
+                        storeIn.SetValue(cachedContext, tempList);
                         Fire(true, new List<GameObject>() { sys.gameObject });
                     }
                     particles = sys.GetTriggerParticles(ParticleSystemTriggerEventType.Exit, tempList);
                     if (particles > 0)
                     {
-                        storeIn.SetValue(cachedContex, tempList);
+                        storeIn.SetValue(cachedContext, tempList);
                         Fire(false, new List<GameObject>() { sys.gameObject });
                     }
                 }
@@ -119,13 +119,13 @@ namespace EldeVia.CAT
                     var particles = sys.GetTriggerParticles(ParticleSystemTriggerEventType.Inside, tempList);
                     if (particles > 0)
                     {
-                        storeIn.SetValue(cachedContex, tempList);
+                        storeIn.SetValue(cachedContext, tempList);
                         Fire(true, new List<GameObject>() { sys.gameObject });
                     }
                     particles = sys.GetTriggerParticles(ParticleSystemTriggerEventType.Outside, tempList);
                     if (particles > 0)
                     {
-                        storeIn.SetValue(cachedContex, tempList);
+                        storeIn.SetValue(cachedContext, tempList);
                         Fire(false, new List<GameObject>() { sys.gameObject });
                     }
                 }

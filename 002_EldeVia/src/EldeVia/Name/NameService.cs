@@ -31,7 +31,7 @@ namespace EldeVia.Name
 		public void Register(GameObject obj){
 			// Strip ugly suffixes (and ideally, prefixes)
 			// Just use the name before subsequent uses - How? CACHING! We finally have candy!
-			string name = ProccessName(obj.name);
+			string name = ProcessName(obj.name);
 			// The same objList variable is reused for the tag cache below.
 			List<GameObject> objList;
 			if(!namedCache.TryGetValue(name, out objList)){
@@ -101,7 +101,7 @@ namespace EldeVia.Name
 		public void Remove(GameObject obj){
 			// Remove must see the same name and tag as Register, so renaming or retagging before
 			// destroying leaves stale entries.
-			string name = ProccessName(obj.name);
+			string name = ProcessName(obj.name);
 			List<GameObject> objList;
 			if(!namedCache.TryGetValue(name, out objList)){
 				if(enableDebugMessages){
@@ -157,7 +157,7 @@ namespace EldeVia.Name
 		///	none found.</returns>
 		public List<GameObject> GetByName(string name)
 		{
-			name = ProccessName(name);
+			name = ProcessName(name);
 			
 			List<GameObject> objList;
 			if(namedCache.TryGetValue(name, out objList)){
@@ -202,7 +202,7 @@ namespace EldeVia.Name
 		/// none found</returns>
 		public GameObject FirstByName(string name)
 		{
-			name = ProccessName(name);
+			name = ProcessName(name);
 			
 			List<GameObject> objList;
 			if(namedCache.TryGetValue(name, out objList)){
@@ -242,7 +242,7 @@ namespace EldeVia.Name
 			return null;
 		}
 
-		private string ProccessName(string name){
+		private string ProcessName(string name){
 			// For example, "Enemy(Clone) " becomes "Enemy", so instances share their prefab's
 			// entry.
 			string processedName = name.Replace("(Clone)",string.Empty).Trim();

@@ -109,7 +109,7 @@ namespace Treatfighter.Models
             // product is below 1, no candy is returned.
             var DeconstructionCount = (int)(CandyCount * FighterWithdrawalPercent);
 
-            var deconsructedCandy = new Dictionary<int, int>();
+            var deconstructedCandy = new Dictionary<int, int>();
             var candyIds = RecipeCandyCounts.Keys.ToList();
 
             for (int i = 0; i < DeconstructionCount; i++)
@@ -118,12 +118,12 @@ namespace Treatfighter.Models
                 // so one type can come back more often than the recipe holds.
                 var candy = candyIds[Entropy.Next(RecipeCandyCounts.Count)];
 
-                if (!deconsructedCandy.ContainsKey(candy)) deconsructedCandy[candy] = 0;
+                if (!deconstructedCandy.ContainsKey(candy)) deconstructedCandy[candy] = 0;
 
-                deconsructedCandy[candy]++;
+                deconstructedCandy[candy]++;
             }
 
-            deconsructedCandy
+            deconstructedCandy
                 .Select(kv => new DeconstructedCandy { DeconstructionId = this.Id, CandyType = kv.Key, Quantity = kv.Value})
                 .InsertAll();
 

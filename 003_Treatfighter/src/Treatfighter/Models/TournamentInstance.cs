@@ -450,7 +450,7 @@ namespace Treatfighter.Models
         }
     }
 
-    public static class TournamentInstnaceExtensions
+    public static class TournamentInstanceExtensions
     {
         /// <summary>
         /// False when there are no teams or no blueprint. Otherwise every team must have exactly

@@ -193,7 +193,7 @@ namespace Treatfighter.Models
                     d => d.State == ActivityState.Active).OrderBy(r => r.Id).Cast<IResolvable>();
             return tournaments.Concat(expeditions).Concat(recipes).Concat(sweeteners).Concat(deconstructions).Where(r => r.IsReadyToResolve);
         }
-        internal IEnumerable<IResolvable> GetReversableActivities()
+        internal IEnumerable<IResolvable> GetReversibleActivities()
         {
             var tournaments = StorageService.Load<TournamentInstance>("completedTournaments",
                     r => r.State == ActivityState.Resolved, true).OrderBy(r => r.Id).Cast<IResolvable>();
