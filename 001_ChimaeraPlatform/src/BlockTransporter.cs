@@ -20,8 +20,10 @@ namespace ChimaeraPlatform
 
         internal void Initialize(string startingHash)
         {
-            currentOperation?.Cleanup();
-            currentOperation = null;
+            var operation = currentOperation;
+            // Through the setter, so a running transport halts and its end is announced.
+            TransportOperation = null;
+            operation?.Cleanup();
             // A new starting point is not a step, so the one-block rule does not apply.
             currentBlock = null;
             CurrentBlock = Chimaera.GetBlock(startingHash);

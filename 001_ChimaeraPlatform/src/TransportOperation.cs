@@ -179,8 +179,9 @@ namespace ChimaeraPlatform
                             break;
                         }
 
-                        // do this last for the first block since we always want to process the first block
-                        if (processFirstBlock && !blockchainEnumerator.MoveNext())
+                        // do this last for the first block since we always want to process the first block;
+                        // a rearward walk has stepped already
+                        if (processFirstBlock && blockchainEnumerator.direction == BlockchainTransportDirection.Forward && !blockchainEnumerator.MoveNext())
                         {
                             SetState(Completed);
                             break;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using ChimaeraPlatform;
 using ChimaeraPlatform.Internal;
 using ChimaeraPlatform.Models;
@@ -235,6 +236,40 @@ namespace Treatfighter.Tests
                 p.Mine();
                 Assert.Equal("p/alice", Chimaera.GetSelectedName());
                 Assert.Equal(10, Crystals("p/alice"));
+            }
+        }
+
+        [Fact]
+        public void ATransporterWalksBackABlockAtATimeAndANewStartEndsItsWalk()
+        {
+            using (var p = new Platform().Start())
+            {
+                var tip = Chimaera.CurrentBlockHeight;
+                var transporter = new BlockTransporter();
+                transporter.Initialize(Chimaera.GetBlock(tip).Hash);
+                var heights = new List<int>();
+                transporter.TransportTo(Chimaera.GetBlock(tip - 3).Hash, true).OnProgress(t => heights.Add(t.CurrentHeight)).Start();
+                p.RunUntil(() => !transporter.IsTransporting);
+                Assert.Equal(new[] { tip, tip - 1, tip - 2, tip - 3 }, heights);
+
+                // A walk held up waiting for the node is halted by a new start, which announces its end.
+                var ended = 0;
+                Action onEnded = () => ended++;
+                var release = new ManualResetEventSlim();
+                BlockTransporter.OnBlockchainTransportDidComplete += onEnded;
+                try
+                {
+                    transporter.TransportTo(Chimaera.GetBlock(tip).Hash).While(_ => release.Wait(Timeout.Infinite)).Start();
+                    transporter.Initialize(Chimaera.GetBlock(tip).Hash);
+                    Assert.False(transporter.IsTransporting);
+                    Assert.Equal(1, ended);
+                }
+                finally
+                {
+                    BlockTransporter.OnBlockchainTransportDidComplete -= onEnded;
+                    // Only a halted walk may go on: one left running past its cleanup fails.
+                    if (ended > 0) release.Set();
+                }
             }
         }
 
