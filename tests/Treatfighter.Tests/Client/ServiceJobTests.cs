@@ -232,6 +232,23 @@ namespace Treatfighter.Tests.Client
             });
             host.RunUntil(() => !walk.IsRunning);
             Assert.Equal(points[2].transform.position, walk.transform.position);
+
+            // Each agent sent at once walks the whole path.
+            var reached = new[] { new List<Vector3>(), new List<Vector3>() };
+            for (int i = 0; i < reached.Length; i++)
+            {
+                var scout = Make("Scout");
+                scout.tag = "Pair";
+                var agent = scout.AddComponent<WaypointPathAgent>();
+                agent.walkSpeed = 100;
+                var seen = reached[i];
+                agent.Subscribe("NewWaypointTarget", e => seen.Add((Vector3)e.data));
+            }
+            host.Frames(1);
+            Run<SetWaypointDestinationAction>(a => { a.target = new CATarget(CATargetType.Tagged, "Pair"); a.start = At(1, 0, 0); a.end = At(10, 0, 9); });
+            var end = Time.time + 1;
+            host.RunUntil(() => Time.time >= end);
+            Assert.All(reached, r => Assert.Equal(route.GetComponent<ValueHolder>()["route"].GetGenericValue(new CATContext(route.gameObject)), r));
         }
 
         [Fact]

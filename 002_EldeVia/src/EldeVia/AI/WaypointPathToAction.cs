@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using UnityEngine;
@@ -72,7 +73,7 @@ namespace EldeVia.AI
                 agents.Add(agent);
                 // SetPath fires StartedPathing before the subscriptions below exist, so it does
                 // not count as this agent's own start.
-                agent.SetPath(path);
+                agent.SetPath(new Stack<Vector3>(path.Reverse()));
                 // A later StartedPathing means the agent was given another path, so it also counts
                 // as this agent leaving the action.
                 subscriptions.Add(agent.Subscribe("StartedPathing", StoppedAgent, false));
