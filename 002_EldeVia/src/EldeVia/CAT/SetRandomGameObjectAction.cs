@@ -59,11 +59,11 @@ namespace EldeVia.CAT
 			Deferred deferred = base.Run(context);
 
 			List<GameObject> objects = gameObjects.GetValue(context);
-			// With a null or empty list the action stays running and saves nothing, so a later
-			// revert writes the previous saved value back (null if none).
+			// With a null or empty list the action saves nothing and ends without a revert.
 			if(objects == null || objects.Count == 0)
 			{
 				Debug.LogError("Cannot pull a random GameObject from a null or empty List.", this);
+				base.Stop();
 				return deferred;
 			}
 

@@ -61,10 +61,11 @@ namespace EldeVia.CAT
 			List<string> strings = this.strings.GetValue(context);
 			var curValue = targetValue.GetValue(context);
 			// Both checks run before anything is saved, so a failed run leaves the target
-			// unchanged but the action still running.
+			// unchanged and ends without a revert.
 			if(strings == null || strings.Count == 0)
 			{
 				Debug.LogError("Cannot pull a random string from a null or empty List.", this);
+				base.Stop();
 				return deferred;
 			}
 			// A null current value is rejected, so this action never sets a target that holds
@@ -72,6 +73,7 @@ namespace EldeVia.CAT
 			if(curValue == null)
 			{
 				Debug.LogError("Cannot set a random string to a null target", this);
+				base.Stop();
 				return deferred;
 			}
 
