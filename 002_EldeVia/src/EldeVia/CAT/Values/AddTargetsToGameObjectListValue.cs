@@ -40,6 +40,8 @@ namespace EldeVia.CAT.Values
             }
             else
                 list.AddRange(target.GetTargets(context));
+            // The list is changed in place, so listeners only learn of it here.
+            valueList.MarkChanged(context);
         }
 
         public override List<ValidationResult> Validate()
