@@ -79,9 +79,8 @@ namespace EldeVia.CAT
             var cam = target.First(context);
             cameraRef = cam.GetComponent<Camera>();
             cachedContext = context;
-            // The controller comes from the context owner, not from the target camera, so the
-            // owner must carry a CATCamera.
-            catCamera = context.owner.GetComponent<CATCamera>();
+            // The controller is the target camera's, as the camera actions look it up.
+            catCamera = cam.GetComponent<CATCamera>();
 
             catCamera.SetActiveCameraType(this);
             // A fresh list is built so changes here do not alter the list returned by the target

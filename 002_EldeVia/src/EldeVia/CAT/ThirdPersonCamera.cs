@@ -133,7 +133,7 @@ namespace EldeVia.CAT
 
             var cam = target.First(context);
             cameraRef = cam.GetComponent<Camera>();
-            catCamera = context.owner.GetComponent<CATCamera>();
+            catCamera = cam.GetComponent<CATCamera>();
             
             catCamera.SetActiveCameraType(this);
             catCamera.CameraTargets = initialCameraTargets.GetTargets(context);

@@ -91,7 +91,7 @@ namespace EldeVia.CAT
             var cam = target.First(context);
             cameraRef = cam.GetComponent<Camera>();
             cachedContext = context;
-            catCamera = context.owner.GetComponent<CATCamera>();
+            catCamera = cam.GetComponent<CATCamera>();
 
             catCamera.SetActiveCameraType(this);
             // The targets list is taken as returned, unlike the first-person camera, which copies
