@@ -201,6 +201,14 @@ namespace Treatfighter.Tests.Client
                 fighter.Save();
                 host.Mine();
                 Assert.True(sweetEnough());
+                // The one-fighter check fails an empty slot.
+                Func<Fighter, bool> fighterSweetEnough = f => Check<FighterSweetnessCondition>(c =>
+                {
+                    c.fighter = new EldeViaClient::FighterValue { value = f };
+                    c.minSweetness = new EldeViaClient::SweetnessValue { value = Sweetness.Bittersweet };
+                    c.maxSweetness = new EldeViaClient::SweetnessValue { value = Sweetness.Any };
+                });
+                Assert.True(fighterSweetEnough(fighter) && !fighterSweetEnough(null));
                 Func<bool> applicable = () => Check<EldeViaClient::HasApplicableSweetenerCondition>(c => c.fighter = new EldeViaClient::FighterValue { value = fighter });
                 Assert.False(applicable());
 

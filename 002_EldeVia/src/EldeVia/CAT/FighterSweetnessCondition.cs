@@ -10,7 +10,7 @@ namespace EldeVia.CAT {
 
 		protected override Deferred DoCheck(CATContext context, List<GameObject> newTargets)
 		{
-			// The fighter value is dereferenced without a null check below.
+			// No fighter, such as an empty slot, fails any set bound.
 			var targetFighter = fighter.GetValue(context);
 
 			var minimum = minSweetness.GetValue(context); 
@@ -18,14 +18,14 @@ namespace EldeVia.CAT {
 
 			// Sweetness.Any on either bound disables that bound, so Any/Any always passes and a
 			// single set bound gives an open range.
-			if(minimum != Treatfighter.Models.Sweetness.Any && targetFighter.Sweetness < minimum)
+			if(minimum != Treatfighter.Models.Sweetness.Any && (targetFighter == null || targetFighter.Sweetness < minimum))
 			{
 				return Deferred.Succeed(false);
 			}
 
 			// Both bounds are inclusive: a fighter whose sweetness equals the maximum still
 			// passes.
-			if(maximum != Treatfighter.Models.Sweetness.Any && targetFighter.Sweetness > maximum)
+			if(maximum != Treatfighter.Models.Sweetness.Any && (targetFighter == null || targetFighter.Sweetness > maximum))
 			{
 				return Deferred.Succeed(false);
 			}
