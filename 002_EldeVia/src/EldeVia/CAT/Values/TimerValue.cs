@@ -22,8 +22,6 @@ namespace EldeVia.CAT.Values {
 		
 		public override float GetValue(CATContext context) {
 			if (!timing) {
-				// lastValue is saved without startValue, so a stopped reading differs from the
-				// running one by that offset.
 				return lastValue;
 			}
 			float ret = Time.time - startTime;
@@ -78,7 +76,7 @@ namespace EldeVia.CAT.Values {
 		
 		public void StopTiming(CATContext context) {
 			timing = false;
-			lastValue = applyOperators(context, (Time.time - startTime));
+			lastValue = applyOperators(context, (Time.time - startTime)) + startValue.GetValue(context);
 			if (valueHolder != null) {
 				valueHolder.FireEvent(nameSpaceName, lastValue);
 			}
