@@ -28,7 +28,7 @@ namespace EldeVia.CAT
 
         public override CATriggerType TriggerType
         {
-            get { return CATriggerType.FiresOnOnly; }
+            get { return CATriggerType.FiresOnAndOff; }
         }
 
         public override Deferred StartListening(CATContext context, TriggerCallback callback)
