@@ -49,7 +49,7 @@ namespace EldeVia.CAT
 			// positions are added once per position, so the list can contain duplicates.
 			int previousCount = newTargets.Count;
 
-			target.WithPositions(context, (Vector3 pos) =>
+			target.WithTargetsAndPositions(context, (GameObject obj, Vector3 pos) =>
 			{
 				// The mask selects the layers that are included in the overlap test. The default
 				// of -1 includes every layer.
@@ -57,11 +57,11 @@ namespace EldeVia.CAT
 
 				foreach (Collider c in col)
 				{
-					// Treating None as "no filter" means every overlapping collider is
-					// added, including a collider that belongs to the target itself.
+					// Treating None as "no filter" means every other overlapping collider is
+					// added; the target's own collider is skipped.
 					if (collideTarget.type == CATargetType.None)
 					{
-						newTargets.Add(c.gameObject);
+						if (c.gameObject != obj) newTargets.Add(c.gameObject);
 					}
 					else
 					{
