@@ -1,5 +1,6 @@
 extern alias EldeViaClient;
 
+using System.Collections.Generic;
 using System.Linq;
 using EldeViaClient::EldeVia;
 using EldeViaClient::EldeVia.CAT;
@@ -152,6 +153,98 @@ namespace Treatfighter.Tests.Client
 
                 title.SetValue(new CATContext(), "Bye");
                 Assert.Equal("Bye", text.text);
+            }
+        }
+
+        [Fact]
+        public void RandomPicksWithNothingToPickFromEndSoALaterRunPicks()
+        {
+            using (var scene = new ClientScene())
+            {
+                var word = ClientScene.Global("word");
+                var picked = new GameObjectValue(CATargetType.Global) { referenceName = "picked" };
+                var pickWord = scene.Add<SetRandomStringAction>("PickWord");
+                pickWord.targetValue = word;
+                pickWord.strings = new StringListValue(CATargetType.None) { value = new List<string>() };
+                var pickObject = scene.Add<SetRandomGameObjectAction>("PickObject");
+                pickObject.targetValue = picked;
+                pickObject.gameObjects = new GameObjectListValue(CATargetType.None) { value = new List<GameObject>() };
+                word.SetValue(new CATContext(), "none");
+
+                pickWord.Run(new CATContext(pickWord.gameObject));
+                pickObject.Run(new CATContext(pickObject.gameObject));
+                Assert.False(pickWord.IsRunning || pickObject.IsRunning);
+
+                pickWord.strings.value.Add("candy");
+                pickObject.gameObjects.value.Add(pickWord.gameObject);
+                pickWord.Run(new CATContext(pickWord.gameObject));
+                pickObject.Run(new CATContext(pickObject.gameObject));
+                Assert.Equal("candy", word.GetValue(new CATContext()));
+                Assert.Same(pickWord.gameObject, picked.GetValue(new CATContext()));
+            }
+        }
+
+        [Fact]
+        public void AStoppedTimerHoldsItsLastReading()
+        {
+            using (var scene = new ClientScene())
+            {
+                var timer = scene.Add<TimerValue>("Timer");
+                timer.startValue = new FloatValue(5);
+                var context = new CATContext(timer.gameObject);
+                timer.StartTiming(context);
+                scene.Frames(3);
+                var running = timer.GetValue(context);
+                timer.StopTiming(context);
+                Assert.Equal(running, timer.GetValue(context));
+            }
+        }
+
+        [Fact]
+        public void TargetsAddedToAListAreAnnouncedToItsListeners()
+        {
+            using (var scene = new ClientScene())
+            {
+                var crowd = new GameObjectListValue(CATargetType.Global) { referenceName = "crowd" };
+                crowd.SetValue(new CATContext(), new List<GameObject>());
+                var heard = 0;
+                var subscription = CATEventManager.SubscribeGlobal("crowd", _ => heard++);
+                var add = scene.Add<AddTargetsToGameObjectListValue>("Add");
+                add.target = new CATarget(CATargetType.Owner);
+                add.valueList = crowd;
+                add.Run(new CATContext(add.gameObject));
+                subscription.Unsubscribe();
+
+                Assert.Equal(new[] { add.gameObject }, crowd.GetValue(new CATContext()));
+                Assert.Equal(1, heard);
+            }
+        }
+
+        [Fact]
+        public void ACameraTypeRunFromAnotherObjectDrivesTheTargetedCamera()
+        {
+            using (var scene = new ClientScene())
+            {
+                var camera = scene.Add<CATCamera>("Camera");
+                var view = scene.Add<FirstPersonCamera>("View");
+                view.target = new CATarget(CATargetType.Targeted);
+                view.initialCameraTarget = new CATarget(CATargetType.Owner);
+                view.Run(new CATContext(view.gameObject, new List<GameObject> { camera.gameObject }));
+                Assert.Same(view, camera.ActiveCameraType);
+            }
+        }
+
+        [Fact]
+        public void AToggleGroupTriggerFiresOffSoContinuousActionsBesideItAreNotWarnedOf()
+        {
+            using (var scene = new ClientScene())
+            {
+                var menu = scene.Add("Menu");
+                var trigger = scene.Add<UIToggleGroupTrigger>("OnSound", menu.transform);
+                trigger.target = new CATarget(CATargetType.Owner);
+                trigger.toggleName = new StringValue("Sound");
+                scene.Add<SetRandomStringAction>("Pick", menu.transform).revertOnStop = true;
+                Assert.DoesNotContain(trigger.Validate(), r => r.message.Contains("only fires ON"));
             }
         }
 
