@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using UnityEngine;
@@ -7,7 +6,7 @@ using UnityEngine;
 namespace EldeVia.AI
 {
     /// <summary>
-    /// One path is computed from the first start and end positions and given to every target.
+    /// One path is computed from the first start and end positions and shared by every target.
     /// </summary>
     [CATegory("Action/AI"),
         CATDescription("Calculates a path and then sets target agent(s) on that path.","target: The target agent(s) to path.", "start: Start position for the path.", "end: End position for the path.")]
@@ -54,8 +53,8 @@ namespace EldeVia.AI
             {
                 // Adds the agent component when missing, so any target can be pathed.
                 WaypointPathAgent agent = obj.GetOrAddComponent<WaypointPathAgent>();
-                // Agents pop from their path while walking, so each gets its own copy.
-                agent.SetPath(path == null ? null : new Stack<Vector3>(path.Reverse()));
+                // Every agent is handed the same path; SetPath gives each its own copy.
+                agent.SetPath(path);
             });
         }
 

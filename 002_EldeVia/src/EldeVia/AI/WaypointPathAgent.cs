@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using EldeVia.CAT;
 using UnityEngine;
 
@@ -19,7 +20,8 @@ namespace EldeVia.AI
         {
             // Zeroed timers make the next Update pop the first point as the current position
             // without moving the agent.
-            currentPath = newPath;
+            // A copy, since the agent pops its path while walking and one path may go to several agents.
+            currentPath = newPath == null ? null : new Stack<Vector3>(newPath.Reverse());
             moveTimeTotal = 0;
             moveTimeCurrent = 0;
             FireEvent("StartedPathing", currentPath);

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using EldeVia.CAT;
 using EldeVia.CAT.Values;
 using UnityEngine;
@@ -73,7 +72,7 @@ namespace EldeVia.AI
                 agents.Add(agent);
                 // SetPath fires StartedPathing before the subscriptions below exist, so it does
                 // not count as this agent's own start.
-                agent.SetPath(new Stack<Vector3>(path.Reverse()));
+                agent.SetPath(path);
                 // A later StartedPathing means the agent was given another path, so it also counts
                 // as this agent leaving the action.
                 subscriptions.Add(agent.Subscribe("StartedPathing", StoppedAgent, false));
