@@ -40,6 +40,35 @@ namespace Treatfighter.Tests
             }
         }
 
+        [Fact]
+        public void AnExpeditionResolvedWithoutItsFighterIsReversedByAReorganization()
+        {
+            using (var p = new Platform().StartWithPlayer())
+            {
+                p.State.OpenExpeditions.Single().SendFighter(p.CookFighter());
+                p.Confirm();
+                p.Fighter.Destroy();
+                p.Mine(10);
+                Assert.Equal(ActivityState.Resolved, StorageService.Load<ExpeditionInstance>().Single().State);
+
+                ActivityState? rewound = null;
+                Action observe = () => rewound = StorageService.Load<ExpeditionInstance>().Single().State;
+                Chimaera.OnReorganizationDidComplete += observe;
+                try
+                {
+                    p.Node.InvalidateBlock(p.Node.GetBlockHash(Chimaera.CurrentBlockHeight));
+                    p.Node.Mine(2);
+                    p.RunUntil(() => rewound != null);
+                }
+                finally
+                {
+                    Chimaera.OnReorganizationDidComplete -= observe;
+                }
+                Assert.Equal(ActivityState.Resolving, rewound);
+                Assert.DoesNotContain(p.Log.Lines, l => l.StartsWith("exception"));
+            }
+        }
+
         class RewardsTable : IActivityRewardsTable
         {
             public Guid AuthoredId { get; set; }

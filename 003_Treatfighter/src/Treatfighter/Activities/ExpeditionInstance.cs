@@ -206,8 +206,9 @@ public class ExpeditionInstance : BaseExpedition, IResolvable {
 	{
 		State 	= ActivityState.Resolving;
 
+		// Resolve also marks an expedition whose fighter could not be loaded, so there may be none.
 		var fighter	= Fighter;
-		fighter.Status	= FighterStatus.Expedition;
+		if (fighter != null) fighter.Status	= FighterStatus.Expedition;
 
 		// Loads every player's rewards for this expedition, unlike Rewards.
 		var rewards	= StorageService.Load<ActivityRewardInstance> (r => r.ExpeditionId == this.Id);
@@ -215,12 +216,12 @@ public class ExpeditionInstance : BaseExpedition, IResolvable {
 		rewards.Reverse ().ForEach (r => r.Unroll ());
 		rewards.DestroyAll ();
 
-		fighter.Save ();
+		fighter?.Save ();
 		this.Save ();
 
 		Logger.Log ("[Expedition] Reversing expedition " + Id +
 			". Destroyed " + rewards.Count () + " rewards. " +
-			Fighter.Id + " " + fighter.InventoryId
+			FighterId + " " + fighter?.InventoryId
 		);
 	}
 
