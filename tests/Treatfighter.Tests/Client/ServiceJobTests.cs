@@ -154,7 +154,7 @@ namespace Treatfighter.Tests.Client
         public void CharacterIsCreatedSelectedAndDeletedUnderItsAccount()
         {
             var players = AddService<PlayerService>(p => p.account = new Account { username = "ann" });
-            var selections = Listen<SelectCharacterTrigger>(t => t.checkOnStart = false);
+            var selections = Listen<SelectCharacterTrigger>(t => t.checkOnStart = true);
 
             var created = Run<CreateCharacterAction>(a => a.characterName = new StringValue("hero"));
             host.RunUntil(() => !created.IsRunning);

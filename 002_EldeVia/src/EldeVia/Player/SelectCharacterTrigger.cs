@@ -36,9 +36,8 @@ namespace EldeVia.Player
                 return dfrd;
             }
 
-            // checkOnStart tests the account ID, not the character ID, so it fires on start
-            // whenever the player is logged in, even with no character selected.
-            if (checkOnStart && !string.IsNullOrEmpty(psvc.GetAccountID()))
+            // checkOnStart fires on start when a character is already selected.
+            if (checkOnStart && !string.IsNullOrEmpty(psvc.GetCharacterID()))
             {
                 Fire(true, new List<GameObject>());
             }
