@@ -84,8 +84,9 @@ namespace Treatfighter.Models
 					}
 					break;
 				case RewardType.Move:
-					// Unlike the Animation and Armor cases, a null fighters throws here. Each row
-					// records source and source id so Undo can find exactly these rows later.
+					if (fighters == null) return;
+					// Each row records source and source id so Undo can find exactly these rows
+					// later.
 					IStorableExtensions.InsertAll(fighters.Select(f => new MoveInstance
 					{
 						FighterId = f.Id,
