@@ -53,6 +53,8 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
+        public int layer { get; set; }
+
         public bool activeSelf => selfActive;
 
         public bool activeInHierarchy

@@ -249,6 +249,67 @@ namespace Treatfighter.Tests.Client
         }
 
         [Fact]
+        public void ACollisionTriggerIgnoresObjectsOnLayersOutsideItsMask()
+        {
+            using (var scene = new ClientScene())
+            {
+                var events = scene.Add<StateMachine>("Body");
+                var trigger = scene.Add<CollisionTrigger>("OnHit", events);
+                trigger.target = new CATarget(CATargetType.Owner);
+                trigger.collideTarget = new CATarget(CATargetType.None);
+                trigger.layerMask = new LayerMaskValue(~(1 << 8));
+                var fired = new List<bool>();
+                trigger.StartListening(new CATContext(events.gameObject), (t, state, targets) => fired.Add(state));
+
+                var ghost = scene.Add<Collider>("Ghost");
+                ghost.gameObject.layer = 8;
+                events.FireEvent("OnCollisionEnter", new Collision { collider = ghost });
+                Assert.Empty(fired);
+                events.FireEvent("OnCollisionEnter", new Collision { collider = scene.Add<Collider>("Rock") });
+                Assert.Equal(new[] { true }, fired);
+            }
+        }
+
+        [Fact]
+        public void APositionConditionPassesTheTestedTargetAndNotTheReference()
+        {
+            using (var scene = new ClientScene())
+            {
+                var tested = scene.Add("Tested");
+                var reference = scene.Add("Reference");
+                tested.transform.position = reference.transform.position = new Vector3(1, 2, 3);
+                var condition = scene.Add<PositionCondition>("There");
+                condition.target = new CATarget(CATargetType.Targeted);
+                condition.position = new CATargetPosition { type = CATargetType.Owner };
+                var passed = new List<GameObject>();
+                condition.Check(new CATContext(reference, new List<GameObject> { tested }), passed);
+                Assert.Equal(new[] { tested }, passed);
+            }
+        }
+
+        class Counter : MonoBehaviour { public Tally tally = new Tally(); }
+
+        class Tally { public IntegerValue count = new IntegerValue(3); }
+
+        [Fact]
+        public void ABindingToAWrappedValueFiresOnlyWhenTheValueChanges()
+        {
+            using (var scene = new ClientScene())
+            {
+                var counter = scene.Add<Counter>("Counter");
+                var events = counter.gameObject.AddComponent<DataBindingEvents>();
+                var fired = new List<object>();
+                events.Subscribe("tally.count", e => fired.Add(e.data));
+                events.BindData(counter, "tally.count", BindingCheckFrequency.Update);
+                scene.Frames(3);
+                Assert.Empty(fired);
+                counter.tally.count.value = 4;
+                scene.Frames(3);
+                Assert.Equal(new object[] { 4 }, fired);
+            }
+        }
+
+        [Fact]
         public void ObjectPoolHandsOutAndTakesBackObjects()
         {
             using (var scene = new ClientScene())

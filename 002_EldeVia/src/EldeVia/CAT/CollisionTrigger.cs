@@ -126,6 +126,11 @@ namespace EldeVia.CAT
                     return;
                 }
             }
+            // Objects on layers outside layerMask are not tracked.
+            if ((layerMask.GetValue(context).value & (1 << go.layer)) == 0)
+            {
+                return;
+            }
             // With collideTarget set to None, any object counts. Otherwise collideTarget is
             // resolved again at each event, and only those objects are tracked.
             if (collideTarget.type == CATargetType.None)
@@ -174,6 +179,10 @@ namespace EldeVia.CAT
                     return;
                 }
             }
+            if ((layerMask.GetValue(context).value & (1 << go.layer)) == 0)
+            {
+                return;
+            }
             if (collideTarget.type == CATargetType.None)
             {
                 if (colliding.Contains(go))
@@ -219,6 +228,10 @@ namespace EldeVia.CAT
                     return;
                 }
             }
+            if ((layerMask.GetValue(context).value & (1 << go.layer)) == 0)
+            {
+                return;
+            }
             if (collideTarget.type == CATargetType.None)
             {
                 if (!colliding.Contains(go))
@@ -262,6 +275,10 @@ namespace EldeVia.CAT
                 {
                     return;
                 }
+            }
+            if ((layerMask.GetValue(context).value & (1 << go.layer)) == 0)
+            {
+                return;
             }
             if (collideTarget.type == CATargetType.None)
             {

@@ -158,6 +158,14 @@ namespace EldeVia.CAT
                 this.subs.Add(sub);
                 current = value;
             }
+
+            // The last value is cached as Value reads it, unwrapped, so CheckValue compares like
+            // with like.
+            var last = this.propertyValues.Count - 1;
+            if (last >= 0 && this.propertyValues[last] is ICATValue)
+            {
+                this.propertyValues[last] = (this.propertyValues[last] as ICATValue).GetGenericValue(new CATContext());
+            }
         }
 
         private void OnChange(CATEvent evt)
@@ -289,6 +297,10 @@ namespace EldeVia.CAT
                         }
 
                         currentObject = newValue;
+                        if (i == this.memberInfos.Count - 1 && newValue is ICATValue)
+                        {
+                            newValue = (newValue as ICATValue).GetGenericValue(new CATContext());
+                        }
 
                         if (this.propertyValues[i] != null &&
                             this.propertyValues[i].Equals(newValue) == false)

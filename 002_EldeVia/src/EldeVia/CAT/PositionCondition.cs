@@ -74,7 +74,7 @@ namespace EldeVia.CAT
 				position.WithTargetsAndPositions(context, (GameObject tobj, Vector3 pos) =>
 				{
 					// obj is the object being tested, while tobj is the target paired with pos; it
-					// is tobj, not obj, that is added on a match.
+					// is obj that is added on a match.
 					Vector3 transPos = obj.transform.position;
 					// diff is target minus reference, so GreaterThan means the target lies at a
 					// higher coordinate on that axis. For example, target x 5 and reference x 3
@@ -203,9 +203,9 @@ namespace EldeVia.CAT
 
 					// Duplicates are skipped so a target matched by several pairings is listed
 					// once and changes the count only once.
-					if (!newTargets.Contains(tobj))
+					if (!newTargets.Contains(obj))
 					{
-						newTargets.Add(tobj);
+						newTargets.Add(obj);
 					}
 				});
 			});
