@@ -120,6 +120,22 @@ namespace Treatfighter.Tests
         }
 
         [Fact]
+        public void AFighterComesBackFromAnExpeditionWhoseRewardsTableWasDeleted()
+        {
+            using (var p = new Platform().StartWithPlayer())
+            {
+                p.RegisterAdmin();
+                ActivityRewardsTable.DeleteAuthoredRewardsTable(StorageService.Load<ExpeditionBlueprint>().Single().BaseRewardsTable.AuthoredId);
+                Chimaera.SetSelectedName("p/alice");
+                p.State.OpenExpeditions.Single().SendFighter(p.CookFighter());
+                p.Confirm();
+                p.Mine(10);
+                Assert.Equal(ActivityState.Resolved, p.State.CurrentPlayerExpeditions.Single().State);
+                Assert.Equal(FighterStatus.Available, p.Fighter.Status);
+            }
+        }
+
+        [Fact]
         public void AnOwnedEspressoIsSpentOnTheNextExpeditionAndHalvesIt()
         {
             using (var p = new Platform().StartWithPlayer())

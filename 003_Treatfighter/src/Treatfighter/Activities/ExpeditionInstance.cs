@@ -153,6 +153,12 @@ public class ExpeditionInstance : BaseExpedition, IResolvable {
 			Logger.LogError ("[Expedition] Missing Base Rewards Table on resolve! " + Id + " " + Blueprint.Id + " " + Blueprint.BaseRewardsTableId);
 			State	= ActivityState.Resolved;
 			this.Save ();
+			// The fighter comes back even when there is nothing to roll.
+			if (Fighter != null)
+			{
+				Fighter.Status = FighterStatus.Available;
+				Fighter.Save ();
+			}
 			return;
 		}
 
